@@ -26,6 +26,7 @@ using Action = FlexiDesktop.Beans.Parser.Action;
 using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.MessageBox;
 using Popup = System.Windows.Controls.Primitives.Popup;
+using PropertyAttributes = FlexiDesktop.Personalization.PropertyAttributes;
 
 namespace FlexiDesktop
 {

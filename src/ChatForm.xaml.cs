@@ -25,7 +25,7 @@ namespace FlexiDesktop
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            rocketChat = new RocketChat("http://203.0.113.10:3000/api/v1", "https://chatbot.service.example/");
+            rocketChat = new RocketChat(SystemConfiguration.UserConfig["MESSAGING_URL"], "https://chatbot.service.example/");
             rocketChat.Login(Util.userName, Util.password);
             rocketChat.mode = "chatbot";
             if (rocketChat.mode == "chatbot")
@@ -42,7 +42,7 @@ namespace FlexiDesktop
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            Dispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 if (rocketChat != null)
                 {
@@ -253,7 +253,7 @@ namespace FlexiDesktop
                 }
             }
             // inject data into lstview
-            lvMessage.Dispatcher.BeginInvoke(new Action(() =>
+            lvMessage.Dispatcher.BeginInvoke(new System.Action(() =>
             {       
                 lvMessage.ItemsSource = null;
                 lvMessage.ItemsSource = messageList;

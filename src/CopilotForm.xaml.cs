@@ -473,7 +473,7 @@ namespace FlexiDesktop
         private void RichEditControl_ContentChanged(object sender, EventArgs e)
         {
             // Render priority defers the sizing until the new content has been laid out.
-            this.Dispatcher.BeginInvoke(new Action(() =>
+            this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 DevExpress.Xpf.RichEdit.RichEditControl edit = (DevExpress.Xpf.RichEdit.RichEditControl)sender;
 

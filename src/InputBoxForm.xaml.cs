@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 using FlexiDesktop.Beans;
-using FlexiDesktop.Service;
 using CefSharp;
 using CefSharp.Wpf;
 using System.Security.Policy;

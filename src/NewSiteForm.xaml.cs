@@ -25,7 +25,7 @@ namespace FlexiDesktop {
     /// <summary>
     /// Interaction logic for NewSiteForm.xaml
     /// </summary>
-    public partial class NewSiteForm : Window {
+    public partial class NewSiteForm : Window, INotifyPropertyChanged {
         /// <summary>
         /// Validation texts for the Site, Host and Port fields. Each setter raises PropertyChanged
         /// only when the value actually differs.

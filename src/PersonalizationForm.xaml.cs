@@ -2,7 +2,6 @@ using FlexiDesktop.Beans.Parser;
 using FlexiDesktop.Controls;
 using FlexiDesktop.Event;
 using FlexiDesktop.Personalization;
-using FlexiDesktop.Ultilities.Parser;
 using FlexiDesktop.Utils;
 using log4net;
 using log4net.Config;

@@ -25,6 +25,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
+using PropertyAttributes = FlexiDesktop.Personalization.PropertyAttributes;
 
 namespace FlexiDesktop
 {

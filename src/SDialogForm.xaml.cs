@@ -1,6 +1,4 @@
-using FlexiDesktop.Abstracts.Command;
 using FlexiDesktop.Beans;
-using FlexiDesktop.Commands;
 using FlexiDesktop.Controls;
 using FlexiDesktop.Utils;
 using Microsoft.Win32;

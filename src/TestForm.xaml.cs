@@ -1,11 +1,6 @@
-using FlexiDesktop.Abstracts.Command;
-using FlexiDesktop.Air.FilterPanel;
-using FlexiDesktop.Air.FilterPanelHelper;
 using FlexiDesktop.Beans;
-using FlexiDesktop.Commands;
 using FlexiDesktop.Controls;
 using FlexiDesktop.Personalization;
-using FlexiDesktop.ServiceManager;
 using FlexiDesktop.Utils;
 using System;
 using System.Collections.ObjectModel;
@@ -14,6 +9,7 @@ using System.Dynamic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using PropertyAttributes = FlexiDesktop.Personalization.PropertyAttributes;
 
 namespace FlexiDesktop
 {

@@ -1,6 +1,5 @@
 using FlexiDesktop.Beans;
 using FlexiDesktop.Client;
-using FlexiDesktop.Client.DataGrid;
 using FlexiDesktop.Controls;
 using FlexiDesktop.Event;
 using FlexiDesktop.Utils;

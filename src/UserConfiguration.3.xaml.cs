@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using DevExpress.Xpf.Core;
-using FlexiDesktop.Class;
 using log4net;
 using log4net.Appender;
 using MaterialDesignColors.ColorManipulation;

@@ -21,6 +21,190 @@ namespace FlexiDesktop
     /// </summary>
     public partial class UserConfiguration : Window, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string host;
+        public string company;
+        // Folder under application data that ClientService loads the client certificate from.
+        private string certificateFile = "CertificateFile";
+        // Theme field 18 (action bar position) with the commas around it.
+        private string top = ",Top,";
+        private readonly PaletteHelper _paletteHelper = new PaletteHelper();
+
+        public UserConfiguration()
+        {
+            InitializeComponent();
+            ReadUserConfiguration();
+            ReadThemeFromFile();
+        }
+
+        /// <summary>
+        /// Fills the setting controls from UserConfiguration.txt ("KEY = value" lines, passwords
+        /// encrypted) and the default-site list from Site.txt.
+        /// </summary>
+        private void ReadUserConfiguration()
+        {
+            string siteFile = System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Site.txt");
+            cboSite.Items.Clear();
+            if (File.Exists(siteFile))
+            {
+                foreach (string line in File.ReadAllLines(siteFile))
+                {
+                    cboSite.Items.Add(line.Split(',')[0]);
+                }
+            }
+            System.Collections.Specialized.NameValueCollection config = new System.Collections.Specialized.NameValueCollection();
+            foreach (string line in File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "UserConfiguration.txt")))
+            {
+                if (line.IndexOf("=") > 0)
+                {
+                    config[line.Substring(0, line.IndexOf("=")).Trim()] = line.Substring(line.IndexOf("=") + 1).Trim();
+                }
+            }
+            tbScanIndicator.IsChecked = config["SEND_DATASTREAM_INDICATOR"] == "YES";
+            txtScanIndicator.Text = config["DATASTREAM_VALUE"];
+            tbLogging.IsChecked = config["LOGGING"] == "YES";
+            cboWindowSize.Text = config["WINDOW_SIZE"];
+            txtMessagingServer.Text = config["MESSAGING_URL"];
+            tbQuickReconnect.IsChecked = config["RECONNECT"] == "YES";
+            tbShowServer.IsChecked = config["SHOW_SERVER_INFO"] == "YES";
+            txtCompany.Text = config["COMPANY"];
+            slFont.Value = Convert.ToDouble(config["FONT_SIZE"]);
+            cboSite.Text = config["DEFAULT_SITE"];
+            cboFlowDirection.Text = config["FLOW_DIRECTION"];
+            tbProxyFlag.IsChecked = config["PROXY_FLAG"] == "YES";
+            txtProxyServer.Text = config["PROXY_SERVER"];
+            txtProxyUser.Text = config["PROXY_USER"];
+            txtProxyPassword.Password = Util.DecryptCipherTextToPlainText(config["PROXY_PASSWORD"]);
+            txtFTPHost.Text = config["FTP_HOST"];
+            txtFTPPort.Text = config["FTP_PORT"];
+            txtFTPUserName.Text = config["FTP_USERNAME"];
+            txtFTPPassword.Password = Util.DecryptCipherTextToPlainText(config["FTP_PASSWORD"]);
+            txtSMBPath.Text = config["SMB_PATH"];
+            tbAccessibility.IsChecked = config["ACCESSIBILITY"] == "YES";
+            tbKioskMode.IsChecked = config["KIOSK_MODE"] == "YES";
+            cboTableScroll.Text = config["TABLE_SCROLL_TYPE"];
+            tbPing.IsChecked = config["PING"] == "YES";
+            txtPingTimeout.Text = config["PING_TIMEOUT"];
+            txtPingDelay.Text = config["PING_DELAY"];
+            txtCertificate.Text = config["CERTIFICATE_FILE"];
+            txtCertPassword.Password = Util.DecryptCipherTextToPlainText(config["CERTIFICATE_FILE_PASSWORD"]);
+            txtCopilotUrl.Text = config["COPILOT_URL"];
+            txtGreetingUrl.Text = config["AI_GREETING_URL"];
+            txtMasterKey.Text = config["AI_MASTER_KEY"];
+            tbRememberPassword.IsChecked = config["REMEMBER_PASSWORD"] == "YES";
+            cboProgressStyle.Text = config["PROGRESS_STYLE"];
+            tbHostVerifier.IsChecked = config["HOSTNAME_VERIFIER"] == "YES";
+        }
+
+        /// <summary>
+        /// Lists the presets of Themes.txt and fills the theme controls from the active (last "Y")
+        /// row.
+        /// </summary>
+        private void ReadThemeFromFile()
+        {
+            Color color(string value) => (Color)ColorConverter.ConvertFromString(value);
+            string[] active = null;
+            cboPreset.Items.Clear();
+            foreach (string line in File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt")))
+            {
+                string[] field = line.Split(',');
+                cboPreset.Items.Add(field[0]);
+                if (field[1].Equals("Y"))
+                {
+                    active = field;
+                }
+            }
+            if (active == null)
+            {
+                return;
+            }
+            cboPreset.Text = active[0];
+            cboFont.Text = active[2];
+            tbFloating.IsChecked = bool.Parse(active[3]);
+            themeColorPicker.Color = color(active[4]);
+            bodyColorPicker.Color = color(active[5]);
+            headerTextColorPicker.Color = color(active[6]);
+            bodyTextColorPicker.Color = color(active[7]);
+            buttonColorPicker.Color = color(active[8]);
+            buttonTextColorPicker.Color = color(active[9]);
+            cboButtonRender.Text = active[10];
+            cboAlignment.Text = active[11];
+            tbDivider.IsChecked = bool.Parse(active[12]);
+            cboTextFieldStyle.Text = active[13];
+            cboLovIcon.Text = active[14];
+            cboButtonStyle.Text = active[15];
+            cboRequiredField.Text = active[16];
+            cboMenuStyle.Text = active[17];
+            cboTitleAlignment.Text = active[19];
+            txtButtonCorner.Text = active[20];
+            bodyColorPicker2.Color = color(active[21]);
+            // Columns 22 to 26 are optional, as in exportToJson.
+            if (active.Length > 26)
+            {
+                statusTextColorPicker.Color = color(active[22]);
+                statusActionColorPicker.Color = color(active[23]);
+                goodStatusBackgroundColor.Color = color(active[24]);
+                badStatusBackgroundColor.Color = color(active[25]);
+                neutralStatusBackgroundColor.Color = color(active[26]);
+            }
+        }
+
+        /// <summary>
+        /// Rewrites the row of the selected preset from the theme controls, in the field order of
+        /// DialogHost_DialogClosing, and makes it the only active ("Y") row. Column 27 is kept.
+        /// </summary>
+        private void WriteThemeToFile()
+        {
+            string themeFile = System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt");
+            string[] lines = File.ReadAllLines(themeFile);
+            for (int i = 0; i < lines.Length; i++)
+            {
+                string[] field = lines[i].Split(',');
+                if (field[0].Equals(cboPreset.Text))
+                {
+                    lines[i] = cboPreset.Text + ",Y," +
+                        cboFont.Text + "," +
+                        tbFloating.IsChecked.ToString() + "," +
+                        themeColorPicker.Color.ToString() + "," +
+                        bodyColorPicker.Color.ToString() + "," +
+                        headerTextColorPicker.Color.ToString() + "," +
+                        bodyTextColorPicker.Color.ToString() + "," +
+                        buttonColorPicker.Color.ToString() + "," +
+                        buttonTextColorPicker.Color.ToString() + "," +
+                        cboButtonRender.Text + "," +
+                        cboAlignment.Text + "," +
+                        tbDivider.IsChecked.ToString() + "," +
+                        cboTextFieldStyle.Text + "," +
+                        cboLovIcon.Text + "," +
+                        cboButtonStyle.Text + "," +
+                        cboRequiredField.Text + "," +
+                        cboMenuStyle.Text + top + cboTitleAlignment.Text + "," + txtButtonCorner.Text + "," + bodyColorPicker2.Color.ToString()
+                        + "," + statusTextColorPicker.Color.ToString()
+                        + "," + statusActionColorPicker.Color.ToString()
+                        + "," + goodStatusBackgroundColor.Color.ToString()
+                        + "," + badStatusBackgroundColor.Color.ToString()
+                        + "," + neutralStatusBackgroundColor.Color.ToString()
+                        + (field.Length > 27 ? "," + field[27] : "");
+                }
+                else
+                {
+                    lines[i] = lines[i].Replace(",Y,", ",N,");
+                }
+            }
+            File.WriteAllLines(themeFile, lines);
+        }
+
+        private void SetAppTheme()
+        {
+            Util.setupTheme();
+        }
+
+        private void importFromJson(string json)
+        {
+            Util.readConfiguration(json);
+        }
+
         private void btnSetting_Click(object sender, RoutedEventArgs e)
         {
             if (!txtProxyServer.Text.Equals("") && !txtProxyServer.Text.Contains("http"))

@@ -97,6 +97,8 @@ namespace FlexiDesktop.Client
         public static void Connect(string host, int port, bool isSecure)
         {
             EnsureTlsProtocolConfigured();
+            // Set again by OnOpen; OnClose offers the quick reconnect only for a socket that opened.
+            Util.IsConnectedToNetwork = false;
 
             var url = new Uri((isSecure == true ? "wss://" : "ws://") + host + ":" + port);
             _connectedUri = url;
@@ -408,8 +410,12 @@ namespace FlexiDesktop.Client
             {
                 FlexiDesktop.Utils.Util.uiForm.Dispatcher.Invoke(() =>
                 {
+                    // The reply clears the busy flag before a queued scan is sent, or the send is dropped.
                     if (e.Text.Equals("ping") == false)
+                    {
                         LogUtil.log("Start retrieve data from server");
+                        SetBusy(false);
+                    }
 
                     if (Util.render.scannedData.Count > 0)
                     {
@@ -422,8 +428,6 @@ namespace FlexiDesktop.Client
 
                     if (e.Text.Equals("ping") == false)
                     {
-                        SetBusy(false);
-
                         Util.swRenderTime.Reset();
                         Util.swRenderTime.Start();
 
@@ -730,6 +734,9 @@ namespace FlexiDesktop.Client
 
             Util.isDisconnected = true;
             SetBusy(false);
+            // Whether the socket had been open is read before the error paths below clear it:
+            // a drop after it was open offers the quick reconnect.
+            bool wasConnectedToNetwork = Util.IsConnectedToNetwork;
 
             if (e.Type == DisconnectionType.Error)
             {
@@ -743,7 +750,7 @@ namespace FlexiDesktop.Client
 
             if ((int?)e.CloseStatus == null && (e.Type == DisconnectionType.Error || e.Type == DisconnectionType.Lost))
             {
-                if (Util.IsConnectedToNetwork == false)
+                if (wasConnectedToNetwork == false)
                 {
                     Util.uiForm.Dispatcher.BeginInvoke(
                     new Action(delegate ()

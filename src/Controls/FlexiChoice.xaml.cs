@@ -18,7 +18,7 @@ namespace FlexiDesktop.Controls
     /// <summary>
     ///     Interaction logic for FlexiChoice.xaml
     /// </summary>
-    public partial class FlexiChoice : INotifyPropertyChanged
+    public partial class FlexiChoice : UserControl, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         public bool dirty;

@@ -206,7 +206,7 @@ namespace FlexiDesktop.Controls
                 }
                 System.Windows.Media.Brush colorBrush = (System.Windows.Media.Brush)brushConverter.ConvertFromString(AppTheme.ButtonColor.ToString());
                 btnLov.Background = btnClear.Background = colorBrush;
-                btnLov.Style = btnClear.Style = FindResource("MaterialDesignRaisedButton") as Style;
+                btnClear.Style = FindResource("MaterialDesignRaisedButton") as Style;
                 
                 colt2.Width = new GridLength(49, GridUnitType.Pixel);
             }

@@ -7,7 +7,6 @@ using CefSharp;
 using CefSharp.Wpf;
 using FlexiDesktop.Beans;
 using FlexiDesktop.Beans.Parser;
-using FlexiDesktop.Dialog;
 using FlexiDesktop.Utils;
 using log4net;
 using Grid = FlexiDesktop.Controls.FlexiGrid;

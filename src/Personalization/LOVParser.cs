@@ -1,4 +1,3 @@
-using FlexiDesktop.Properties;
 using System.Collections.Generic;
 
 namespace FlexiDesktop.Personalization

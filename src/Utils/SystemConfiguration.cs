@@ -173,6 +173,11 @@ namespace FlexiDesktop.Utils
                     {
                         Util.isStorePassword = configurationSplit[1].Trim().Equals("YES") ? true : false;
                     }
+
+                    if (configurationSplit[0] == "HOSTNAME_VERIFIER " && configurationSplit.Length == 2)
+                    {
+                        Util.hostVerifier = configurationSplit[1].Trim().Equals("YES") ? true : false;
+                    }
                 }
                 configurationSplit = null;
             }
