@@ -62,11 +62,11 @@ namespace FlexiDesktop.Event
         /// <summary>
         /// Keys on a button or a choice. Enter is not handled here: on a button it raises Click, and
         /// on a choice NETKeyListener sends it. Escape and function keys send what they send from
-        /// a text field.
+        /// a text field; on a choice Escape only closes the drop-down.
         /// </summary>
         public void control_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Escape)
+            if (e.Key == Key.Escape && !(sender is FlexiChoice))
             {
                 NETKeyListener.sendString("1", "", "");
             }

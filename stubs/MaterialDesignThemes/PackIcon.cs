@@ -19,6 +19,7 @@ namespace MaterialDesignThemes.Wpf
         Plus,
         Robot,
         Send,
+        ViewDashboard,
         // FlexiText sets this icon by its raw value 563 for the "Arrow" LOV icon.
         ChevronDown = 563
     }
@@ -65,6 +66,7 @@ namespace MaterialDesignThemes.Wpf
                 case PackIconKind.Plus: return "+";
                 case PackIconKind.Robot: return "\u263A";
                 case PackIconKind.Send: return "\u27A4";
+                case PackIconKind.ViewDashboard: return "\u25A6";
                 case PackIconKind.ChevronDown: return "\u25BE";
                 default: return kind.ToString();
             }
