@@ -179,7 +179,7 @@ namespace FlexiDesktop.Client
         private FrameworkElement addField(Panel parent, Field field)
         {
             FieldProperties p = field.properties ?? new FieldProperties();
-            FrameworkElement control = beanPool.getControl(field.type) as FrameworkElement;
+            FrameworkElement control = beanPool.getControl(field.type ?? "") as FrameworkElement;
             if (control == null)
             {
                 return null;
@@ -267,7 +267,18 @@ namespace FlexiDesktop.Client
             }
             else if (control is FlexiCard card)
             {
-                card.GetItemControl().ItemsSource = (field.children ?? new Field[0]).Select(x => new ExpandableList { RowId = x.properties.id }).ToList();
+                // One child per row; the row's children are its detail cells.
+                card.GetItemControl().ItemsSource = (field.children ?? new Field[0]).Select(x => new ExpandableList
+                {
+                    RowId = x.properties.id,
+                    Fields = (x.children ?? new Field[0]).Select(cell => new DynamicField
+                    {
+                        Caption = cell.properties.label,
+                        Value = cell.properties.value,
+                        Name = cell.properties.id,
+                        Type = cell.type == "txt" ? FieldType.TextBox : cell.type == "btn" ? FieldType.Button : cell.type == "chk" ? FieldType.CheckBox : FieldType.Label
+                    }).ToList()
+                }).ToList();
             }
             else if (control is FlexiGrid table)
             {
