@@ -52,7 +52,7 @@ namespace FlexiDesktop
         private const String windowSize = "WINDOW_SIZE";
         private const String defaultL = "DEFAULT";
         /// <summary>
-        /// When true, the sites and configuration are reloaded each time this window is activated.
+        /// When true, the sites and configuration are reloaded the next time this window is activated.
         /// </summary>
         public bool NeedRefresh
         {
@@ -511,12 +511,13 @@ namespace FlexiDesktop
 
             try
             {
-                // The DEFAULT site is never queried.
-                if(!cboSite.Text.Equals(defaultL))
+                // The DEFAULT site is never queried. The selected item is read because, during
+                // SelectionChanged, the combo text still holds the previous site.
+                if(!(cboSite.SelectedValue ?? cboSite.Text).Equals(defaultL))
                 { 
                     RestClient client = new RestClient("https://" + txtHost.Text);
 
-                    string a = cboSite.Text;
+                    string a = (cboSite.SelectedValue ?? cboSite.Text).ToString();
                     if (a.IndexOf("[") >= 0)
                     {
                         // Text after the first '[' with ']' removed, e.g. "Main [C1]" gives "C1";
@@ -885,10 +886,10 @@ namespace FlexiDesktop
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            // NeedRefresh is not reset here, so the sites are reloaded on every activation while
-            // it stays true.
+            // NeedRefresh is reset here, so the sites are reloaded once after NewSiteForm sets it.
             if (NeedRefresh)
             {
+                NeedRefresh = false;
                 cboSite.Items.Clear();
                 ReadConnectionFromFile();
                 ReadConfiguration();
