@@ -625,6 +625,7 @@ namespace FlexiDesktop
                     if (!currentParent.Equals(currentPropertyCategory))
                     {
                         isNeedReload = true;
+                        currentParent = currentPropertyCategory;
                     }
                     else
                     {
@@ -1181,8 +1182,8 @@ namespace FlexiDesktop
 
             if (isActiveInPropertyDefinitions)
             {
-                // Header defaults are always written under the fixed "Page" category.
-                key = "Page" + "^" + currentProperty.Replace("*", "");
+                // currentProperty is already the row's "category^label" key in both grids.
+                key = currentProperty.Replace("*", "");
 
                 // Only the exact lowercase strings "true" and "false" are stored as booleans. Any
                 // other text, including "True", stays a string.
@@ -1203,7 +1204,7 @@ namespace FlexiDesktop
             }
             else
             {
-                key = currentPropertyCategory.Replace("\t", "").Replace("*", "") + "^" + currentProperty.Replace("*", "");
+                key = currentProperty.Replace("*", "");
 
                 if (value.Equals("false") || value.Equals("true"))
                 {
@@ -1308,6 +1309,7 @@ namespace FlexiDesktop
                         else
                         {
                             Util.barcodeFieldForm.parent = "";
+                            Util.barcodeFieldForm = null;
                             MessageBox.Show("Please select Barcode Type");
                         }
                     }
@@ -1317,6 +1319,7 @@ namespace FlexiDesktop
                 case "tbtnPageWizard":
                     isNeedCancel = false;
                     Close();
+                    Util.barPersonalizationForm = null;
                     break;
                 case "tbtnRevert":
                     progressBar.Visibility = Visibility.Visible;

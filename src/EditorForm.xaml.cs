@@ -72,10 +72,9 @@ namespace FlexiDesktop
 
                             watcher.EnableRaisingEvents = true;
 
-                            // AStyle is given the file name alone, so it depends on the working
-                            // directory being the application-data folder that holds
-                            // Sample.jscript.
-                            Process.Start("AStyle.exe", "--style=java -y Sample.jscript");
+                            // AStyle is given the full path of Sample.jscript in the
+                            // application-data folder.
+                            Process.Start("AStyle.exe", "--style=java -y \"" + pathFile + "\"");
 
                             int k = 0;
                             // The UI thread waits at most 3 × 500 ms = 1.5 s for a change event

@@ -50,7 +50,7 @@ namespace FlexiDesktop
         private const string valueL = "Value";
         private const string level = "Level";
         /// <summary>
-        /// Level chosen in the last Level edit.
+        /// Level shown by ShowData or chosen in the last Level edit; LOVEditor reads it.
         /// </summary>
         public string currentLevel;
         public string json;
@@ -695,7 +695,7 @@ namespace FlexiDesktop
                     }
                 }
 
-                if (property.Contains("Show Express Scan PropertyDefinitions"))
+                if (property.Contains("Show Express Scan Properties"))
                 {
                     EnableExpressScanning(e.NewValue.ToString());
                 }
@@ -863,7 +863,7 @@ namespace FlexiDesktop
                 {
                     headerModel.Attributes[valueL].IsReadOnly = true;
                 }
-                lastValue = headerModel.Variables[level]?.ToString() ?? "";
+                lastValue = currentLevel = headerModel.Variables[level]?.ToString() ?? "";
 
                 // Show Global Setting
                 bool addToPage = false;
@@ -1385,7 +1385,8 @@ namespace FlexiDesktop
 
             if (isActiveInPropertyDefinitions)
             {
-                key = "Page" + "^" + currentProperty.Replace("*", "");
+                // Page rows are keyed by label in headerModel and by "Page^label" in listProperty.
+                key = currentProperty.Replace("*", "");
 
                 if (value.Equals("false") || value.Equals("true"))
                 {
@@ -1399,7 +1400,8 @@ namespace FlexiDesktop
                 headerModel.SelectedObj = new DictionaryPropertyGridAdapter<string, object>(headerModel.Variables, headerModel.Attributes);
                 propertyGrid.DataContext = headerModel;
                 propertyGrid.SelectedPropertyPath = key;
-                NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].Tag + "'," + newProp + "}");
+                NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + newProp + "}");
+                key = "Page" + "^" + key;
             }
             else
             {
@@ -1513,7 +1515,7 @@ namespace FlexiDesktop
                     // nothing is sent.
                     if (currentProperty != null && !currentProperty.Replace("*", "").Equals(level) && !currentProperty.Replace("*", "").Equals(valueL) && !string.IsNullOrEmpty(currentPropertyCategory))
                     {
-                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[currentProperty.Replace("*", "")] + "'}");
+                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[(isActiveInPropertyDefinitions ? "Page^" : "") + currentProperty.Replace("*", "")] + "'}");
                     }
                     break;
             }
@@ -1692,7 +1694,7 @@ namespace FlexiDesktop
                     progressBar.Visibility = Visibility.Visible;
                     if (currentProperty != null && !currentProperty.Replace("*", "").Equals(level) && !currentProperty.Replace("*", "").Equals(valueL) && !string.IsNullOrEmpty(currentPropertyCategory))
                     {
-                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[currentProperty.Replace("*", "")] + "'}");
+                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[(isActiveInPropertyDefinitions ? "Page^" : "") + currentProperty.Replace("*", "")] + "'}");
                     }
                     break;
 
