@@ -212,8 +212,8 @@ namespace FlexiDesktop
                 title = this.Title;
                 action = ((FrameworkElement)sender).Tag + string.Empty;
                 string text = ((ContentControl)sender).Content?.ToString() ?? "";
-                // Values[0] is the text before the first colon, so it can never contain ":". The
-                // F-key test below therefore never matches, and every option is sent as action 50
+                // An option labelled with a function key, such as "F5: Save", sends the key name
+                // before the first colon as action 48; every other option is sent as action 50
                 // with its Tag and the window title.
                 string[] values = text.Split(':');
                 // Answering Yes to a "continue old session" prompt marks the client as no longer
@@ -223,10 +223,10 @@ namespace FlexiDesktop
                     Util.isLoginPage = false;
                 }
                 
-                if (values[0].Contains("F1:") || values[0].Contains("F2:") || values[0].Contains("F3:") || 
-                                    values[0].Contains("F4:") || values[0].Contains("F5:") || values[0].Contains("F6:") || 
-                                    values[0].Contains("F7:") || values[0].Contains("F8:") || values[0].Contains("F9:") || 
-                                    values[0].Contains("F10:") || values[0].Contains("F11:") || values[0].Contains("F12:"))
+                if (text.Contains("F1:") || text.Contains("F2:") || text.Contains("F3:") || 
+                                    text.Contains("F4:") || text.Contains("F5:") || text.Contains("F6:") || 
+                                    text.Contains("F7:") || text.Contains("F8:") || text.Contains("F9:") || 
+                                    text.Contains("F10:") || text.Contains("F11:") || text.Contains("F12:"))
                 {
                     NETKeyListener.sendString("48", "", values[0].Replace("Ctrl-", ""));
                 }

@@ -309,6 +309,8 @@ namespace FlexiDesktop
 
                 Util.isLoginPage = true;
                 Util.isSendPassword = false;
+                // A new session keeps the first access token its server sends (ClientService).
+                Util.accessToken = "";
 
                 Util.siteForm.Hide();
 

@@ -645,6 +645,11 @@ namespace FlexiDesktop
 			myCopilotForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 			myCopilotForm.Show();
 		}
+
+		private void mnuChat_Click(object sender, RoutedEventArgs e)
+		{
+			new ChatForm().Show();
+		}
 		#endregion
 
 		/// <summary>

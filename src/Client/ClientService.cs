@@ -540,7 +540,7 @@ namespace FlexiDesktop.Client
                                     {
                                         if ((action.content.action ?? "").Equals("7"))
                                         {
-                                            FlexiDesktop.Utils.Util.personalizationForm.ShowDefaultValue(action.content.value);
+                                            if (Util.barPersonalizationForm != null) Util.barPersonalizationForm.ShowDefaultValue(action.content.value); else FlexiDesktop.Utils.Util.personalizationForm.ShowDefaultValue(action.content.value);
                                         }
                                     }
                                     //Dff Form

@@ -98,7 +98,13 @@ namespace FlexiDesktop.Client
             form.divSubTitle.Height = string.IsNullOrEmpty(page.content) ? 0 : double.NaN;
             // The sign-on ends with the first page that is not the sign-on page; until then Back
             // closes the window.
+            bool wasLoginPage = Util.isLoginPage;
             Util.isLoginPage = Util.isLoginPage && form.title.Text.ToLower().Equals("sign on");
+            // With REMEMBER_PASSWORD, a passed sign-on is kept in enclog.txt for FlexiText's auto-fill.
+            if (wasLoginPage && !Util.isLoginPage && Util.isStorePassword && !string.IsNullOrEmpty(Util.password))
+            {
+                File.WriteAllText(SystemConfiguration.GetApplicationData() + "enclog.txt", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Util.userName + ":" + Util.password)));
+            }
 
             isLov = content.type.Equals("lov");
             isList = isLov || content.type.Equals("menu");

@@ -277,13 +277,16 @@ namespace FlexiDesktop.Event
                                 // Scanner input that holds newlines is split and each line is sent
                                 // as its own value with scan set. Util.seq is cleared before every
                                 // line, so none of these sends carries a seq. A trailing newline
-                                // yields an empty last element, which is also sent.
+                                // yields an empty last element, which is also sent. The first line
+                                // goes now; the others wait in Render.scannedData, which
+                                // ClientService sends one per server reply.
                                 if (Util.scannedData.ToString().IndexOf('\n') >= 0) {
                                     LogUtil.error("Scanned Value : " + Util.scannedData.ToString());
                                     string[] scannedValueArray = Util.scannedData.ToString().Split('\n');
                                     for (int i = 0; i < scannedValueArray.Length; i++) {
                                         Util.seq = null;
-                                        sendString("15", scannedValueArray[i], true, "");
+                                        if (i == 0) sendString("15", scannedValueArray[i], true, "");
+                                        else Util.render.scannedData.Enqueue(getPayload("15", "", scannedValueArray[i], true).ToString());
                                     }
                                 } else if (scannedValue) {
                                     string scannedValue = "";
