@@ -95,6 +95,19 @@ namespace FlexiDesktop.Tests
         }
 
         [Fact]
+        public void KioskPasswordInSystemKeyIsReadAtTheNextStartAndAnUnreadableKeyFallsBack()
+        {
+            // ChangePasswordForm writes the new kiosk password encrypted into System.key.
+            File.WriteAllText(AppDataFile("System.key"), Util.EncryptPlainTextToCipherText("k1osk"));
+            typeof(SystemConfiguration).TypeInitializer.Invoke(null, null);
+            Assert.Equal("k1osk", Util.kioskPassword);
+
+            File.WriteAllText(AppDataFile("System.key"), "not a cipher text");
+            typeof(SystemConfiguration).TypeInitializer.Invoke(null, null);
+            Assert.Equal("System", Util.kioskPassword);
+        }
+
+        [Fact]
         public void PresetRowAsTheWindowWritesItIsApplied()
         {
             // DialogHost_DialogClosing's row: 27 fields, toggles as "True"/"False", no dataTable.
