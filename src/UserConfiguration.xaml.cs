@@ -163,7 +163,24 @@ namespace FlexiDesktop
                 string[] field = lines[i].Split(',');
                 if (field[0].Equals(cboPreset.Text))
                 {
-                    lines[i] = cboPreset.Text + ",Y," +
+                    lines[i] = ThemeRow(cboPreset.Text)
+                        + (field.Length > 27 ? "," + field[27] : "");
+                }
+                else
+                {
+                    lines[i] = lines[i].Replace(",Y,", ",N,");
+                }
+            }
+            File.WriteAllLines(themeFile, lines);
+        }
+
+        /// <summary>
+        /// The preset row, marked active, from the theme controls. The position of each field is
+        /// the file format that Util.setupTheme reads.
+        /// </summary>
+        private string ThemeRow(string presetName)
+        {
+            return presetName + ",Y," +
                         cboFont.Text + "," +
                         tbFloating.IsChecked.ToString() + "," +
                         themeColorPicker.Color.ToString() + "," +
@@ -184,15 +201,7 @@ namespace FlexiDesktop
                         + "," + statusActionColorPicker.Color.ToString()
                         + "," + goodStatusBackgroundColor.Color.ToString()
                         + "," + badStatusBackgroundColor.Color.ToString()
-                        + "," + neutralStatusBackgroundColor.Color.ToString()
-                        + (field.Length > 27 ? "," + field[27] : "");
-                }
-                else
-                {
-                    lines[i] = lines[i].Replace(",Y,", ",N,");
-                }
-            }
-            File.WriteAllLines(themeFile, lines);
+                        + "," + neutralStatusBackgroundColor.Color.ToString();
         }
 
         private void SetAppTheme()
@@ -384,30 +393,7 @@ namespace FlexiDesktop
                         // The position of each field is the file format. The delete handler reads
                         // the name from field 0, and the reader of this file depends on this
                         // order. Append new fields at the end rather than inserting them.
-                        stream.WriteLine(
-                            txtPresetName.Text + ",Y," +
-                            cboFont.Text + "," +
-                            tbFloating.IsChecked.ToString() + "," +
-                            themeColorPicker.Color.ToString() + "," +
-                            bodyColorPicker.Color.ToString() + "," +
-                            headerTextColorPicker.Color.ToString() + "," +
-                            bodyTextColorPicker.Color.ToString() + "," +
-                            buttonColorPicker.Color.ToString() + "," +
-                            buttonTextColorPicker.Color.ToString() + "," +
-                            cboButtonRender.Text + "," +
-                            cboAlignment.Text + "," +
-                            tbDivider.IsChecked.ToString() + "," +
-                            cboTextFieldStyle.Text + "," +
-                            cboLovIcon.Text + "," +
-                            cboButtonStyle.Text + "," +
-                            cboRequiredField.Text + "," +
-                            cboMenuStyle.Text + top + cboTitleAlignment.Text + "," + txtButtonCorner.Text + "," + bodyColorPicker2.Color.ToString()
-                            + "," + statusTextColorPicker.Color.ToString()
-                            + "," + statusActionColorPicker.Color.ToString()
-                            + "," + goodStatusBackgroundColor.Color.ToString()
-                            + "," + badStatusBackgroundColor.Color.ToString()
-                            + "," + neutralStatusBackgroundColor.Color.ToString()
-                            );
+                        stream.WriteLine(ThemeRow(txtPresetName.Text));
                         stream.Flush();
                         stream.Close();
                     }
