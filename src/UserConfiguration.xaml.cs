@@ -103,7 +103,6 @@ namespace FlexiDesktop
         /// </summary>
         private void ReadThemeFromFile()
         {
-            Color color(string value) => (Color)ColorConverter.ConvertFromString(value);
             string[] active = null;
             cboPreset.Items.Clear();
             foreach (string line in File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt")))
@@ -120,6 +119,29 @@ namespace FlexiDesktop
                 return;
             }
             cboPreset.Text = active[0];
+            FillTheme(active);
+        }
+
+        /// <summary>
+        /// Choosing a preset fills the theme controls from its row, so Save preset writes it back
+        /// as it was unless it is changed.
+        /// </summary>
+        private void cboPreset_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string[] row = File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt"))
+                .Select(line => line.Split(',')).FirstOrDefault(field => field[0].Equals(cboPreset.SelectedItem));
+            if (row != null)
+            {
+                FillTheme(row);
+            }
+        }
+
+        /// <summary>
+        /// Fills the theme controls from a row of Themes.txt.
+        /// </summary>
+        private void FillTheme(string[] active)
+        {
+            Color color(string value) => (Color)ColorConverter.ConvertFromString(value);
             cboFont.Text = active[2];
             tbFloating.IsChecked = bool.Parse(active[3]);
             themeColorPicker.Color = color(active[4]);
@@ -421,6 +443,7 @@ namespace FlexiDesktop
             // The theme is written first and the list reloaded afterwards, so the list shows the
             // saved values. Primary and secondary colours both take the picker colour.
             WriteThemeToFile();
+            SetAppTheme();
             var theme = _paletteHelper.GetTheme();
             theme.SetPrimaryColor(themeColorPicker.Color);
             theme.SetSecondaryColor(themeColorPicker.Color);
@@ -548,9 +571,10 @@ namespace FlexiDesktop
 
         private void btnRemove_Click(object sender, RoutedEventArgs e)
         {
-            // This clears the field and the session values only. The settings file still holds the
+            // This clears the fields and the session values only. The settings file still holds the
             // old certificate until Save is pressed.
             txtCertificate.Text = "";
+            txtCertPassword.Password = "";
             Util.certificateFile = "";
             Util.certificatePassword = "";
         }
