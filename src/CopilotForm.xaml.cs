@@ -83,6 +83,7 @@ namespace FlexiDesktop
             data.RightVisibility = Visibility.Hidden;
             data.linkVisibility = Visibility.Hidden;
             data.RtbVisibility = Visibility.Hidden;
+            data.HtmlVisibility = Visibility.Collapsed;
             data.MessageType1Visibility = Visibility.Hidden;
             data.MessageType2Visibility = Visibility.Visible;
             data.BtnImageVisibility = Visibility.Hidden;
@@ -234,6 +235,7 @@ namespace FlexiDesktop
                 data.linkVisibility = Visibility.Hidden;
                 data.LeftVisibility = Visibility.Hidden;
                 data.RtbVisibility = Visibility.Hidden;
+                data.HtmlVisibility = Visibility.Collapsed;
                 data.RightVisibility = Visibility.Visible;
                 data.MessageType1Visibility = Visibility.Hidden;
                 data.MessageType2Visibility = Visibility.Visible;
@@ -396,11 +398,12 @@ namespace FlexiDesktop
                 data1.datetime = DateTime.Now.ToString("hh:mm");
                 data1.linkVisibility = Visibility.Hidden;
                 data1.RightVisibility = Visibility.Hidden;
+                data1.HtmlVisibility = Visibility.Collapsed;
                 data1.MessageType1Visibility = Visibility.Hidden;
                 data1.MessageType2Visibility = Visibility.Visible;
                 // An answer that mentions "click" or "link" is stored as raw markdown for the rich
                 // edit view. Any carousel is not attached to it. Every other answer is converted
-                // to HTML with its tables rewritten.
+                // to HTML with its tables rewritten, and shown rendered.
                 if (tempMessage.Text.ToLower().Contains("click") || tempMessage.Text.ToLower().Contains("link"))
                 {
                     data1.markdown = tempMessage.Text;
@@ -419,7 +422,8 @@ namespace FlexiDesktop
                     // The table conversion runs on the transform's output, where pipe rows are
                     // still present as plain text lines.
                     data1.message = ConvertMarkdownTable(m.Transform(tempMessage.Text));
-                    data1.LeftVisibility = Visibility.Visible;
+                    data1.LeftVisibility = Visibility.Collapsed;
+                    data1.HtmlVisibility = Visibility.Visible;
                     data1.RtbVisibility = Visibility.Hidden;
                 }
 
@@ -508,6 +512,7 @@ namespace FlexiDesktop
         }
         private void RichEditControl_Loaded(object sender, RoutedEventArgs e)
         {
+            ((DevExpress.Xpf.RichEdit.RichEditControl)sender).Text = ((MessageList)((FrameworkElement)sender).DataContext).markdown;
             ((DevExpress.Xpf.RichEdit.RichEditControl)sender).Views.DraftView.AdjustColorsToSkins = true;
             ((DevExpress.Xpf.RichEdit.RichEditControl)sender).Views.SimpleView.AdjustColorsToSkins = true;
             ((DevExpress.Xpf.RichEdit.RichEditControl)sender).Views.PrintLayoutView.AdjustColorsToSkins = true;

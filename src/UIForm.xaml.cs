@@ -645,11 +645,6 @@ namespace FlexiDesktop
 			myCopilotForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 			myCopilotForm.Show();
 		}
-
-		private void mnuChat_Click(object sender, RoutedEventArgs e)
-		{
-			new ChatForm().Show();
-		}
 		#endregion
 
 		/// <summary>

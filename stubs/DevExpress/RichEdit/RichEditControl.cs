@@ -74,6 +74,19 @@ namespace DevExpress.Xpf.RichEdit
         internal RichTextBox Box { get; }
 
         /// <summary>
+        /// The document's content as plain text.
+        /// </summary>
+        public string Text
+        {
+            get { return new System.Windows.Documents.TextRange(Box.Document.ContentStart, Box.Document.ContentEnd).Text; }
+            set
+            {
+                Box.Document.Blocks.Clear();
+                Box.Document.Blocks.Add(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(value ?? "")));
+            }
+        }
+
+        /// <summary>
         /// Runs the action later on the control's dispatcher.
         /// </summary>
         public void BeginInvoke(Action method)
