@@ -739,9 +739,10 @@ namespace FlexiDesktop
                                     fieldPropertyGrid2.PropertyDefinitions.Add(pg);
                                 }
 
-                                // "Is Password" rows hold the checked flag. All other rows hold
-                                // the text value with the quote marker replaced by an apostrophe.
-                                if (displayName.Contains("Is Password"))
+                                // The named flags hold the checked flag, as in ShowData. All other rows
+                                // hold the text value with the quote marker replaced by an apostrophe.
+                                if (displayName.Contains("Is Password") || displayName.Contains("Auto Enter") || displayName.Contains("Required")
+                                    || displayName.Contains("Read Only") || displayName.Contains("Enable Generate"))
                                 {
                                     detailModel.Variables[key2.Replace("*", "") + "^" + displayName.Replace("*", "")] = fields[x].children[y].properties.@checked;
                                 }
@@ -883,13 +884,10 @@ namespace FlexiDesktop
 
                     for (var x = 0; x < page.children.Length; x++)
                     {
-                        // The first set of fields seen for a category id is kept.
+                        // The latest set of fields for a category id is kept.
                         // propertyGrid_SelectionChanged rebuilds the detail grid from it when a
                         // different category is selected.
-                        if (!listComponent.ContainsKey(page.children[x].properties.id))
-                        {
-                            listComponent.Add(page.children[x].properties.id, page.children[x].children);
-                        }
+                        listComponent[page.children[x].properties.id] = page.children[x].children;
 
                         for (var y = 0; y < page.children[x].children.Length; y++)
                         {

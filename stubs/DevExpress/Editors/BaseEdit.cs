@@ -29,6 +29,7 @@ namespace DevExpress.Xpf.Editors
             new PropertyMetadata(null, (d, e) => ((BaseEdit)d).Rebuild()));
 
         private TextBlock displayText;
+        private DisplayHost displayHost;
 
         public BaseEdit()
         {
@@ -95,6 +96,7 @@ namespace DevExpress.Xpf.Editors
         protected void Rebuild()
         {
             displayText = null;
+            displayHost = null;
             HostTemplate.SetChild(this, CreateEditorContent());
         }
 
@@ -113,11 +115,11 @@ namespace DevExpress.Xpf.Editors
         {
             if (template != null)
             {
-                Control display = new Control { Template = template, Focusable = false };
-                display.ApplyTemplate();
-                displayText = template.FindName("PART_Editor", display) as TextBlock;
+                displayHost = new DisplayHost { Template = template, Focusable = false };
+                displayHost.ApplyTemplate();
+                displayText = template.FindName("PART_Editor", displayHost) as TextBlock;
                 UpdateDisplayText();
-                return display;
+                return displayHost;
             }
             displayText = new TextBlock { Margin = new Thickness(3, 0, 3, 0), VerticalAlignment = VerticalAlignment.Center };
             UpdateDisplayText();
@@ -148,6 +150,25 @@ namespace DevExpress.Xpf.Editors
             if (displayText != null)
             {
                 displayText.Text = DisplayText;
+            }
+            if (displayHost != null)
+            {
+                displayHost.DisplayText = DisplayText;
+            }
+        }
+
+        /// <summary>
+        /// Hosts a display template; as the editor it stands for, it has the DisplayText the template binds to.
+        /// </summary>
+        public class DisplayHost : Control
+        {
+            public static readonly DependencyProperty DisplayTextProperty = DependencyProperty.Register(
+                nameof(DisplayText), typeof(string), typeof(DisplayHost));
+
+            public string DisplayText
+            {
+                get { return (string)GetValue(DisplayTextProperty); }
+                set { SetValue(DisplayTextProperty, value); }
             }
         }
     }

@@ -285,7 +285,15 @@ namespace DevExpress.Xpf.PropertyGrid
                 RowGrid.SetColumn(editorElement, 1);
                 grid.Children.Add(editorElement);
             }
-            grid.PreviewMouseLeftButtonDown += (sender, e) => SelectRow(row, false);
+            // A click focuses the row, its editor or else the grid, so the grid's GotFocus runs.
+            grid.PreviewMouseLeftButtonDown += (sender, e) =>
+            {
+                SelectRow(row, true);
+                if (!IsKeyboardFocusWithin)
+                {
+                    Focus();
+                }
+            };
             grid.IsKeyboardFocusWithinChanged += (sender, e) =>
             {
                 if (grid.IsKeyboardFocusWithin)
