@@ -473,8 +473,8 @@ namespace FlexiDesktop.Client
                                         {
                                             Util.waitForm = new WaitForm();
                                             Util.waitForm.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
-                                            Util.waitForm.Show();
                                         }
+                                        Util.waitForm.Show();
                                     }
                                     else
                                     {
@@ -752,6 +752,8 @@ namespace FlexiDesktop.Client
             {
                 if (wasConnectedToNetwork == false)
                 {
+                    // A failed reconnect attempt leaves the outcome to ReconnectForm.
+                    if (Util.isReconnecting == false)
                     Util.uiForm.Dispatcher.BeginInvoke(
                     new Action(delegate ()
                     {
@@ -773,7 +775,7 @@ namespace FlexiDesktop.Client
                             Util.isReconnecting = true;
                             reconnectForm = new ReconnectForm();
                             reconnectForm.server = Util.uiForm.host;
-                            reconnectForm.port = Convert.ToInt16(Util.uiForm.port);
+                            reconnectForm.port = Util.uiForm.port;
                             reconnectForm.isSecure = Convert.ToBoolean(Util.uiForm.isSecure);
                         }
 

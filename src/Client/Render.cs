@@ -74,7 +74,7 @@ namespace FlexiDesktop.Client
                     DialogForm dialog = new DialogForm();
                     dialog.Title = page.title ?? "";
                     dialog.message = page.content ?? "";
-                    dialog.options = page.children?.Select(x => x.properties.label).ToArray();
+                    dialog.options = page.children?.Length > 0 ? page.children.Select(x => x.properties.label).ToArray() : null;
                     dialog.type = content.type.Equals("input") ? content.type : "";
                     dialog.Owner = form;
                     dialog.ShowDialog();
@@ -129,6 +129,8 @@ namespace FlexiDesktop.Client
                 form.lblLOVPaging.Text = page.content ?? "";
                 lvLOV = form.lvLOV;
                 lvLOV.ItemsSource = table.DefaultView;
+                lvLOV.SelectedIndex = 0;
+                lvLOV.Focus();
                 listen(lvLOV);
                 return;
             }
@@ -247,6 +249,7 @@ namespace FlexiDesktop.Client
             }
             else if (control is FlexiToggleButton toggle)
             {
+                toggle.tb.Content = p.label;
                 toggle.tb.IsChecked = p.@checked;
             }
             else if (control is FlexiPicture picture && !string.IsNullOrEmpty(p.value))
@@ -262,6 +265,8 @@ namespace FlexiDesktop.Client
             {
                 // One child per row; value is "<page>,<total pages>".
                 grid.fields = new List<Field>(field.children ?? new Field[0]);
+                grid.sort_column = p.sort_column;
+                grid.sort_order = p.sort_order;
                 grid.dataGrid.ItemsSource = createTable(field).DefaultView;
                 string[] paging = (p.value ?? "1,1").Split(',');
                 grid.setPaging(Convert.ToInt32(paging[1]), Convert.ToInt32(paging[0]));
@@ -318,8 +323,7 @@ namespace FlexiDesktop.Client
                 foreach (Field child in field.children ?? new Field[0]) addField(panel, child);
             }
 
-            if (control is FlexiText || control is FlexiChoice || control is FlexiDate || control is FlexiDateCustom ||
-                control is FlexiButton || control is CheckBox || control is FlexiRadioButton || control is FlexiToggleButton)
+            if (control is FlexiText || control is FlexiChoice || control is FlexiDate || control is FlexiDateCustom)
             {
                 pageFields.Add(control);
             }

@@ -23,6 +23,8 @@ int httpsPort = args.Length > 1 ? int.Parse(args[1]) : 0;
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder();
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
+// Stopped, it drops open sockets at once, as a server that goes away does (see the reconnect in the README).
+builder.Services.Configure<HostOptions>(options => options.ShutdownTimeout = TimeSpan.FromSeconds(1));
 builder.WebHost.ConfigureKestrel(options =>
 {
     options.ListenLocalhost(port);
@@ -150,4 +152,6 @@ app.MapGet("/knowledge/image/{text}", (string text) => Results.Text(
     "image/svg+xml"));
 
 Console.WriteLine("FlexiServer stand-in on ws://localhost:" + port + "/" + (httpsPort > 0 ? " and https://localhost:" + httpsPort + "/" : ""));
+Session.Load();
 app.Run();
+Session.Store();

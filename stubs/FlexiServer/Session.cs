@@ -11,6 +11,7 @@ namespace FlexiServer;
 /// One client connection: the page the user is on, the values the client has sent, and the one
 /// reply to each text message (the client sends nothing more until it has a reply).
 /// </summary>
+[JsonObject(MemberSerialization.Fields)]
 public class Session
 {
     public static readonly (string Id, string Label)[] Menu =
@@ -28,12 +29,19 @@ public class Session
     };
     private static readonly string[] Columns = { "Order", "Customer", "Qty", "Amount", "Status" };
     private static int sessions;
+    // Sessions by access token, so that a reconnect (52) on a new socket goes on with its session.
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Session> ByToken = new System.Collections.Concurrent.ConcurrentDictionary<string, Session>();
+    // Where they are kept while the stand-in is stopped, so that a reconnect after a restart goes on too.
+    private static readonly string Stored = Path.Combine(Path.GetTempPath(), "FlexiServer-sessions.json");
 
-    private readonly WebSocket socket;
+    [JsonIgnore]
+    private WebSocket socket;
+    [JsonIgnore]
+    private Session resumed;
     private readonly string company;
-    private readonly string id = "S" + Interlocked.Increment(ref sessions);
-    private readonly string token = Guid.NewGuid().ToString("N");
-    private readonly DateTime started = DateTime.Now;
+    private string id = "S" + Interlocked.Increment(ref sessions);
+    private string token = Guid.NewGuid().ToString("N");
+    private DateTime started = DateTime.Now;
     private readonly Dictionary<string, string> values = new Dictionary<string, string>();
     private readonly List<string> attachments = new List<string>();
     private int seq;
@@ -67,10 +75,25 @@ public class Session
     {
         this.socket = socket;
         this.company = company;
+        ByToken[token] = this;
     }
+
+    public static void Load()
+    {
+        if (File.Exists(Stored))
+        {
+            List<Session> loaded = JsonConvert.DeserializeObject<List<Session>>(File.ReadAllText(Stored));
+            ByToken.Clear();
+            loaded.ForEach(session => ByToken[session.token] = session);
+            sessions = loaded.Count;
+        }
+    }
+
+    public static void Store() => File.WriteAllText(Stored, JsonConvert.SerializeObject(ByToken.Values.Distinct().ToList()));
 
     public async Task Run()
     {
+        Session session = this;
         await Send(Interface());
         byte[] buffer = new byte[65536];
         while (socket.State == WebSocketState.Open)
@@ -93,13 +116,15 @@ public class Session
             {
                 continue;
             }
-            received++;
-            JObject reply = Answer(Encoding.UTF8.GetString(frame.ToArray()));
+            session.received++;
+            JObject reply = session.Answer(Encoding.UTF8.GetString(frame.ToArray()));
             if (reply == null)
             {
+                ByToken.TryRemove(session.token, out _);
                 await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Logged out", CancellationToken.None);
                 return;
             }
+            session = session.resumed ?? session;
             await Send(reply);
         }
     }
@@ -232,7 +257,18 @@ public class Session
                 values["DLG_TEXT"] = value;
                 return Interface("You entered \"" + value + "\"", "GOOD");
             case "52":
-                return Interface(value == token ? "Session " + id + " continued" : "Unknown access token", value == token ? "GOOD" : "BAD");
+                // A reconnect: the known token's session goes on over this socket at its current page.
+                if (!ByToken.TryGetValue(value, out Session known))
+                {
+                    return Interface("Unknown access token", "BAD");
+                }
+                if (known != this)
+                {
+                    known.socket = socket;
+                    resumed = known;
+                    ByToken.TryRemove(token, out _);
+                }
+                return known.Interface("Session " + known.id + " continued", "GOOD");
             case "54":
                 // A card text box took the focus; INTERFACE replies that carry an action are not rendered.
                 return new JObject { ["action_type"] = "INTERFACE", ["content"] = new JObject { ["proc_time"] = 0, ["action"] = "54" } };
@@ -289,6 +325,10 @@ public class Session
         }
         if (target.StartsWith("MENU_"))
         {
+            if (!Menu.Any(entry => entry.Id == target))
+            {
+                return Interface("No menu entry " + target, "BAD");
+            }
             page = target.Substring(5);
             cursor = null;
             return Interface();
@@ -524,30 +564,46 @@ public class Session
         JObject content = message["content"] as JObject ?? new JObject();
         string name = Str(content["name"]);
         string position = Str(content["position"]);
+        string property = Str(content["property_name"]);
+        // The barcode form sends the barcode tree's properties and the actions only it has; the form
+        // that spoke last is the one Default and Cancel come from.
+        if (action is "6" or "7")
+        {
+            barcodeOpen = Find(barcodes, property) != null || Find(InitialBarcodes(), property) != null;
+        }
+        barcodeOpen |= action is "13" or "14" or "15" or "16" or "17" or "18" or "19";
         if (barcodeOpen)
         {
             switch (action)
             {
                 case "6":
-                    SetBarcode(Str(content["property_name"]), Str(content["value"]));
+                    SetBarcode(property, Str(content["value"]));
                     return Validation();
                 case "7":
-                    JObject original = Find(InitialBarcodes(), Str(content["property_name"]));
-                    return original == null ? Status("E", "No default for " + Str(content["property_name"]), null) : Status("S", null, Value(original));
-                case "3":
+                    // The barcode form sends no 6 after a revert, so the default is written back here.
+                    JObject original = Find(InitialBarcodes(), property);
+                    if (original != null)
+                    {
+                        SetBarcode(property, Value(original));
+                    }
+                    return original == null ? Status("E", "No default for " + property, null) : Status("S", null, Value(original));
                 case "4":
+                    barcodes = InitialBarcodes();
+                    return BarcodeTree();
                 case "5":
-                    barcodes = action == "3" ? barcodes : action == "4" ? InitialBarcodes() : barcodesBefore;
+                    barcodes = barcodesBefore ?? barcodes;
                     barcodeOpen = false;
                     return Validation();
                 case "13":
                     Place((JArray)barcodes["children"], BarcodeType(Sanitize(name), Str(content["type"]), ""), position);
                     return BarcodeTree();
                 case "16":
-                    JObject parent = Find(barcodes, Str(content["parent"]));
+                    // After a reload the parent is the selected row's path, such as GS1^Description.
+                    string parentId = Str(content["parent"]).Split('^')[0];
+                    JObject parent = Find(barcodes, parentId);
                     if (parent != null)
                     {
-                        Place((JArray)parent["children"], BarcodeComponent(Str(content["parent"]) + "." + Sanitize(name), "", false, Str(content["type"])), position);
+                        Place((JArray)parent["children"], BarcodeComponent(parentId + "." + Sanitize(name), "", false, Str(content["type"])), position);
                     }
                     return BarcodeTree();
                 case "14":
@@ -576,10 +632,9 @@ public class Session
             case "2":
                 return Lov(Str(content["level"]), Str(content["value"]));
             case "6":
-                pending[Str(content["property_name"])] = Str(content["value"]);
+                pending[property] = Str(content["value"]);
                 return Validation();
             case "7":
-                string property = Str(content["property_name"]);
                 JObject layout = Build(page);
                 string id = property.Split('^')[0];
                 string original = property == "PAGE^Title" ? (string)layout["title"] : property == "PAGE^Subtitle" ? (string)layout["content"] :
@@ -587,6 +642,8 @@ public class Session
                     property.EndsWith("^Rendered") ? "Yes" : property.EndsWith("^Default Value") ? "" : null;
                 return original == null ? Status("E", "No default for " + property, null) : Status("S", null, original);
             case "3":
+                // Either form's Save: the barcode edits are already in the tree.
+                barcodeOpen = false;
                 saved[Key] = new Dictionary<string, string>(pending);
                 return Interface("Personalization saved for " + level + " " + levelValue, "GOOD");
             case "4":
@@ -760,7 +817,7 @@ public class Session
         foreach (string pair in (head.Length > 3 ? head[3] : "").Split('\u001E', StringSplitOptions.RemoveEmptyEntries))
         {
             string[] parts = pair.Split('\u001F');
-            if (barcodeOpen)
+            if (Find(barcodes, parts[0]) != null)
             {
                 SetBarcode(parts[0], parts.Length > 1 ? parts[1] : "");
             }
@@ -1038,6 +1095,8 @@ public class Session
             }
             return new JObject { ["type"] = "row", ["properties"] = properties };
         }).ToArray());
+        grid["properties"]["sort_column"] = column.ToString();
+        grid["properties"]["sort_order"] = sortDescending ? "DESC" : "ASC";
         return Page("Orders", orders.Count + " orders, by " + Columns[column] + (sortDescending ? " descending" : " ascending") +
             (values.ContainsKey("ORDERS") ? ", order " + V("ORDERS") + " picked" : ""),
             Text("txt", "TABLE_FILTER", "Filter"), grid, F("btn", "TABLE_MENU", "Back to menu"));

@@ -27,5 +27,7 @@ namespace FlexiDesktop.Beans.Parser
         public Dictionary<string, string> options;
         public bool _isSelectable;
         public string[] _colors;
+        public string sort_column;
+        public string sort_order;
     }
 }

@@ -28,6 +28,13 @@ namespace DevExpress.Xpf.Charts
             set { SetValue(DataSourceProperty, value); }
         }
 
+        // As a chart control does, it takes a size of its own where the space is unbounded (a
+        // StackPanel's height, a ScrollViewer), and the space it is given elsewhere.
+        protected override Size MeasureOverride(Size constraint)
+        {
+            return new Size(double.IsInfinity(constraint.Width) ? 300 : constraint.Width, double.IsInfinity(constraint.Height) ? 200 : constraint.Height);
+        }
+
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
