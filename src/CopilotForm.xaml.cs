@@ -83,7 +83,6 @@ namespace FlexiDesktop
             data.RightVisibility = Visibility.Hidden;
             data.linkVisibility = Visibility.Hidden;
             data.RtbVisibility = Visibility.Hidden;
-            data.HtmlVisibility = Visibility.Collapsed;
             data.MessageType1Visibility = Visibility.Hidden;
             data.MessageType2Visibility = Visibility.Visible;
             data.BtnImageVisibility = Visibility.Hidden;
@@ -235,7 +234,6 @@ namespace FlexiDesktop
                 data.linkVisibility = Visibility.Hidden;
                 data.LeftVisibility = Visibility.Hidden;
                 data.RtbVisibility = Visibility.Hidden;
-                data.HtmlVisibility = Visibility.Collapsed;
                 data.RightVisibility = Visibility.Visible;
                 data.MessageType1Visibility = Visibility.Hidden;
                 data.MessageType2Visibility = Visibility.Visible;
@@ -398,7 +396,6 @@ namespace FlexiDesktop
                 data1.datetime = DateTime.Now.ToString("hh:mm");
                 data1.linkVisibility = Visibility.Hidden;
                 data1.RightVisibility = Visibility.Hidden;
-                data1.HtmlVisibility = Visibility.Collapsed;
                 data1.MessageType1Visibility = Visibility.Hidden;
                 data1.MessageType2Visibility = Visibility.Visible;
                 // An answer that mentions "click" or "link" is stored as raw markdown for the rich

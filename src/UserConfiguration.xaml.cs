@@ -97,29 +97,23 @@ namespace FlexiDesktop
             tbHostVerifier.IsChecked = config["HOSTNAME_VERIFIER"] == "YES";
         }
 
+        // The rows of Themes.txt, in the order cboPreset lists them.
+        private string[][] presets;
+
         /// <summary>
-        /// Lists the presets of Themes.txt and fills the theme controls from the active (last "Y")
-        /// row.
+        /// Lists the presets of Themes.txt and selects the active (last "Y") row, which fills the
+        /// theme controls.
         /// </summary>
         private void ReadThemeFromFile()
         {
-            string[] active = null;
+            presets = File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt"))
+                .Select(line => line.Split(',')).ToArray();
             cboPreset.Items.Clear();
-            foreach (string line in File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt")))
+            foreach (string[] field in presets)
             {
-                string[] field = line.Split(',');
                 cboPreset.Items.Add(field[0]);
-                if (field[1].Equals("Y"))
-                {
-                    active = field;
-                }
             }
-            if (active == null)
-            {
-                return;
-            }
-            cboPreset.Text = active[0];
-            FillTheme(active);
+            cboPreset.SelectedIndex = Array.FindLastIndex(presets, field => field[1].Equals("Y"));
         }
 
         /// <summary>
@@ -128,11 +122,9 @@ namespace FlexiDesktop
         /// </summary>
         private void cboPreset_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            string[] row = File.ReadAllLines(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt"))
-                .Select(line => line.Split(',')).FirstOrDefault(field => field[0].Equals(cboPreset.SelectedItem));
-            if (row != null)
+            if (cboPreset.SelectedIndex >= 0)
             {
-                FillTheme(row);
+                FillTheme(presets[cboPreset.SelectedIndex]);
             }
         }
 

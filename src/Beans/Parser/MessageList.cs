@@ -27,7 +27,7 @@ namespace FlexiDesktop.Beans.Parser
         public Visibility MessageType1Visibility { get; set; }
         public Visibility MessageType2Visibility { get; set; }
         public Visibility RtbVisibility { get; set; }
-        public Visibility HtmlVisibility { get; set; }
+        public Visibility HtmlVisibility { get; set; } = Visibility.Collapsed;
         public Visibility linkVisibility { get; set; }
     }
 }
