@@ -1,3 +1,5 @@
+using FlexiDesktop.Utils;
+using System;
 using System.Windows;
 
 namespace FlexiDesktop
@@ -18,6 +20,14 @@ namespace FlexiDesktop
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
 
+        }
+
+        /// <summary>
+        /// A closed window cannot be shown again; the next loading dialog makes a new one.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            Util.waitForm = null;
         }
     }
 }

@@ -754,14 +754,16 @@ namespace FlexiDesktop.Client
                 {
                     // A failed reconnect attempt leaves the outcome to ReconnectForm.
                     if (Util.isReconnecting == false)
-                    Util.uiForm.Dispatcher.BeginInvoke(
-                    new Action(delegate ()
                     {
-                        Util.ShowDialog(error, "Could not connect to server", message);
-                        FlexiDesktop.Utils.Util.uiForm.RemoveObject();
-                        FlexiDesktop.Utils.Util.uiForm.Close();
-                        FlexiDesktop.Utils.Util.uiForm = null;
-                    }));
+                        Util.uiForm.Dispatcher.BeginInvoke(
+                        new Action(delegate ()
+                        {
+                            Util.ShowDialog(error, "Could not connect to server", message);
+                            FlexiDesktop.Utils.Util.uiForm.RemoveObject();
+                            FlexiDesktop.Utils.Util.uiForm.Close();
+                            FlexiDesktop.Utils.Util.uiForm = null;
+                        }));
+                    }
                 }
                 else
                 {

@@ -161,9 +161,11 @@ namespace FlexiDesktop.Client
                 addField(isButton && form.btnContainer.Visibility == Visibility.Visible ? form.btnContainerContent : form.bodyContent, field);
             }
 
-            // The cursor goes to the field the server names in content.value, else to the first.
+            // The cursor goes to the control the server names in content.value, else to the first field.
             string name = (content.value ?? "").Replace(".", "_");
-            currentField = pageFields.Find(x => x.Name == name) ?? pageFields.FirstOrDefault();
+            currentField = pageFields.Find(x => x.Name == name)
+                ?? (name == "" ? null : (LogicalTreeHelper.FindLogicalNode(form.bodyContent, name) ?? LogicalTreeHelper.FindLogicalNode(form.btnContainerContent, name)) as FrameworkElement)
+                ?? pageFields.FirstOrDefault();
             currentFieldName = currentField?.Name ?? "";
             previousCursorControlName = currentFieldName;
             if (currentField != null)
@@ -175,6 +177,8 @@ namespace FlexiDesktop.Client
                     else if (field is FlexiDate date) date.SetFocus();
                     else if (field is FlexiDateCustom dateCustom) dateCustom.SetFocus();
                     else if (field is FlexiChoice choice) choice.SetFocus();
+                    else if (field is FlexiRadioButton radio) radio.rdoButton.Focus();
+                    else if (field is FlexiToggleButton toggle) toggle.tb.Focus();
                     else field.Focus();
                 }), DispatcherPriority.Input);
             }

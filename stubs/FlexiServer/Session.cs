@@ -85,7 +85,7 @@ public class Session
             List<Session> loaded = JsonConvert.DeserializeObject<List<Session>>(File.ReadAllText(Stored));
             ByToken.Clear();
             loaded.ForEach(session => ByToken[session.token] = session);
-            sessions = loaded.Count;
+            sessions = loaded.Select(session => int.Parse(session.id.Substring(1))).DefaultIfEmpty().Max();
         }
     }
 
