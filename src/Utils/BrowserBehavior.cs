@@ -24,14 +24,14 @@ namespace FlexiDesktop.Utils
         }
 
         /// <summary>
-        /// Targets other than WebBrowser are ignored. A null value becomes a non-breaking space, so
-        /// clearing the binding shows a blank page.
+        /// Targets other than WebBrowser are ignored. A null or empty value becomes a non-breaking
+        /// space, so clearing the binding shows a blank page.
         /// </summary>
         static void OnHtmlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             WebBrowser webBrowser = dependencyObject as WebBrowser;
             if (webBrowser != null)
-                webBrowser.NavigateToString(e.NewValue as string ?? "&nbsp;");
+                webBrowser.NavigateToString(string.IsNullOrEmpty(e.NewValue as string) ? "&nbsp;" : (string)e.NewValue);
         }
     }
 }

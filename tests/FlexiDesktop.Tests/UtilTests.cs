@@ -64,13 +64,12 @@ namespace FlexiDesktop.Tests
         }
 
         [Fact]
-        public void ThemeWithoutActiveRowFailsAndDefaultUIApplies()
+        public void ThemeWithoutActiveRowAppliesDefault()
         {
             File.WriteAllLines(ThemesFile(), new[] { "Redwood,N,Roboto,false,#FFD3D3D3,#FFFFFCF8,#FF000000,#FF000000,#FFD3D3D3,#FF070707,Vertical,Left,false,Redwood,Magnifier,Sharp Corner,None,List(Redwood),Top,Left,5,#FFFFFCF8,#FFFFFFFF,#FF000000,#FF008000,#FFFF0000,#FF000000,Compact" });
 
-            // App catches the failure and falls back to setupDefaultUI.
-            Assert.ThrowsAny<Exception>(() => Util.setupTheme());
-            Util.setupDefaultUI();
+            // As after Save preset with the active preset deleted.
+            Util.setupTheme();
 
             Assert.Equal("Roboto", AppTheme.Font);
             Assert.Equal("#FF1780CB", AppTheme.Color);
