@@ -565,12 +565,14 @@ public class Session
         string name = Str(content["name"]);
         string position = Str(content["position"]);
         string property = Str(content["property_name"]);
-        // The barcode form sends the barcode tree's properties and the actions only it has; the form
-        // that spoke last is the one Default and Cancel come from.
+        // The barcode form sends the barcode tree's properties and the actions only it has, the page
+        // form (with its LOV, DFF and move windows) those only it has; the form that spoke last is
+        // the one Default and Cancel come from.
         if (action is "6" or "7")
         {
             barcodeOpen = Find(barcodes, property) != null || Find(InitialBarcodes(), property) != null;
         }
+        barcodeOpen &= action is not ("1" or "2" or "8" or "9" or "10" or "11");
         barcodeOpen |= action is "13" or "14" or "15" or "16" or "17" or "18" or "19";
         if (barcodeOpen)
         {
@@ -628,7 +630,7 @@ public class Session
                 level = Str(content["level"]);
                 levelValue = Str(content["value"]);
                 pending = new Dictionary<string, string>(Saved());
-                return barcodeOpen ? BarcodeTree() : Tree();
+                return Tree();
             case "2":
                 return Lov(Str(content["level"]), Str(content["value"]));
             case "6":
@@ -803,7 +805,7 @@ public class Session
             rows.Insert(0, new[] { "USER0", user });
         }
         List<string[]> matching = rows.Where(row => row[1].Contains(value, StringComparison.OrdinalIgnoreCase)).ToList();
-        JObject reply = barcodeOpen ? BarcodeTree() : Tree();
+        JObject reply = Tree();
         reply["content"]["action"] = "2";
         reply["content"]["column_name"] = new JArray("ID", "Name");
         reply["content"]["row_value"] = new JArray((matching.Count > 0 ? matching : rows).Select(row => new JArray(row)));

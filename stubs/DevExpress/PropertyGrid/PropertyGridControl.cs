@@ -5,6 +5,7 @@ using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -50,12 +51,18 @@ namespace DevExpress.Xpf.PropertyGrid
         private Row selectedRow;
         private bool rebuildScheduled;
         private bool selectingFromRow;
+        private bool emptied;
+        private bool definitionsCleared;
 
         public PropertyGridControl()
         {
             Template = HostTemplate.Create();
             PropertyDefinitions = new ObservableCollection<PropertyDefinitionBase>();
-            PropertyDefinitions.CollectionChanged += (sender, e) => ScheduleRebuild();
+            PropertyDefinitions.CollectionChanged += (sender, e) =>
+            {
+                definitionsCleared |= e.Action == NotifyCollectionChangedAction.Reset;
+                ScheduleRebuild();
+            };
         }
 
         public event CellValueChangedEventHandler CellValueChanged;
@@ -76,7 +83,8 @@ namespace DevExpress.Xpf.PropertyGrid
         public event PropertyGridEditorEventHandler HiddenEditor;
 
         /// <summary>
-        /// Raised after SelectedPropertyPath changes, by the user or by code.
+        /// Raised after SelectedPropertyPath changes, by the user or by code, and when a new row of the
+        /// same path becomes the selected one.
         /// </summary>
         public event RoutedEventHandler SelectionChanged;
 
@@ -144,6 +152,7 @@ namespace DevExpress.Xpf.PropertyGrid
             {
                 newObject.PropertyChanged += SelectedObject_PropertyChanged;
             }
+            emptied |= newValue == null;
             ScheduleRebuild();
         }
 
@@ -212,7 +221,10 @@ namespace DevExpress.Xpf.PropertyGrid
                 }
             }
             scrollViewer.Content = panel;
-            SelectRow(FindRow(SelectedPropertyPath), hadFocus);
+            // A grid that was emptied (SelectedObject null) has no selected row until one is chosen.
+            // Rows built from cleared definitions are new ones, so selecting the path again is reported.
+            SelectRow(emptied ? null : FindRow(SelectedPropertyPath), hadFocus, definitionsCleared);
+            emptied = definitionsCleared = false;
         }
 
         private PropertyDefinition FindDefinition(PropertyDescriptor descriptor)
@@ -285,11 +297,12 @@ namespace DevExpress.Xpf.PropertyGrid
                 RowGrid.SetColumn(editorElement, 1);
                 grid.Children.Add(editorElement);
             }
-            // A click focuses the row, its editor or else the grid, so the grid's GotFocus runs.
+            // A click focuses the row's editor or else the grid, so the grid's GotFocus runs and the
+            // previous row's editor loses the focus.
             grid.PreviewMouseLeftButtonDown += (sender, e) =>
             {
-                SelectRow(row, true);
-                if (!IsKeyboardFocusWithin)
+                SelectRow(row, true, true);
+                if (!grid.IsKeyboardFocusWithin)
                 {
                     Focus();
                 }
@@ -298,7 +311,7 @@ namespace DevExpress.Xpf.PropertyGrid
             {
                 if (grid.IsKeyboardFocusWithin)
                 {
-                    SelectRow(row, false);
+                    SelectRow(row, false, true);
                 }
             };
             row.Element = grid;
@@ -351,12 +364,12 @@ namespace DevExpress.Xpf.PropertyGrid
         {
             if (!selectingFromRow)
             {
-                SelectRow(FindRow(SelectedPropertyPath), IsKeyboardFocusWithin);
+                SelectRow(FindRow(SelectedPropertyPath), IsKeyboardFocusWithin, false);
             }
             SelectionChanged?.Invoke(this, new RoutedEventArgs());
         }
 
-        private void SelectRow(Row row, bool focusEditor)
+        private void SelectRow(Row row, bool focusEditor, bool report)
         {
             if (row != selectedRow)
             {
@@ -381,6 +394,10 @@ namespace DevExpress.Xpf.PropertyGrid
                         selectingFromRow = true;
                         SetCurrentValue(SelectedPropertyPathProperty, row.Info.FullPath);
                         selectingFromRow = false;
+                    }
+                    else if (report)
+                    {
+                        SelectionChanged?.Invoke(this, new RoutedEventArgs());
                     }
                 }
             }
