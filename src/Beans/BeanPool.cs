@@ -322,9 +322,9 @@ namespace FlexiDesktop.Beans
             return (WrapPanel)getControl(s);
         }
 
-        public TextBox getMultiText()
+        public FlexiText getMultiText()
         {
-            return (TextBox)getControl("multitxt");
+            return (FlexiText)getControl("multitxt");
         }
 
         public FlexiRadioButton getRadioButton()

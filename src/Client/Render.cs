@@ -100,10 +100,11 @@ namespace FlexiDesktop.Client
             // closes the window.
             bool wasLoginPage = Util.isLoginPage;
             Util.isLoginPage = Util.isLoginPage && form.title.Text.ToLower().Equals("sign on");
-            // With REMEMBER_PASSWORD, a passed sign-on is kept in enclog.txt for FlexiText's auto-fill.
+            // With REMEMBER_PASSWORD, a passed sign-on is kept encrypted in enclog.txt for FlexiText's
+            // auto-fill.
             if (wasLoginPage && !Util.isLoginPage && Util.isStorePassword && !string.IsNullOrEmpty(Util.password))
             {
-                File.WriteAllText(SystemConfiguration.GetApplicationData() + "enclog.txt", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Util.userName + ":" + Util.password)));
+                File.WriteAllText(SystemConfiguration.GetApplicationData() + "enclog.txt", Util.EncryptPlainTextToCipherText(Util.userName + ":" + Util.password));
             }
 
             isLov = content.type.Equals("lov");

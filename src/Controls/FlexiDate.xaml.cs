@@ -165,7 +165,7 @@ namespace FlexiDesktop.Controls
             if (type.ToLower() == "readonly")
             {
                 // readonly is matched case-insensitively, unlike the "Req" checks.
-                txt.Background = txt.Foreground == Brushes.White ? Brushes.Gray : (Brush)converter.ConvertFromString("#FFE0E0E0");
+                txt.Background = (txt.Foreground as SolidColorBrush)?.Color == Colors.White ? Brushes.Gray : (Brush)converter.ConvertFromString("#FFE0E0E0");
                 readOnly = true;
                 TextFieldAssist.SetDecorationVisibility(txt, Visibility.Hidden);
             }
@@ -389,7 +389,7 @@ namespace FlexiDesktop.Controls
                 if (value != helperTextColor)
                 {
                     helperTextColor = value;
-                    OnPropertyChanged("helperTextColor");
+                    OnPropertyChanged("HelperTextColor");
                 }
             }
         }
@@ -404,7 +404,8 @@ namespace FlexiDesktop.Controls
 
         private void txt_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            txt.Text = txt.SelectedDate.Value.ToString(format);
+            if (txt.SelectedDate.HasValue)
+                txt.Text = txt.SelectedDate.Value.ToString(format);
         }
 
         private void txt_KeyUp(object sender, KeyEventArgs e)

@@ -166,7 +166,7 @@ namespace FlexiDesktop.Controls
 
             if (type.ToLower() == "readonly")
             {
-                txt.Background = (txt.Foreground == System.Windows.Media.Brushes.White) ? System.Windows.Media.Brushes.Gray : (System.Windows.Media.Brush)config.ConvertFromString("#FFE0E0E0");
+                txt.Background = ((txt.Foreground as System.Windows.Media.SolidColorBrush)?.Color == System.Windows.Media.Colors.White) ? System.Windows.Media.Brushes.Gray : (System.Windows.Media.Brush)config.ConvertFromString("#FFE0E0E0");
                 readOnly = true;
                 MaterialDesignThemes.Wpf.TextFieldAssist.SetDecorationVisibility(txt, Visibility.Hidden);
             }
@@ -359,6 +359,9 @@ namespace FlexiDesktop.Controls
 
         private void Calendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
+            // A cleared selection picks nothing.
+            if (!CalendarControl.SelectedDate.HasValue)
+                return;
             datePopup.IsOpen = false;
             // This default is stored in the field, so it stays in place for later picks and for
             // the Text setter.
@@ -382,7 +385,13 @@ namespace FlexiDesktop.Controls
                 // formatted with the rest of the pattern, so "MM/dd/yyyy HH:mm:ss" yields the date
                 // part plus a time in "HH:mm:ss". Any "." from the current culture's time
                 // separator becomes ":".
-                if (format.ToLower().Contains("yy"))
+                if (format.ToLower().Contains("yy") && txt.Text.IndexOf(delimeter) < 0)
+                {
+                    // With no delimiter the parts cannot be split, so the picked date with the
+                    // clock's time of day takes the whole format.
+                    txt.Text = CalendarControl.SelectedDate.Value.Date.Add(ClockControl.Time.TimeOfDay).ToString(format, (System.IFormatProvider)new System.Globalization.CultureInfo("en-US"));
+                }
+                else if (format.ToLower().Contains("yy"))
                 {
                     txt.Text = txt.Text.Substring(0, txt.Text.IndexOf(delimeter)) + delimeter + ClockControl.Time.ToString(format.Substring(format.IndexOf(delimeter) + 1)).Replace(".", ":");
                 }

@@ -35,7 +35,7 @@ namespace FlexiDesktop.Controls
             // Handle FS(28), GS(29), RS(30) typed without modifier keys before any system processing
             if (!System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) && !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftShift) && !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl) && !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightShift) && !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftAlt) && !System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightAlt))
             {
-                if (System.Convert.ToChar(e.TextComposition.Text) == 28 || System.Convert.ToChar(e.TextComposition.Text) == 29 || System.Convert.ToChar(e.TextComposition.Text) == 30)
+                if (e.TextComposition.Text.Length == 1 && (System.Convert.ToChar(e.TextComposition.Text) == 28 || System.Convert.ToChar(e.TextComposition.Text) == 29 || System.Convert.ToChar(e.TextComposition.Text) == 30))
                 {
                     FlexiDesktop.Controls.FlexiText flexiText = sender as FlexiDesktop.Controls.FlexiText;
                     flexiText.txt.Text += System.Convert.ToChar(e.TextComposition.Text);
@@ -165,7 +165,7 @@ namespace FlexiDesktop.Controls
             if (typeStr == "readonly")
             {
                 this.txt.IsReadOnly = true;
-                if (this.txt.Foreground == System.Windows.Media.Brushes.White)
+                if ((this.txt.Foreground as System.Windows.Media.SolidColorBrush)?.Color == System.Windows.Media.Colors.White)
                 {
                     this.txt.Background = System.Windows.Media.Brushes.Gray;
                 }
@@ -641,7 +641,17 @@ namespace FlexiDesktop.Controls
                     {
                         if (System.Windows.MessageBox.Show("Auto fill username and password", "Confirm", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
                         {
-                            string[] array = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(System.IO.File.ReadAllText(FlexiDesktop.Utils.SystemConfiguration.GetApplicationData() + "enclog.txt"))).Split(new char[] { ':' });
+                            string[] array;
+                            try
+                            {
+                                array = FlexiDesktop.Utils.Util.DecryptCipherTextToPlainText(System.IO.File.ReadAllText(FlexiDesktop.Utils.SystemConfiguration.GetApplicationData() + "enclog.txt")).Split(new char[] { ':' }, 2);
+                            }
+                            catch
+                            {
+                                // A file that does not decrypt (one written before it was encrypted)
+                                // fills nothing; the next sign-on rewrites it.
+                                array = new string[0];
+                            }
                             if (array.Length > 1)
                             {
                                 FlexiDesktop.Utils.Util.password = array[1];
