@@ -324,7 +324,7 @@ namespace FlexiDesktop.Controls
                 if (value != helperTextColor)
                 {
                     helperTextColor = value;
-                    OnPropertyChanged("helperTextColor");
+                    OnPropertyChanged("HelperTextColor");
                 }
             }
         }
