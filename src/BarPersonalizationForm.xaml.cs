@@ -88,7 +88,7 @@ namespace FlexiDesktop
             else
             {
                 if (fieldPropertyGrid2.SelectedPropertyPath != null)
-                    field = headerModel.Attributes[fieldPropertyGrid2.SelectedPropertyPath].Category.Replace("\t", "").Replace("*", "") + "^" + fieldPropertyGrid2.SelectedPropertyPath.Replace("*", "");
+                    field = detailModel.Attributes[fieldPropertyGrid2.SelectedPropertyPath].Category.Replace("\t", "").Replace("*", "") + "^" + fieldPropertyGrid2.SelectedPropertyPath.Replace("*", "");
             }
 
             if (!string.IsNullOrEmpty(field) && listLovField.Get(field) != null)
@@ -97,10 +97,11 @@ namespace FlexiDesktop
                 {
                     var level = string.Empty;
 
+                    // The level and value are the first two header variables, as in SaveData.
                     // Any level other than Responsibility, Organization or User is treated as
                     // Site. For Site, no level and value message (action 2) is sent before the
                     // picker opens.
-                    switch (headerModel.Variables["Level"].ToString())
+                    switch (headerModel.Variables[headerModel.Variables.ElementAt(0).Key].ToString())
                     {
                         case "Responsibility":
                             level = "Responsibility";
@@ -118,16 +119,16 @@ namespace FlexiDesktop
 
                     if (!level.Equals("Site"))
                     {
-                        NETKeyListener.sendStringPers("'action':2, 'content':{'level':'" + level + "','value':'" + headerModel.Variables["Value"] + "'}");
+                        NETKeyListener.sendStringPers("'action':2, 'content':{'level':'" + level + "','value':'" + headerModel.Variables[headerModel.Variables.ElementAt(1).Key] + "'}");
                     }
                 }
 
                 Util.lovForm = new LovForm();
                 Util.lovForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
-                if (!headerModel.Variables["Level"].Equals("Site"))
+                if (!headerModel.Variables[headerModel.Variables.ElementAt(0).Key].Equals("Site"))
                 {
-                    Util.lovForm.level = headerModel.Variables["Level"].ToString();
+                    Util.lovForm.level = headerModel.Variables[headerModel.Variables.ElementAt(0).Key].ToString();
                 }
 
                 // The picker is modal. lovValueLevel or lovValueDFF are read only after it closes.
@@ -137,9 +138,9 @@ namespace FlexiDesktop
                 {
                     // For Site there is no level value to pick, so the header Value is left
                     // unchanged.
-                    if (!headerModel.Variables["Level"].Equals("Site"))
+                    if (!headerModel.Variables[headerModel.Variables.ElementAt(0).Key].Equals("Site"))
                     {
-                        headerModel.Variables["Value"] = lovValueLevel;
+                        headerModel.Variables[headerModel.Variables.ElementAt(1).Key] = lovValueLevel;
                     }
                 }
                 else
@@ -352,14 +353,16 @@ namespace FlexiDesktop
 
                             // The next row is found by position in the attribute dictionary's
                             // insertion order, and its key is split on '^' into category and
-                            // field. On the last row ElementAt throws, and the surrounding catch
-                            // ends the handler without setting focus.
-                            var fields = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
+                            // field. The last row has no next row, so focus stays on it.
+                            if (index + 1 < detailModel.Attributes.Count)
+                            {
+                                var fields = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
 
-                            currentCursorField = fields[1].Replace("*", "");
-                            currentCursorFieldCategory = fields[0].Replace("*", "");
+                                currentCursorField = fields[1].Replace("*", "");
+                                currentCursorFieldCategory = fields[0].Replace("*", "");
 
-                            SetFocusOnProperty(ref fieldPropertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
+                                SetFocusOnProperty(ref fieldPropertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
+                            }
                         }
                     }
 
@@ -586,14 +589,17 @@ namespace FlexiDesktop
 
                         NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + json + "}");
 
-                        // The next row comes from the grid's definition list at index + 1. On the
-                        // last row the indexer throws, and the surrounding catch ends the handler.
-                        var prop = propertyGrid2.PropertyDefinitions[index + 1];
+                        // The next row comes from the grid's definition list at index + 1. The
+                        // last row has no next row, so focus stays on it.
+                        if (index + 1 < propertyGrid2.PropertyDefinitions.Count)
+                        {
+                            var prop = propertyGrid2.PropertyDefinitions[index + 1];
 
-                        currentCursorField = prop.Path;
-                        currentCursorFieldCategory = headerModel.Attributes[prop.Path.Replace("*", "")].Category;
+                            currentCursorField = prop.Path;
+                            currentCursorFieldCategory = headerModel.Attributes[prop.Path.Replace("*", "")].Category;
 
-                        SetFocusOnProperty(ref propertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
+                            SetFocusOnProperty(ref propertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
+                        }
                     }
                 }
 
@@ -655,10 +661,11 @@ namespace FlexiDesktop
                     // no catch.
                     var fields = listComponent[currentPropertyCategory];
 
-                    // The grid's SelectedObjects is detached and the old dictionaries are emptied
-                    // before they are replaced. The previous adapter wraps those same
-                    // dictionaries.
+                    // The grid's SelectedObjects is detached, its definitions and the old
+                    // dictionaries are emptied before they are replaced. The previous adapter
+                    // wraps those same dictionaries.
                     fieldPropertyGrid2.SelectedObjects = null;
+                    fieldPropertyGrid2.PropertyDefinitions.Clear();
 
                     detailModel.Attributes.Clear();
                     detailModel.Variables.Clear();
@@ -887,7 +894,7 @@ namespace FlexiDesktop
                         // The latest set of fields for a category id is kept.
                         // propertyGrid_SelectionChanged rebuilds the detail grid from it when a
                         // different category is selected.
-                        listComponent[page.children[x].properties.id] = page.children[x].children;
+                        listComponent[page.children[x].properties.id.Replace("*", "")] = page.children[x].children;
 
                         for (var y = 0; y < page.children[x].children.Length; y++)
                         {
@@ -927,9 +934,8 @@ namespace FlexiDesktop
 
                                 // listProperty maps "category^label" to the property id the host
                                 // knows, and lookups use it to translate grid keys into host ids.
-                                // The default-value marker is removed from the key, but the added
-                                // '*' is kept.
-                                listProperty.Add(category + "^" + name.Replace(Util.getDefaultValueAscii(), ""), value);
+                                // The key has '*' removed, as the grid keys the lookups use.
+                                listProperty.Add(category.Replace("*", "") + "^" + name.Replace("*", ""), value);
 
                                 // One ordering row is added per category the first time it is
                                 // seen. Order is the 1-based count of rows at that moment.
@@ -969,7 +975,7 @@ namespace FlexiDesktop
                                         DisplayName = name,
                                         ID = page.children[x].children[y].properties.id,
                                         Type = page.children[x].children[y].properties.type,
-                                        Index = x
+                                        Index = headerModel.Attributes.Count
                                     });
 
 
@@ -1058,7 +1064,7 @@ namespace FlexiDesktop
 
                                     value = page.children[x].children[y].children[z].properties.id;
 
-                                    listProperty.Add(category + "^" + name.Replace(Util.getDefaultValueAscii(), ""), value);
+                                    listProperty.Add(category.Replace("*", "") + "^" + name.Replace("*", ""), value);
 
                                     var newRow = listAllProperty.NewRow();
 
@@ -1185,7 +1191,7 @@ namespace FlexiDesktop
 
                 // Only the exact lowercase strings "true" and "false" are stored as booleans. Any
                 // other text, including "True", stays a string.
-                if (value.Equals("false") || value.Equals("true"))
+                if ("false".Equals(value) || "true".Equals(value))
                 {
                     headerModel.Variables[key] = bool.Parse(value);
                 }
@@ -1204,7 +1210,7 @@ namespace FlexiDesktop
             {
                 key = currentProperty.Replace("*", "");
 
-                if (value.Equals("false") || value.Equals("true"))
+                if ("false".Equals(value) || "true".Equals(value))
                 {
                     detailModel.Variables[key] = bool.Parse(value);
                 }
