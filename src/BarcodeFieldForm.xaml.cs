@@ -105,14 +105,14 @@ namespace FlexiDesktop
             // Newtonsoft.Json accepts single-quoted names and strings.
             if (string.IsNullOrEmpty(json))
             {
-                json = "{ 'fields' : [\r\n" +
+                json = "{ 'content' : { 'content' : { 'fields' : [\r\n" +
                     "                {'name':'nameTxtFieldBean','prompt':'Name','type':'text','lovstatement':'','listvalue':[''],'value':''},\r\n" +
                     "                {'name':'newFieldBeanType','prompt':'Field Bean Type','type':'list','lovstatement':'','listvalue':['Text,LOV,DFF'],'value':'Text'},\r\n" +
                     "                {'name':'newFieldPosition','prompt':'Position','type':'text','lovstatement':'','listvalue':[''],'value':''},\r\n" +
                     "                {'name':'generateBtn','prompt':'Generate','type':'button','lovstatement':'','listvalue':[''],'value':''},\r\n" +
                     "                {'name':'cancelGenerate','prompt':'Cancel','type':'button','lovstatement':'','listvalue':[''],'value':''}],\r\n" +
                     "                'validnames':['RFID.Device,RFID.LPN']\r\n" +
-                    "                }";
+                    "                }}}";
             }
             try
             {
@@ -175,24 +175,23 @@ namespace FlexiDesktop
                     if (type.Equals("BarcodeType"))
                     {
                         // Action 13 creates a barcode type and action 16 creates a barcode
-                        // component, and only a component carries 'parent'. Values are joined into
-                        // single-quoted text as they are, so a quote typed into a field ends up
-                        // inside the message.
+                        // component, and only a component carries 'parent'. Each value goes in as
+                        // an escaped JSON string, so a quote typed into a field stays in its value.
                         sb.Append("'action':13,'content':{");
                     }
                     else
                     {
                         sb.Append("'action':16,'content':{");
                     }
-                    sb.Append("'name':'" + txtName.Text + "',");
-                    sb.Append("'type':'" + cboType.Text + "',");
+                    sb.Append("'name':" + JsonConvert.ToString(txtName.Text) + ",");
+                    sb.Append("'type':" + JsonConvert.ToString(cboType.Text) + ",");
                     if (type.Equals("BarcodeComponent"))
                     {
-                        sb.Append("'parent':'" + parent + "',");
+                        sb.Append("'parent':" + JsonConvert.ToString(parent) + ",");
                     }
                     // Position is the position choice and the target field joined by one space,
                     // for example "After Item".
-                    sb.Append("'position':'" + cboPosition.Text + " " + cboField.Text + "'");
+                    sb.Append("'position':" + JsonConvert.ToString(cboPosition.Text + " " + cboField.Text));
                     sb.Append("}");
 
                     break;
