@@ -11,13 +11,15 @@ namespace FlexiDesktop.Personalization
         }
         private void TextEditor_DefaultButtonClick(object sender, RoutedEventArgs e)
         {
-            // Every click opens a new modal, maximized editor, and nothing from it is written back
-            // to this edit's value.
+            // Every click opens a new modal, maximized editor on this edit's value; its Save writes
+            // the text back to this edit.
             EditorForm editorForm = new EditorForm()
             {
+                baseEdit = this,
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
                 WindowState = WindowState.Maximized
             };
+            editorForm.getEditor().AppendText(EditValue?.ToString() ?? "");
             editorForm.ShowDialog();
         }
     }
