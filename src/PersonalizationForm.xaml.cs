@@ -194,7 +194,9 @@ namespace FlexiDesktop
                 }
                 else
                 {
-                    headerModel.Variables[key] = (object)lovValueDFF;
+                    // Field rows are keyed by their path in detailModel and listProperty.
+                    key = fieldPropertyGrid.SelectedPropertyPath.Replace("*", "");
+                    detailModel.Variables[key] = (object)lovValueDFF;
                     // Updates the pending change only if one already exists for this id; a first
                     // pick is not added.
                     if (listFieldChanged != null && listFieldChanged.Get(listProperty[key]) != null)
@@ -426,11 +428,15 @@ namespace FlexiDesktop
                             NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + detailModel.Attributes[property].Tag + "'," + newValue + "}");
 
                             // The next attribute's key is split into name and label so
-                            // SetFocusOnProperty can rebuild the same "name^label" path.
-                            string[] keySplit = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
-                            currentCursorField = keySplit[1].Replace("*", "");
-                            currentCursorFieldCategory = keySplit[0].Replace("*", "");
-                            SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, index + 1);
+                            // SetFocusOnProperty can rebuild the same "name^label" path. The last
+                            // field has no next one.
+                            if (index + 1 < detailModel.Attributes.Count)
+                            {
+                                string[] keySplit = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
+                                currentCursorField = keySplit[1].Replace("*", "");
+                                currentCursorFieldCategory = keySplit[0].Replace("*", "");
+                                SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, index + 1);
+                            }
                         }
                     }
 
@@ -652,10 +658,14 @@ namespace FlexiDesktop
                             // Page settings are identified by ID.
                             NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[property].ID + "'," + newValue + "}");
 
-                            var value = propertyGrid.PropertyDefinitions[index + 1];
-                            currentCursorField = value.Path;
-                            currentCursorFieldCategory = headerModel.Attributes[value.Path.Replace("*", "")].Category;
-                            SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, index + 1);
+                            // The last page setting has no next row.
+                            if (index + 1 < propertyGrid.PropertyDefinitions.Count)
+                            {
+                                var value = propertyGrid.PropertyDefinitions[index + 1];
+                                currentCursorField = value.Path;
+                                currentCursorFieldCategory = headerModel.Attributes[value.Path.Replace("*", "")].Category;
+                                SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, index + 1);
+                            }
                         }
                     }
                 }
@@ -783,8 +793,16 @@ namespace FlexiDesktop
 
         private void ShowData()
         {
-            // Relies on Window_Loaded having created listProperty.
+            // Relies on Window_Loaded having created listProperty. A reload replaces the rows and
+            // field lists of the last load; the XAML's Level, Value and Enabled rows stay.
             listProperty.Clear();
+            foreach (PropertyDefinitionBase added in propertyGrid.PropertyDefinitions.Where(d => d.Path != level && d.Path != valueL && d.Path != "Enabled").ToList())
+            {
+                propertyGrid.PropertyDefinitions.Remove(added);
+            }
+            fieldPropertyGrid.PropertyDefinitions.Clear();
+            listAllProperty.Clear();
+            addFieldOrdering.Clear();
             if (string.IsNullOrEmpty(json))
             {
                 // With no json from the caller, the data is read from a fixed file and
@@ -1312,10 +1330,10 @@ namespace FlexiDesktop
 
                                 fieldPropertyGrid.PropertyDefinitions.Add(itemDefinition);
 
-                                if (key == "Rendered" || key == "Alter Case" || key == "Value Type" || key == "LOV Source Type")
+                                if ((key == "Rendered" || key == "Alter Case" || key == "Value Type" || key == "LOV Source Type") && !string.IsNullOrEmpty(root.children[i].children[j].properties.value))
                                 {
                                     // These values get their first character upper-cased, so "yes"
-                                    // becomes "Yes". An empty or null value throws here.
+                                    // becomes "Yes". An empty or null value is stored below as "".
                                     detailModel.Variables[propName.Replace("*", "") + "^" + scaleString.Replace("*", "")] = String.Concat(root.children[i].children[j].properties.value.ToUpper()[0].ToString(), root.children[i].children[j].properties.value.Substring(1)).Replace(Util.getQuoteAscii(), "'");
                                 }
                                 else if ((root.children[i].children[j].type ?? "").ToLower() == "propertycheckbox")
@@ -1374,13 +1392,14 @@ namespace FlexiDesktop
 
         /// <summary>
         /// Writes a value into the active grid's current property, reselects it, sends action 6 and
-        /// records the change. value must not be null, because the true/false test dereferences it.
-        /// Only exactly "true" or "false" becomes a bool.
+        /// records the change. A null value is taken as an empty string. Only exactly "true" or
+        /// "false" becomes a bool.
         /// </summary>
         public void setDefaultValue(string value)
         {
             string key = string.Empty;
-            string newProp = new JObject(new JProperty("value", value ?? "")).ToString().Substring(1);
+            value = value ?? "";
+            string newProp = new JObject(new JProperty("value", value)).ToString().Substring(1);
             newProp = newProp.Substring(0, newProp.Length - 1);
 
             if (isActiveInPropertyDefinitions)
@@ -1520,11 +1539,12 @@ namespace FlexiDesktop
                     break;
             }
 
-            // Every button other than Barcode, Cancel, New and Revert clears the form's state and
-            // closes it here.
+            // Every button other than Barcode, Cancel, New, Info and Revert clears the form's state
+            // and closes it here.
             if (!name.Equals("tbtnBarcode", StringComparison.OrdinalIgnoreCase) &&
                 !name.Equals("tbtnCancel", StringComparison.OrdinalIgnoreCase) &&
                 !name.Equals("tbtnNew", StringComparison.OrdinalIgnoreCase) &&
+                !name.Equals("tbtnInfo", StringComparison.OrdinalIgnoreCase) &&
                 !name.Equals("tbtnRevert", StringComparison.OrdinalIgnoreCase))
             {
                 CloseObject();
@@ -1744,14 +1764,15 @@ namespace FlexiDesktop
                 Util.barPersonalizationForm.ShowDialog();
             }
 
-            if (memoEdit != null)
+            // Only a state saved since the last restore is put back; null means none.
+            if (memoEdit != null && lastPopupValue != null)
             {
                 memoEdit.EditValue = lastPopupValue;
                 memoEdit.CaretIndex = lastCaretIndex;
                 memoEdit.SelectionStart = lastCursorPos;
                 memoEdit.SelectionLength = 0;
                 memoEdit.ShowPopup();
-                lastPopupValue = "";
+                lastPopupValue = null;
             }
         }
 
@@ -1770,7 +1791,8 @@ namespace FlexiDesktop
         }
 
         /// <summary>
-        /// Unsubscribes and forgets the memo editor, so Window_Activated stops reopening its popup.
+        /// Unsubscribes and forgets the memo editor and its saved popup text, so Window_Activated
+        /// stops reopening its popup.
         /// </summary>
         void propertyGrid_HiddenEditor(object sender, PropertyGridEditorEventArgs args)
         {
@@ -1778,6 +1800,7 @@ namespace FlexiDesktop
             {
                 memoEdit.PopupClosing -= MainWindow_PopupClosing;
                 memoEdit = null;
+                lastPopupValue = null;
             }
         }
 
