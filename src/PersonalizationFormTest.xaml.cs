@@ -182,7 +182,9 @@ namespace FlexiDesktop
                 }
                 else
                 {
-                    headerModel.Variables[key] = lovValueDFF;
+                    // Field rows are keyed by their path in detailModel and listProperty.
+                    key = fieldPropertyGrid.SelectedPropertyPath.Replace("*", "");
+                    detailModel.Variables[key] = lovValueDFF;
 
                     // Records the pick as a pending change only when that property id is already
                     // tracked. Unlike the CellValueChanged handlers, this path never adds a new
@@ -401,11 +403,15 @@ namespace FlexiDesktop
                             NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + detailModel.Attributes[selectedPropertyPath].Tag + "'," + changeValue + "}");
                             // Because Attributes were added in load order with Index equal to
                             // their position, the entry at Index + 1 is the next row. Its key
-                            // "field^label" supplies the new cursor field and category.
-                            String[] fieldPath = detailModel.Attributes.ElementAt(currentIndex + 1).Key.Split('^');
-                            currentCursorField = fieldPath[1].Replace("*", "");
-                            currentCursorFieldCategory = fieldPath[0].Replace("*", "");
-                            SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, currentIndex + 1);
+                            // "field^label" supplies the new cursor field and category. The last
+                            // row has none.
+                            if (currentIndex + 1 < detailModel.Attributes.Count)
+                            {
+                                String[] fieldPath = detailModel.Attributes.ElementAt(currentIndex + 1).Key.Split('^');
+                                currentCursorField = fieldPath[1].Replace("*", "");
+                                currentCursorFieldCategory = fieldPath[0].Replace("*", "");
+                                SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, currentIndex + 1);
+                            }
                         }
                     }
 
@@ -616,8 +622,8 @@ namespace FlexiDesktop
                 if (checkCategory.Equals("Page"))
                 {
                     // Page attributes get Index equal to Attributes.Count, which counts the Global
-                    // rows that come before them. The range check below keeps ElementAt within the
-                    // grid's definitions.
+                    // rows that come before them. The range checks below keep ElementAt within the
+                    // grid's definitions; the last row has no next one.
                     int currentIndex = headerModel.Attributes[selectedPropertyPath].Index;
                     if (currentIndex != -1 && currentIndex <= (propertyGrid.PropertyDefinitions.Count - 1))
                     {
@@ -638,10 +644,13 @@ namespace FlexiDesktop
                             // Page rows are identified to the host by ID. Field rows, in the field
                             // handler, use Tag.
                             NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[selectedPropertyPath].ID + "'," + changeValue + "}");
-                            PropertyDefinitionBase itemToFind = propertyGrid.PropertyDefinitions.ElementAt(currentIndex + 1);
-                            currentCursorField = itemToFind.Path;
-                            currentCursorFieldCategory = headerModel.Attributes[itemToFind.Path.Replace("*", "")].Category;
-                            SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, currentIndex + 1);
+                            if (currentIndex + 1 < propertyGrid.PropertyDefinitions.Count)
+                            {
+                                PropertyDefinitionBase itemToFind = propertyGrid.PropertyDefinitions.ElementAt(currentIndex + 1);
+                                currentCursorField = itemToFind.Path;
+                                currentCursorFieldCategory = headerModel.Attributes[itemToFind.Path.Replace("*", "")].Category;
+                                SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, currentIndex + 1);
+                            }
                         }
                     }
                 }
@@ -678,7 +687,7 @@ namespace FlexiDesktop
                     }
                 }
 
-                if (selectedPropertyPath.Contains("Show Express Scan PropertyDefinitions"))
+                if (selectedPropertyPath.Contains("Show Express Scan Properties"))
                 {
                     EnableExpressScanning(e.NewValue.ToString());
                 }
@@ -766,8 +775,13 @@ namespace FlexiDesktop
         private void ShowData()
         {
             // NameValueCollection.Add appends to an existing key instead of replacing it (a second
-            // Add gives "id,id"), so the map is emptied before reloading.
+            // Add gives "id,id"), so the map is emptied before reloading, as are the rows and field
+            // lists of the last load.
             listProperty.Clear();
+            propertyGrid.PropertyDefinitions.Clear();
+            fieldPropertyGrid.PropertyDefinitions.Clear();
+            listAllProperty.Clear();
+            addFieldOrdering.Clear();
 
             // When json is already set, action is expected to have been set with it; it is only
             // parsed here when the text is read from the file.
@@ -1141,7 +1155,9 @@ namespace FlexiDesktop
 
                                 fieldPropertyGrid.PropertyDefinitions.Add(pd);
 
-                                switch (displayName.Replace("*", ""))
+                                // An empty or null choice value is stored as "" by the default
+                                // branch.
+                                switch (String.IsNullOrEmpty(p.children[iLoop2].children[iLoop3].properties.value) ? "" : displayName.Replace("*", ""))
                                 {
                                     case "Rendered":
                                     case "Alter Case":
@@ -1204,13 +1220,15 @@ namespace FlexiDesktop
         public void setDefaultValue(string value)
         {
             String key = String.Empty;
-            // Same trimming of JObject text as in CellValueChanged. A null value is sent as an
+            // Same trimming of JObject text as in CellValueChanged. A null value is taken as an
             // empty string.
-            string changeValue = new JObject(new JProperty("value", value ?? "")).ToString().Substring(1);
+            value = value ?? "";
+            string changeValue = new JObject(new JProperty("value", value)).ToString().Substring(1);
             changeValue = changeValue.Substring(0, changeValue.Length - 1);
             if (isActiveInPropertyDefinitions)
             {
-                key = "Page^" + currentProperty.Replace("*", "");
+                // Page rows are keyed by label in headerModel and by "Page^label" in listProperty.
+                key = currentProperty.Replace("*", "");
                 // Only the exact lowercase strings "true" and "false" become booleans, for
                 // checkbox rows; "True" stays text.
                 if (value.Equals("false") || value.Equals("true"))
@@ -1226,7 +1244,8 @@ namespace FlexiDesktop
                 headerModel.SelectedObj = new DictionaryPropertyGridAdapter<String, Object>(headerModel.Variables, headerModel.Attributes);
                 propertyGrid.DataContext = headerModel;
                 propertyGrid.SelectedPropertyPath = key;
-                NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].Tag + "'," + changeValue + "}");
+                NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + changeValue + "}");
+                key = "Page^" + key;
             }
             else
             {
@@ -1314,9 +1333,9 @@ namespace FlexiDesktop
                     progressBar.Visibility = Visibility.Visible;
                     // Revert works only on categorised rows other than Level and Value, and sends
                     // the mapped property id (action 7).
-                    if (!currentProperty.Replace("*", "").Equals("Level") && !currentProperty.Replace("*", "").Equals("Value") && !currentPropertyCategory.Equals(""))
+                    if (currentProperty != null && !currentProperty.Replace("*", "").Equals("Level") && !currentProperty.Replace("*", "").Equals("Value") && !String.IsNullOrEmpty(currentPropertyCategory))
                     {
-                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[currentProperty.Replace("*", "")] + "'}");
+                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[(isActiveInPropertyDefinitions ? "Page^" : "") + currentProperty.Replace("*", "")] + "'}");
                     }
                     break;
                 case "tbtnSave":
@@ -1486,9 +1505,9 @@ namespace FlexiDesktop
                     break;
                 case Key.F5:
                     progressBar.Visibility = Visibility.Visible;
-                    if (!currentProperty.Replace("*", "").Equals("Level") && !currentProperty.Replace("*", "").Equals("Value") && !currentPropertyCategory.Equals(""))
+                    if (currentProperty != null && !currentProperty.Replace("*", "").Equals("Level") && !currentProperty.Replace("*", "").Equals("Value") && !String.IsNullOrEmpty(currentPropertyCategory))
                     {
-                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[currentProperty.Replace("*", "")] + "'}");
+                        NETKeyListener.sendStringPers("'action':7, 'content':{'property_name':'" + listProperty[(isActiveInPropertyDefinitions ? "Page^" : "") + currentProperty.Replace("*", "")] + "'}");
                     }
                     break;
                 case Key.F6:
@@ -1528,8 +1547,9 @@ namespace FlexiDesktop
             }
 
             // Reopens the memo popup with the text, caret and cursor saved when it closed.
-            // Clearing lastPopupValue keeps a stale text from being shown next time.
-            if (memoEdit != null)
+            // Clearing lastPopupValue to null keeps a stale text from being shown next time; with
+            // none saved, the editor is left as it is.
+            if (memoEdit != null && lastPopupValue != null)
             {
                 memoEdit.EditValue = lastPopupValue;
                 memoEdit.CaretIndex = lastCaretIndex;
@@ -1537,7 +1557,7 @@ namespace FlexiDesktop
                 memoEdit.SelectionLength = 0;
                 memoEdit.ShowPopup();
 
-                lastPopupValue = "";
+                lastPopupValue = null;
             }
         }
 
@@ -1563,6 +1583,7 @@ namespace FlexiDesktop
                 // back into this window.
                 memoEdit.PopupClosing -= MainWindow_PopupClosing;
                 memoEdit = null;
+                lastPopupValue = null;
             }
         }
 
