@@ -212,7 +212,7 @@ namespace FlexiDesktop
                     }
 
                     newMessageList.datetime = (jsonNode["ts"]).ToString().Substring(0, 10);
-                    string time = (jsonNode["ts"]).ToString().Substring(12, 5);
+                    string time = (jsonNode["ts"]).ToString().Substring(11, 5);
                     newMessageList.HeaderVisibility = Visibility.Hidden;
                     if (!isDate)
                     {

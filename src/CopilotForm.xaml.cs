@@ -332,6 +332,7 @@ namespace FlexiDesktop
                                                         // before the first image, so it usually has no src
                                                         // match and adds no slide.
                                                         string[] links = item.content.Split(new[] { "<img" }, StringSplitOptions.None);
+                                                        bool firstSlide = true;
 
                                                         if (links.Length > 0)
                                                         {
@@ -340,9 +341,8 @@ namespace FlexiDesktop
 
                                                             for (int i = 0; i < links.Length; i++)
                                                             {
-                                                                // Only the slide built from segment 0 is marked
-                                                                // active.
-                                                                string activeClass = i == 0 ? " active" : "";
+                                                                // Only the first slide built is marked active.
+                                                                string activeClass = firstSlide ? " active" : "";
                                                                 TimeSpan matchTimeout = TimeSpan.FromMilliseconds(500);
                                                                 // The 500 ms timeout caps time spent on a long tool
                                                                 // payload. A timeout exception lands in the empty
@@ -355,6 +355,7 @@ namespace FlexiDesktop
                                                                     imageCarousel.AppendLine($"    <div class=\"carousel-item{activeClass}\">");
                                                                     imageCarousel.AppendLine($"      <img src=\"{match.Groups[1].Value}\" class=\"d-block w-100\" alt=\"Slide {i + 1}\">");
                                                                     imageCarousel.AppendLine($"    </div>");
+                                                                    firstSlide = false;
                                                                 }
                                                             }
 
@@ -437,8 +438,13 @@ namespace FlexiDesktop
             }
             catch
             {
-                // An exception here skips the reset below, so the input stays disabled and the
-                // progress bar stays visible.
+                // The input is enabled again and the progress bar and the partial answer are
+                // cleared, so the message can be sent again.
+                tempMessage.Visibility = Visibility.Collapsed;
+                tempMessage.Text = "";
+                tempMessage.Height = 0;
+                gridMessage.IsEnabled = true;
+                divFooter.Visibility = Visibility.Collapsed;
                 MessageBox.Show("Error when processing message, please try again");
             }
         }

@@ -15,6 +15,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Collections;
+using System.Text.RegularExpressions;
 
 namespace FlexiDesktop
 {
@@ -247,15 +248,21 @@ namespace FlexiDesktop
 
         private void btnShow_Click(object sender, RoutedEventArgs e)
         {
-            // A row newly typed in the grid has an index past the table, so it has no value to
-            // show.
-            if(this.dtVariable.Rows.Count > this.dgVariable.SelectedIndex)
+            // With no row selected there is nothing to show.
+            if (this.dgVariable.SelectedIndex < 0)
             {
-                string valueTxt = this.dtVariable.Rows[this.dgVariable.SelectedIndex][2] == null ? "" : this.dtVariable.Rows[this.dgVariable.SelectedIndex][2].ToString();
+                return;
+            }
+            // The grid shows the table's default view, filtered by the search box, so the selected
+            // index is a view index. A row newly typed in the grid has an index past the view, so it
+            // has no value to show.
+            if(this.dtVariable.DefaultView.Count > this.dgVariable.SelectedIndex)
+            {
+                string valueTxt = this.dtVariable.DefaultView[this.dgVariable.SelectedIndex][2] == null ? "" : this.dtVariable.DefaultView[this.dgVariable.SelectedIndex][2].ToString();
 
                 if (!valueTxt.Equals("Not Found"))
                 {
-                    string value = this.dtVariable.Rows[this.dgVariable.SelectedIndex][1] == null ? "" : this.dtVariable.Rows[this.dgVariable.SelectedIndex][1].ToString();
+                    string value = this.dtVariable.DefaultView[this.dgVariable.SelectedIndex][1] == null ? "" : this.dtVariable.DefaultView[this.dgVariable.SelectedIndex][1].ToString();
                     // Values whose display text starts like JSON open in a separate viewer with
                     // the untruncated value; others are shown in a message box.
                     if (valueTxt.StartsWith("{") || valueTxt.StartsWith("["))
@@ -266,7 +273,7 @@ namespace FlexiDesktop
                     }
                     else
                     {
-                        MessageBox.Show(this.dtVariable.Rows[this.dgVariable.SelectedIndex][2] == null ? "" : this.dtVariable.Rows[this.dgVariable.SelectedIndex][2].ToString());
+                        MessageBox.Show(this.dtVariable.DefaultView[this.dgVariable.SelectedIndex][2] == null ? "" : this.dtVariable.DefaultView[this.dgVariable.SelectedIndex][2].ToString());
                     }
                 }
                 else
@@ -282,9 +289,9 @@ namespace FlexiDesktop
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            if (this.dtVariable.Rows.Count > this.dgVariable.SelectedIndex)
+            if (this.dgVariable.SelectedIndex >= 0 && this.dtVariable.DefaultView.Count > this.dgVariable.SelectedIndex)
             {
-                this.dtVariable.Rows.RemoveAt(this.dgVariable.SelectedIndex);
+                this.dtVariable.Rows.Remove(this.dtVariable.DefaultView[this.dgVariable.SelectedIndex].Row);
                 this.dgVariable.ItemsSource = dtVariable.DefaultView;
             }
         }
@@ -296,7 +303,8 @@ namespace FlexiDesktop
                 this.dtVariable.DefaultView.RowFilter = null;
             }
             else
-                this.dtVariable.DefaultView.RowFilter = "VariableName like '" + this.txtSearch.Text.Replace("'", "''") + "%'";
+                // The LIKE wildcards and brackets are put in brackets so they match themselves.
+                this.dtVariable.DefaultView.RowFilter = "VariableName like '" + Regex.Replace(this.txtSearch.Text, @"[\[\]*%]", "[$0]").Replace("'", "''") + "%'";
         }
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)

@@ -73,12 +73,13 @@ namespace FlexiDesktop
                             watcher.EnableRaisingEvents = true;
 
                             // AStyle is given the full path of Sample.jscript in the
-                            // application-data folder.
-                            Process.Start("AStyle.exe", "--style=java -y \"" + pathFile + "\"");
+                            // application-data folder, and the file is read only after AStyle
+                            // has exited, so it is complete however long formatting takes.
+                            Process.Start("AStyle.exe", "--style=java -y \"" + pathFile + "\"").WaitForExit();
 
                             int k = 0;
-                            // The UI thread waits at most 3 × 500 ms = 1.5 s for a change event
-                            // and then reads the file whether or not formatting has finished.
+                            // The UI thread then waits at most 3 × 500 ms = 1.5 s for the change
+                            // event.
                             while(!isFinishApply)
                             {
                                 Thread.Sleep(500);

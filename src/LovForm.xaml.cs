@@ -1,9 +1,11 @@
 using System;
 using System.Data;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using Newtonsoft.Json;
 
 
 namespace FlexiDesktop
@@ -101,9 +103,10 @@ namespace FlexiDesktop
                     return;
                 }      
 
-                // Filters on the first column only. Single quotes are doubled so the text stays a
-                // valid RowFilter literal; for example O'Neil becomes like '%O''Neil%'.
-                dv.RowFilter = "[" + this.dt.Columns[0].ColumnName + "] like '%" + txtSearch.Text.Replace("'", "''") + "%'";
+                // Filters on the first column only. The LIKE wildcards and brackets are put in
+                // brackets so they match themselves, and single quotes are doubled so the text
+                // stays a valid RowFilter literal; for example O'Neil* becomes like '%O''Neil[*]%'.
+                dv.RowFilter = "[" + this.dt.Columns[0].ColumnName + "] like '%" + Regex.Replace(txtSearch.Text, @"[\[\]*%]", "[$0]").Replace("'", "''") + "%'";
             }
             else
             {
@@ -124,13 +127,14 @@ namespace FlexiDesktop
         {
             if (listView.SelectedIndex > -1)
             {
-                // Reads from dt.Rows by the list index, which matches the selected item only while
-                // no filter is applied. Column 0 is the id and column 1 is the display value.
-                value = dt.Rows[listView.SelectedIndex][0]?.ToString() ?? "";
+                // Reads from the view the list shows, so the list index picks the selected row also
+                // while a search filter is applied. Column 0 is the id and column 1 is the display
+                // value. The values are written as JSON strings, so quotes in them stay text.
+                value = dv[listView.SelectedIndex][0]?.ToString() ?? "";
                 Utils.Util.personalizationForm.lovValueLevel = value;
                 Utils.Util.personalizationForm.isReload = true;
-                Event.NETKeyListener.sendStringPers("'action':1, 'content':{'level':'" + level + "','value_id':'" + value + "','value':'" + dt.Rows[listView.SelectedIndex][1]?.ToString() + "'}");
-                value = dt.Rows[listView.SelectedIndex][1]?.ToString() ?? "";
+                Event.NETKeyListener.sendStringPers("'action':1, 'content':{'level':" + JsonConvert.ToString(level) + ",'value_id':" + JsonConvert.ToString(value) + ",'value':" + JsonConvert.ToString(dv[listView.SelectedIndex][1]?.ToString()) + "}");
+                value = dv[listView.SelectedIndex][1]?.ToString() ?? "";
                 // The view and table are released before Close; any later search sees dv as null.
                 dv = null;
                 dt.Clear();
@@ -165,7 +169,8 @@ namespace FlexiDesktop
 
         private void txtSearch_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return)
+            // Before any data has loaded there is nothing to filter.
+            if (e.Key == System.Windows.Input.Key.Return && dv != null)
             {
                 if (txtSearch.Text.Equals(String.Empty))
                 {
@@ -173,8 +178,8 @@ namespace FlexiDesktop
                     return;
                 }
 
-                // Has the same filter as btnSearch_Click but no check for dv being null.
-                dv.RowFilter = "[" + this.dt.Columns[0].ColumnName + "] like '%" + txtSearch.Text.Replace("'", "''") + "%'";
+                // Has the same filter as btnSearch_Click.
+                dv.RowFilter = "[" + this.dt.Columns[0].ColumnName + "] like '%" + Regex.Replace(txtSearch.Text, @"[\[\]*%]", "[$0]").Replace("'", "''") + "%'";
             }
         }
     }

@@ -23,9 +23,10 @@ namespace FlexiDesktop {
                 if (!string.IsNullOrEmpty(data)) {
                     this.webViewer.Navigate(new Uri("about:blank"));
 
-                    // Any text containing "http" is treated as a URL. Anything else must decode as
-                    // base64, or the catch shows "Invalid pdf source".
-                    if (data.IndexOf("http") > -1) {
+                    // Text starting with "http" is treated as a URL; base64 text may contain those
+                    // letters further on. Anything else must decode as base64, or the catch shows
+                    // "Invalid pdf source".
+                    if (data.StartsWith("http")) {
                         this.webViewer.Navigate(new Uri(data));
                     } else {
 

@@ -173,7 +173,7 @@ namespace FlexiDesktop
 
                     if (!lovLevel.Equals("Site"))
                     {
-                        sendStringPers("'action':2, 'content':{'level':'" + lovLevel + "','value':'" + headerModel.Variables[valueL]?.ToString() + "'}");
+                        sendStringPers("'action':2, 'content':{'level':'" + lovLevel + "','value':" + JsonConvert.ToString(headerModel.Variables[valueL]?.ToString() ?? "") + "}");
                     }
                 }
                 Util.lovForm = new LovForm();

@@ -156,7 +156,7 @@ namespace FlexiDesktop
                     }
                     if (!level.Equals("Site"))
                     {
-                        NETKeyListener.sendStringPers("'action':2, 'content':{'level':'" + level + "','value':'" + headerModel.Variables["Value"] + "'}");
+                        NETKeyListener.sendStringPers("'action':2, 'content':{'level':'" + level + "','value':" + JsonConvert.ToString(headerModel.Variables["Value"] + "") + "}");
                     }
                 }
 
