@@ -143,14 +143,15 @@ namespace FlexiDesktop
                         }    
                         else
                         {
-                            // Builds the body of an action 8 message. For name "Qty", type "Text",
-                            // position "After" and field "Lot" it gives
-                            // 'action':8,'content':{'name':'Qty','type':'Text','position':'After
-                            // Lot'}.
+                            // Builds the body of an action 8 message, the values written as JSON
+                            // strings. For name "Qty", type "Text", position "After" and field
+                            // "Lot" it gives
+                            // 'action':8,'content':{'name':"Qty",'type':"Text",'position':"After
+                            // Lot"}.
                             output.Append("'action':8,'content':{");
-                            output.Append("'name':'" + txtName.Text + "',");
-                            output.Append("'type':'" + cboType.Text + "',");
-                            output.Append("'position':'" + cboPosition.Text + " " + cboField.Text + "'");
+                            output.Append("'name':" + JsonConvert.ToString(txtName.Text) + ",");
+                            output.Append("'type':" + JsonConvert.ToString(cboType.Text) + ",");
+                            output.Append("'position':" + JsonConvert.ToString(cboPosition.Text + " " + cboField.Text));
                             output.Append("}");
                         }    
                     }

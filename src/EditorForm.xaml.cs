@@ -116,7 +116,7 @@ namespace FlexiDesktop
                                 }
 
                                 // untuk [Enter] terakhir yang tidak diinginkan
-                                this.Value = this.Value.Remove(this.Value.Length - 1);
+                                this.Value = this.Value.Remove(this.Value.Length - Environment.NewLine.Length);
                             }
 
                             avValue.Text = "";

@@ -42,6 +42,7 @@ namespace FlexiDesktop {
                         wc.Dispose();
 
                     } catch {
+                        Utils.Util.ShowDialog("Error", "Invalid video source");
                     }
 
                     this.mediaElement.Height = this.Height - 20;
@@ -59,9 +60,13 @@ namespace FlexiDesktop {
 
         /// <summary>
         /// Plays the downloaded local copy. LoadedBehavior is Manual, so playback only starts with
-        /// Play.
+        /// Play. A failed or cancelled download is reported instead.
         /// </summary>
         private void WebClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e) {
+            if (e.Error != null || e.Cancelled) {
+                Utils.Util.ShowDialog("Error", "Video could not be downloaded");
+                return;
+            }
             this.mediaElement.Source = new Uri(Utils.SystemConfiguration.GetApplicationData() + "\\video2.mp4", UriKind.RelativeOrAbsolute);
             this.mediaElement.Play();
         }

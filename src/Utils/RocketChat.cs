@@ -24,7 +24,7 @@ namespace FlexiDesktop.Utils
 
         public void Login(string user, string password)
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             var request = new RestRequest("login", Method.Get);
             userName = user;
             request.AddJsonBody(new { user = user, password = password });
@@ -40,7 +40,7 @@ namespace FlexiDesktop.Utils
 
         public JsonArray getChannel()
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             var request = new RestRequest("channels.list", Method.Get);
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
@@ -51,7 +51,7 @@ namespace FlexiDesktop.Utils
 
         public JsonArray getIM()
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             var request = new RestRequest("im.list", Method.Get);
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
@@ -62,7 +62,7 @@ namespace FlexiDesktop.Utils
 
         public JsonArray getUser()
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             var request = new RestRequest("users.list", Method.Get);
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
@@ -73,7 +73,7 @@ namespace FlexiDesktop.Utils
 
         public JsonArray getMessageHistory(string id)
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             string url = "channels.history?roomId=" + id;
             // Only the exact value "user" selects direct-message history. Any other mode,
             // including null, reads channel history.
@@ -91,7 +91,7 @@ namespace FlexiDesktop.Utils
 
         public string createRoom(string channel, string user)
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             string url = "channels.create";
             // A non-empty user takes precedence, so channel is ignored and a direct conversation
             // is opened instead.
@@ -123,7 +123,7 @@ namespace FlexiDesktop.Utils
 
         public string sendMessage(bool isAll, string id, string message)
         {
-            var client = new RestClient(serverUrl);
+            using var client = new RestClient(serverUrl);
             string url = "chat.postMessage";
             if (mode == "user")
             {
@@ -165,7 +165,7 @@ namespace FlexiDesktop.Utils
         {
             // The session is named after the current user, so each user gets one session name.
             sessionName = Util.userName;
-            var client = new RestClient(fastApiUrl);
+            using var client = new RestClient(fastApiUrl);
             var request = new RestRequest("user.createsession", Method.Get);
             request.AddJsonBody(new { username = Util.userName, session_name = sessionName });
             var response = client.ExecutePost(request);
@@ -193,7 +193,7 @@ namespace FlexiDesktop.Utils
         public string sendFastAPIMessage(string message)
         {
             sessionName = Util.userName;
-            var client = new RestClient(fastApiUrl);
+            using var client = new RestClient(fastApiUrl);
             var request = new RestRequest("user.chatbotresponse", Method.Get);
             
             request.AddJsonBody(new { username = Util.userName, message = message, session_name = sessionName, is_rag = 1});
