@@ -119,7 +119,7 @@ namespace FlexiDesktop
 
                     if (!level.Equals("Site"))
                     {
-                        NETKeyListener.sendStringPers("'action':2, 'content':{'level':'" + level + "','value':'" + headerModel.Variables[headerModel.Variables.ElementAt(1).Key] + "'}");
+                        NETKeyListener.sendStringPers("'action':2, 'content':{'level':'" + level + "','value':" + JsonConvert.ToString(headerModel.Variables[headerModel.Variables.ElementAt(1).Key] + "") + "}");
                     }
                 }
 
