@@ -794,13 +794,18 @@ namespace FlexiDesktop
         private void ShowData()
         {
             // Relies on Window_Loaded having created listProperty. A reload replaces the rows and
-            // field lists of the last load; the XAML's Level, Value and Enabled rows stay.
+            // field lists of the last load; the XAML's Level, Value and Enabled rows stay. The rows
+            // are removed one at a time, not cleared, so each grid keeps its selected row quietly,
+            // and the active grid and currentProperty stay as the reply left them.
             listProperty.Clear();
             foreach (PropertyDefinitionBase added in propertyGrid.PropertyDefinitions.Where(d => d.Path != level && d.Path != valueL && d.Path != "Enabled").ToList())
             {
                 propertyGrid.PropertyDefinitions.Remove(added);
             }
-            fieldPropertyGrid.PropertyDefinitions.Clear();
+            foreach (PropertyDefinitionBase added in fieldPropertyGrid.PropertyDefinitions.ToList())
+            {
+                fieldPropertyGrid.PropertyDefinitions.Remove(added);
+            }
             listAllProperty.Clear();
             addFieldOrdering.Clear();
             if (string.IsNullOrEmpty(json))
