@@ -54,7 +54,8 @@ namespace FlexiDesktop.Utils
                     rawLine = streamReader.ReadLine();
 
                     // Lines without '=' are skipped for UserConfig. Keys and values are trimmed,
-                    // and any text after a second '=' is dropped. Example: "A = x=y" stores "x".
+                    // and the value is the whole text after the first '='. Example: "A = x=y"
+                    // stores "x=y".
                     configurationSplit = rawLine.Split(sep);
 
                     // NameValueCollection.Add does not replace an existing entry. A key listed
@@ -82,7 +83,7 @@ namespace FlexiDesktop.Utils
                         }
                         else
                         {
-                            UserConfig.Add(configurationSplit[0].Trim(), configurationSplit[1].Trim());
+                            UserConfig.Add(configurationSplit[0].Trim(), rawLine.Substring(rawLine.IndexOf("=") + 1).Trim());
                         }
                     }
 
@@ -95,9 +96,9 @@ namespace FlexiDesktop.Utils
                         Util.proxyUrlFlag = configurationSplit[1].Trim().Equals("YES") ? true : false;
                     }
 
-                    if (configurationSplit[0] == "PROXY_SERVER " && configurationSplit.Length == 2)
+                    if (configurationSplit[0] == "PROXY_SERVER " && configurationSplit.Length > 1)
                     {
-                        Util.proxyUrl = configurationSplit[1].Trim();
+                        Util.proxyUrl = rawLine.Substring(rawLine.IndexOf("=") + 1).Trim();
                     }
 
                     if (configurationSplit[0] == "PROXY_USER " && configurationSplit.Length == 2)
@@ -152,21 +153,21 @@ namespace FlexiDesktop.Utils
                         Util.certificatePassword = rawLine.Substring(rawLine.IndexOf("=") + 1).Trim();
                     }
 
-                    // These keys accept any line with a value but keep only the text up to a
-                    // second '='. A URL ending "?a=b" is stored ending "?a".
+                    // URLs and the key take the whole text after the first '=', so a URL ending
+                    // "?a=b" and a Base64 key ending "==" are kept as written.
                     if (configurationSplit[0] == "COPILOT_URL " && configurationSplit.Length > 1)
                     {
-                        Util.copilotUrl = configurationSplit[1].Trim();
+                        Util.copilotUrl = rawLine.Substring(rawLine.IndexOf("=") + 1).Trim();
                     }
 
                     if (configurationSplit[0] == "AI_GREETING_URL " && configurationSplit.Length > 1)
                     {
-                        Util.aiGreetingUrl = configurationSplit[1].Trim();
+                        Util.aiGreetingUrl = rawLine.Substring(rawLine.IndexOf("=") + 1).Trim();
                     }
 
                     if (configurationSplit[0] == "AI_MASTER_KEY " && configurationSplit.Length > 1)
                     {
-                        Util.aiMasterKey = configurationSplit[1].Trim();
+                        Util.aiMasterKey = rawLine.Substring(rawLine.IndexOf("=") + 1).Trim();
                     }
 
                     if (configurationSplit[0] == "REMEMBER_PASSWORD " && configurationSplit.Length == 2)
@@ -267,19 +268,19 @@ namespace FlexiDesktop.Utils
 
                 if (UserConfig.Get("ACCESSIBILITY") == null)
                 {
-                    streamWriterConfig.WriteLine("ACCESSIBILITY =");
+                    streamWriterConfig.WriteLine("ACCESSIBILITY = NO");
                     UserConfig.Add("ACCESSIBILITY", "NO");
                 }
 
                 if (UserConfig.Get("KIOSK_MODE") == null)
                 {
-                    streamWriterConfig.WriteLine("KIOSK_MODE =");
+                    streamWriterConfig.WriteLine("KIOSK_MODE = NO");
                     UserConfig.Add("KIOSK_MODE", "NO");
                 }
 
                 if (UserConfig.Get("TABLE_SCROLL_TYPE") == null)
                 {
-                    streamWriterConfig.WriteLine("TABLE_SCROLL_TYPE =");
+                    streamWriterConfig.WriteLine("TABLE_SCROLL_TYPE = PAGING");
                     UserConfig.Add("TABLE_SCROLL_TYPE", "PAGING");
                 }
 
@@ -383,14 +384,19 @@ namespace FlexiDesktop.Utils
 
         private static bool PathIsNetworkPath(string path)
         {
+            // A UNC path (\\server\share\...) names no drive and is always on the network.
+            if (path.StartsWith(@"\\"))
+            {
+                return true;
+            }
             DriveInfo pathRoot = new DriveInfo(path);
             return pathRoot.DriveType == DriveType.Network;
         }
 
         /// <summary>
         /// The data folder is chosen in this order: the profile for ICA sessions, beside the
-        /// executable when it sits on a network drive, otherwise local application data, each under
-        /// FlexiDesktop. The folder is created if missing on every call, so callers can combine
+        /// executable when it sits on a network drive or share, otherwise local application data,
+        /// each under FlexiDesktop. The folder is created if missing on every call, so callers can combine
         /// file names with the result directly.
         /// </summary>
         public static string GetApplicationData()

@@ -95,6 +95,23 @@ namespace FlexiDesktop.Tests
         }
 
         [Fact]
+        public void ValuesHoldingEqualsSignsAreReadWhole()
+        {
+            File.WriteAllLines(AppDataFile("UserConfiguration.txt"), new[]
+            {
+                "AI_MASTER_KEY = c2VjcmV0a2V5MQ==",
+                "COPILOT_URL = http://copilot.example/chat?model=a&lang=en",
+                "MESSAGING_URL = http://chat.example/api?room=1"
+            });
+
+            typeof(SystemConfiguration).TypeInitializer.Invoke(null, null);
+
+            Assert.Equal("c2VjcmV0a2V5MQ==", Util.aiMasterKey);
+            Assert.Equal("http://copilot.example/chat?model=a&lang=en", Util.copilotUrl);
+            Assert.Equal("http://chat.example/api?room=1", SystemConfiguration.UserConfig["MESSAGING_URL"]);
+        }
+
+        [Fact]
         public void KioskPasswordInSystemKeyIsReadAtTheNextStartAndAnUnreadableKeyFallsBack()
         {
             // ChangePasswordForm writes the new kiosk password encrypted into System.key.
