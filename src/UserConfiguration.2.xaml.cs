@@ -47,15 +47,14 @@ namespace FlexiDesktop
             settings.Add("font_size", slFont.Value);
             settings.Add("ftp_host", txtFTPHost.Text);
             settings.Add("ftp_password", txtFTPPassword.Password);
-            // An empty FTP port exports as 0. Anything else must parse as Int16, so ports above
-            // 32767 throw OverflowException.
+            // An empty FTP port exports as 0. Anything else must parse as Int32.
             if (string.IsNullOrEmpty(txtFTPPort.Text))
             {
                 settings.Add("ftp_port", 0);
             }
             else
             {
-                settings.Add("ftp_port", Convert.ToInt16(txtFTPPort.Text));
+                settings.Add("ftp_port", Convert.ToInt32(txtFTPPort.Text));
 
             }
             settings.Add("ftp_username", txtFTPUserName.Text);
@@ -110,14 +109,14 @@ namespace FlexiDesktop
                         site.Add("site", logLine[0]);
                         site.Add("host", logLine[1]);
 
-                        // An empty port column becomes 0. Otherwise it must parse as Int16.
+                        // An empty port column becomes 0. Otherwise it must parse as Int32.
                         if (string.IsNullOrEmpty(logLine[2]))
                         {
                             site.Add("port", 0);
                         }
                         else
                         {
-                            site.Add("port", Convert.ToInt16(logLine[2]));
+                            site.Add("port", Convert.ToInt32(logLine[2]));
                         }
                         site.Add("selected", logLine[3]);
                         site.Add("secure", logLine[4]);
@@ -144,11 +143,11 @@ namespace FlexiDesktop
                         string[] logLine = reader.ReadLine().Split(delimiter);
 
                         // Theme columns are read by fixed position, not in file order. For
-                        // example, presetName is column 0 and ButtonStyle is column 15. Columns 18
-                        // and 21 onward are handled separately, and a line with fewer than 22
-                        // fields throws IndexOutOfRangeException.
+                        // example, presetName is column 0 and ButtonStyle is column 15. Columns 22
+                        // onward are handled separately, and a line with fewer than 22 fields
+                        // throws IndexOutOfRangeException.
                         site.Add("ButtonStyle", logLine[15]);
-                        site.Add("actionBarPos", "Top");
+                        site.Add("actionBarPos", logLine[18]);
                         site.Add("bodyBgColor", logLine[5]);
                         site.Add("bodyBgColorBottom", logLine[21]);
                         site.Add("bodyTextColor", logLine[7]);
