@@ -56,9 +56,9 @@ namespace FlexiDesktop
                         break;
                     }
                 }
-                // Below 3 only when Util.isReconnecting turned false before the third pass ended;
-                // three passes count as failure.
-                if (retryCount < 3)
+                // OnOpen turns Util.isReconnecting false, on any of the three passes; three passes
+                // without it count as failure.
+                if (Util.isReconnecting == false)
                 {
                     Util.isReconnectNetwork = true;
                     // Message code "52" carries the stored access token right after reconnecting.
@@ -121,9 +121,18 @@ namespace FlexiDesktop
                     MessageBox.Show("Reconnect failed");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                // As on the failure path: back to the site window with the cursor restored.
+                LogUtil.error("Reconnect failed: " + ex.Message);
+                Util.IsConnectedToNetwork = false;
+                Util.isReconnectNetwork = false;
+                Util.isReconnecting = false;
+                Mouse.OverrideCursor = Cursors.Arrow;
+                Util.isDisconnected = true;
+                Util.uiForm?.Close();
+                Util.siteForm.Show();
+                MessageBox.Show("Reconnect failed");
             }
             Close();
         }

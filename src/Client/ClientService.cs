@@ -10,6 +10,7 @@ using FlexiDesktop.Utils;
 using System.Net.WebSockets;
 using FlexiDesktop.Event;
 using System.Windows.Input;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using RestSharp;
 using System.Reactive;
@@ -99,6 +100,8 @@ namespace FlexiDesktop.Client
             EnsureTlsProtocolConfigured();
             // Set again by OnOpen; OnClose offers the quick reconnect only for a socket that opened.
             Util.IsConnectedToNetwork = false;
+            // Set again by the certificate check of this attempt only.
+            _sslErrorMessage = null;
 
             var url = new Uri((isSecure == true ? "wss://" : "ws://") + host + ":" + port);
             _connectedUri = url;
@@ -176,6 +179,10 @@ namespace FlexiDesktop.Client
                                 webSocketClient = CreateClient(url, proxyUrl, x509Certificate2);
                                 StartBlocking(webSocketClient);
                                 isSecondCertificate = true;
+                            }
+                            else
+                            {
+                                throw new CryptographicException("The backup certificate has expired");
                             }
                         }
                         else
@@ -827,6 +834,10 @@ namespace FlexiDesktop.Client
                                     webSocketClient = CreateClient(_connectedUri, Util.proxyUrl, x509Certificate2);
                                     StartBlocking(webSocketClient);
                                     LogUtil.debug("connect with backup certificate");
+                                }
+                                else
+                                {
+                                    throw new CryptographicException(errorMessage);
                                 }
                             }
                             catch (Exception ed)
