@@ -22,13 +22,14 @@ namespace FlexiDesktop
         public String type;
 
         /// <summary>
-        /// Subscribes to a static system event on every construction, so each dialog stays
-        /// referenced by SystemEvents after it closes.
+        /// Subscribes to a static system event on every construction and unsubscribes when the
+        /// dialog closes, so a closed dialog is not kept referenced by SystemEvents.
         /// </summary>
         public SDialogForm()
         {
             InitializeComponent();
             Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
+            Closed += (s, e) => Microsoft.Win32.SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
         }
 
         private void SystemEvents_PowerModeChanged(object sender, PowerModeChangedEventArgs e)

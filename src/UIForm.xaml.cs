@@ -49,11 +49,12 @@ namespace FlexiDesktop
 			InitializeComponent();
 			SourceInitialized += new EventHandler(Window1_SourceInitialized);
 			ClientService.BusyChanged += ClientService_BusyChanged;
-			// The busy event's source outlives this window, so the handler is removed on close;
-			// otherwise a closed form would keep receiving busy changes.
+			// The busy and power events' sources outlive this window, so the handlers are removed
+			// on close; otherwise a closed form would keep receiving them.
 			Closed += (s, e) =>
 			{
 				ClientService.BusyChanged -= ClientService_BusyChanged;
+				SystemEvents.PowerModeChanged -= OnPowerModeChanged;
 			};
 			// AllowsTransparency must be set before the window is first shown and needs
 			// WindowStyle None, which is why the Device skin is applied here and not in
@@ -410,9 +411,8 @@ namespace FlexiDesktop
 			{
 				dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
 				dispatcherTimer.Tick += new EventHandler(DispatcherTimer_Tick);
-				// PING_DELAY is read as milliseconds and integer-divided into whole seconds, so
-				// 2500 gives a 2-second interval and any value under 1000 gives a zero interval.
-				dispatcherTimer.Interval = new TimeSpan(0, 0, Convert.ToInt32(SystemConfiguration.UserConfig.Get("PING_DELAY")) / 1000);
+				// PING_DELAY is the interval in milliseconds.
+				dispatcherTimer.Interval = TimeSpan.FromMilliseconds(Convert.ToInt32(SystemConfiguration.UserConfig.Get("PING_DELAY")));
 				dispatcherTimer.Start();
 			}
 
@@ -432,8 +432,8 @@ namespace FlexiDesktop
 					ipora = System.Net.Dns.GetHostEntry(host).AddressList[0].ToString();
 
 				// PING_TIMEOUT is the reply timeout in milliseconds. A new Ping is created on
-				// every tick, and the empty catch keeps resolution or send errors from escaping
-				// the timer tick on the UI thread.
+				// every tick and disposed when it completes, and the empty catch keeps resolution
+				// or send errors from escaping the timer tick on the UI thread.
 				ping.SendAsync(ipora, Convert.ToInt32(SystemConfiguration.UserConfig.Get("PING_TIMEOUT")));
 				ping.PingCompleted += new PingCompletedEventHandler(PingCompletedCallback);
 			}
@@ -448,6 +448,7 @@ namespace FlexiDesktop
 		/// </summary>
 		private static void PingCompletedCallback(object sender, PingCompletedEventArgs e)
 		{
+			((Ping)sender).Dispose();
 			// If the operation was canceled, display a message to the user.
 			if (e.Cancelled)
 			{
