@@ -180,10 +180,10 @@ namespace FlexiDesktop {
                 return;
             }
 
-            // An entry counts as a duplicate when its whole line contains the typed site text
-            // anywhere.
+            // An entry counts as a duplicate when its site name, the line's first field, is the
+            // typed site text.
             for (int i = 0; i < sites.Count; i++) {
-                if (sites[i].Contains(txtSite.Text)) {
+                if (sites[i].Split(',')[0].Equals(txtSite.Text)) {
                     Util.ShowDialog("Message", "Site already exists. Please use the existing site.", "Message");
                     return;
                 }

@@ -393,6 +393,10 @@ namespace FlexiDesktop
             {
                 Util.ShowDialog("Error", "Error occured : " + se.Message);
             }
+            catch(OverflowException oe)
+            {
+                Util.ShowDialog("Error", "Error occured : " + oe.Message);
+            }
         }
 
         private void cboSite_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -526,21 +526,22 @@ namespace FlexiDesktop.Event
                 // Each file is read fully into memory and sent as Base64, so the payload grows by
                 // about a third over the file size; a 3 MB file becomes about 4 MB of text. A file
                 // above int.MaxValue bytes fails at Convert.ToInt32.
-                var fileStream = File.OpenRead(files[index]);
-                var fileInfo = new FileInfo(files[index]);
-                var data = new Byte[fileStream.Length];
-                fileStream.Read(data, 0, Convert.ToInt32(fileStream.Length));
+                using (var fileStream = File.OpenRead(files[index])) {
+                    var fileInfo = new FileInfo(files[index]);
+                    var data = new Byte[fileStream.Length];
+                    fileStream.Read(data, 0, Convert.ToInt32(fileStream.Length));
 
-                fileStream.Close();
+                    fileStream.Close();
 
-                contentsArray.Add(
-                    new JObject(
-                        new JProperty("file_path", files[index]),
-                        new JProperty("file_type", fileInfo.Extension),
-                        new JProperty("file_name", fileInfo.Name),
-                        new JProperty("value", System.Convert.ToBase64String(data))
-                    )
-                );
+                    contentsArray.Add(
+                        new JObject(
+                            new JProperty("file_path", files[index]),
+                            new JProperty("file_type", fileInfo.Extension),
+                            new JProperty("file_name", fileInfo.Name),
+                            new JProperty("value", System.Convert.ToBase64String(data))
+                        )
+                    );
+                }
             }
 
             var payload = new JObject(
