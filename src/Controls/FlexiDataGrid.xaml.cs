@@ -194,7 +194,7 @@ namespace FlexiDesktop.Controls
             }
             else
             {
-                if (!(e.NewValue < customSC.Maximum || e.NewValue >= 0d))
+                if (!(e.NewValue < customSC.Maximum && e.NewValue >= 0d))
                     return;
 
                 // In non-paging mode the scrollbar position selects the row at that index.
