@@ -23,7 +23,7 @@ namespace FlexiDesktop.Controls
         {
             this.InitializeComponent();
             this._longPressTimer = new System.Windows.Threading.DispatcherTimer();
-            this._longPressTimer.Interval = System.TimeSpan.FromMilliseconds(1000.0);
+            this._longPressTimer.Interval = System.TimeSpan.FromMilliseconds(LongPressThresholdMs);
             this._longPressTimer.Tick += new System.EventHandler(this.LongPressTimer_Tick);
             this.PreviewTextInput += new System.Windows.Input.TextCompositionEventHandler(this.FlexiText_PreviewTextInput);
             this.PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(this.LongPressButton_PreviewMouseDown);
@@ -635,27 +635,27 @@ namespace FlexiDesktop.Controls
             if (e.ChangedButton == System.Windows.Input.MouseButton.Right && FlexiDesktop.Utils.Util.isStorePassword)
             {
                 this._longPressTimer.Stop();
-                if ((System.DateTime.Now - this._mouseDownTime).TotalMilliseconds >= 1000.0)
+                if ((System.DateTime.Now - this._mouseDownTime).TotalMilliseconds >= LongPressThresholdMs)
                 {
                     if ((this.Name.ToLower().IndexOf("username") >= 0 || this.Name.ToLower().IndexOf("textuser") >= 0) && FlexiDesktop.Utils.Util.isLoginPage && !FlexiDesktop.Utils.Util.isSendPassword && System.IO.File.Exists(FlexiDesktop.Utils.SystemConfiguration.GetApplicationData() + "enclog.txt"))
                     {
                         if (System.Windows.MessageBox.Show("Auto fill username and password", "Confirm", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
                         {
-                            string[] array;
+                            string[] credentials;
                             try
                             {
-                                array = FlexiDesktop.Utils.Util.DecryptCipherTextToPlainText(System.IO.File.ReadAllText(FlexiDesktop.Utils.SystemConfiguration.GetApplicationData() + "enclog.txt")).Split(new char[] { ':' }, 2);
+                                credentials = FlexiDesktop.Utils.Util.DecryptCipherTextToPlainText(System.IO.File.ReadAllText(FlexiDesktop.Utils.SystemConfiguration.GetApplicationData() + "enclog.txt")).Split(new char[] { ':' }, 2);
                             }
                             catch
                             {
                                 // A file that does not decrypt (one written before it was encrypted)
                                 // fills nothing; the next sign-on rewrites it.
-                                array = new string[0];
+                                credentials = new string[0];
                             }
-                            if (array.Length > 1)
+                            if (credentials.Length > 1)
                             {
-                                FlexiDesktop.Utils.Util.password = array[1];
-                                FlexiDesktop.Event.NETKeyListener.sendString("15", array[0], this.Name);
+                                FlexiDesktop.Utils.Util.password = credentials[1];
+                                FlexiDesktop.Event.NETKeyListener.sendString("15", credentials[0], this.Name);
                                 FlexiDesktop.Utils.Util.isSendPassword = true;
                             }
                         }
