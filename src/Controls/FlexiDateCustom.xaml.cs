@@ -131,8 +131,8 @@ namespace FlexiDesktop.Controls
 
         private void SetReadonlyAndBackground(string type)
         {
-            var config = new System.Windows.Media.BrushConverter();
-            System.Windows.Media.Brush colorBrush = (System.Windows.Media.Brush)config.ConvertFromString(AppTheme.BodyTextColor.ToString());
+            var brushConverter = new System.Windows.Media.BrushConverter();
+            System.Windows.Media.Brush colorBrush = (System.Windows.Media.Brush)brushConverter.ConvertFromString(AppTheme.BodyTextColor.ToString());
             lbl.Foreground = txt.Foreground = HintTextColor = colorBrush;
 
             // Resetting these lets a repeated Initialize clear required state left from an earlier
@@ -155,8 +155,8 @@ namespace FlexiDesktop.Controls
 
             if (AppTheme.TextFieldStyle.Equals("Talvilix"))
             {
-                System.Windows.Media.Brush colorBrushb = (System.Windows.Media.Brush)config.ConvertFromString(AppTheme.BodyColor.ToString());
-                MaterialDesignThemes.Wpf.HintAssist.SetBackground(txt, colorBrushb);
+                System.Windows.Media.Brush bodyColorBrush = (System.Windows.Media.Brush)brushConverter.ConvertFromString(AppTheme.BodyColor.ToString());
+                MaterialDesignThemes.Wpf.HintAssist.SetBackground(txt, bodyColorBrush);
             }
 
 
@@ -166,7 +166,7 @@ namespace FlexiDesktop.Controls
 
             if (type.ToLower() == "readonly")
             {
-                txt.Background = ((txt.Foreground as System.Windows.Media.SolidColorBrush)?.Color == System.Windows.Media.Colors.White) ? System.Windows.Media.Brushes.Gray : (System.Windows.Media.Brush)config.ConvertFromString("#FFE0E0E0");
+                txt.Background = ((txt.Foreground as System.Windows.Media.SolidColorBrush)?.Color == System.Windows.Media.Colors.White) ? System.Windows.Media.Brushes.Gray : (System.Windows.Media.Brush)brushConverter.ConvertFromString("#FFE0E0E0");
                 readOnly = true;
                 MaterialDesignThemes.Wpf.TextFieldAssist.SetDecorationVisibility(txt, Visibility.Hidden);
             }
@@ -378,7 +378,7 @@ namespace FlexiDesktop.Controls
             }
             // Fixing the culture to en-US fixes the separators and the AM/PM text, whatever the
             // machine's own culture is.
-            txt.Text = (CalendarControl.SelectedDate.Value.ToString(format, (System.IFormatProvider)new System.Globalization.CultureInfo("en-US")));
+            txt.Text = (CalendarControl.SelectedDate.Value.ToString(format, new System.Globalization.CultureInfo("en-US")));
             if (type.IndexOf("time") >= 0)
             {
                 // The date text is kept up to the first delimiter. The clock time is then
@@ -389,7 +389,7 @@ namespace FlexiDesktop.Controls
                 {
                     // With no delimiter the parts cannot be split, so the picked date with the
                     // clock's time of day takes the whole format.
-                    txt.Text = CalendarControl.SelectedDate.Value.Date.Add(ClockControl.Time.TimeOfDay).ToString(format, (System.IFormatProvider)new System.Globalization.CultureInfo("en-US"));
+                    txt.Text = CalendarControl.SelectedDate.Value.Date.Add(ClockControl.Time.TimeOfDay).ToString(format, new System.Globalization.CultureInfo("en-US"));
                 }
                 else if (format.ToLower().Contains("yy"))
                 {
