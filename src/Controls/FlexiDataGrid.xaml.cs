@@ -148,8 +148,7 @@ namespace FlexiDesktop.Controls
             }
 
             //DARK MODE CHECK
-            bool status = Util.IsWindowsInDarkMode();
-            if (status)
+            if (Util.IsWindowsInDarkMode())
                 lblPaging.Foreground = Brushes.Black;
         }
 
@@ -204,8 +203,7 @@ namespace FlexiDesktop.Controls
 
         public void chkSelectAll_Checked(object sender, RoutedEventArgs e)
         {
-            var value = "";
-            value = Util.gridTextBoxValue;
+            var value = Util.gridTextBoxValue;
             // The text of the current FlexiText, when there is one, takes priority over the shared
             // grid text value.
             if (Util.render.currentField is FlexiText) value = (Util.render.currentField as FlexiText).Text;
