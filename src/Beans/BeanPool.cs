@@ -383,16 +383,16 @@ namespace FlexiDesktop.Beans
             UIElement uiel = null;
 
             ArrayList arr = (ArrayList)beanCache[s];
-            string c = (string)beanCountCache[s];
+            string countText = (string)beanCountCache[s];
 
             // The first request for a code starts an empty list with a count of "0".
             if (arr == null)
             {
                 arr = new ArrayList(5);
-                c = "0";
+                countText = "0";
             }
 
-            int count = Convert.ToInt32(c);
+            int count = Convert.ToInt32(countText);
 
             if (arr.Count > 0)
             {
@@ -410,7 +410,7 @@ namespace FlexiDesktop.Beans
             {
                 // An unknown code returns null and still increments the count, so typed getters
                 // return null for it.
-                uiel = newControl((String)s);
+                uiel = newControl(s);
             }
 
             count++;
