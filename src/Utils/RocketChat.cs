@@ -45,8 +45,7 @@ namespace FlexiDesktop.Utils
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
             var response = client.ExecuteGet(request);
-            JsonArray data = JsonNode.Parse(response.Content).Root["channels"].AsArray();
-            return data;
+            return JsonNode.Parse(response.Content).Root["channels"].AsArray();
         }
 
         public JsonArray getIM()
@@ -56,8 +55,7 @@ namespace FlexiDesktop.Utils
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
             var response = client.ExecuteGet(request);
-            JsonArray data = JsonNode.Parse(response.Content).Root["ims"].AsArray();
-            return data;
+            return JsonNode.Parse(response.Content).Root["ims"].AsArray();
         }
 
         public JsonArray getUser()
@@ -67,8 +65,7 @@ namespace FlexiDesktop.Utils
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
             var response = client.ExecuteGet(request);
-            JsonArray data = JsonNode.Parse(response.Content).Root["users"].AsArray();
-            return data;
+            return JsonNode.Parse(response.Content).Root["users"].AsArray();
         }
 
         public JsonArray getMessageHistory(string id)
@@ -85,8 +82,7 @@ namespace FlexiDesktop.Utils
             request.AddHeader("X-User-Id", userId);
             request.AddHeader("X-Auth-Token", token);
             var response = client.ExecuteGet(request);
-            JsonArray data = JsonNode.Parse(response.Content).Root["messages"].AsArray();
-            return data;
+            return JsonNode.Parse(response.Content).Root["messages"].AsArray();
         }
 
         public string createRoom(string channel, string user)
