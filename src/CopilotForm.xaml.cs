@@ -100,12 +100,12 @@ namespace FlexiDesktop
             if (Util.IsWindowsInDarkMode())
             {
 
-                this.Background = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF303030"));
+                this.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF303030"));
 
             }
             else
             {
-                this.Background = (Brush)new SolidColorBrush(Colors.White);
+                this.Background = new SolidColorBrush(Colors.White);
 
             }
         }
