@@ -262,19 +262,19 @@ namespace FlexiDesktop
 
                         while (!reader.EndOfStream)
                         {
-                            string str = await reader.ReadLineAsync();
+                            string line = await reader.ReadLineAsync();
 
-                            if (str.Contains("data:"))
+                            if (line.Contains("data:"))
                             {
                                 try
                                 {
                                     // Check if the response is a JSON array
-                                    if (Newtonsoft.Json.Linq.JToken.Parse(str.Substring(5)).Type == Newtonsoft.Json.Linq.JTokenType.Array)
+                                    if (Newtonsoft.Json.Linq.JToken.Parse(line.Substring(5)).Type == Newtonsoft.Json.Linq.JTokenType.Array)
                                     {
-                                        foreach (dynamic item in JsonConvert.DeserializeObject<List<ExpandoObject>>(str.Substring(5), new Newtonsoft.Json.Converters.ExpandoObjectConverter()))
+                                        foreach (dynamic item in JsonConvert.DeserializeObject<List<ExpandoObject>>(line.Substring(5), new Newtonsoft.Json.Converters.ExpandoObjectConverter()))
                                         {
-                                            var item1 = item as IDictionary<string, Object>;
-                                            if (item1.ContainsKey("type") == true)
+                                            var fields = item as IDictionary<string, Object>;
+                                            if (fields.ContainsKey("type") == true)
                                             {
                                                 if (item.type.Equals("AIMessageChunk"))
                                                 {
@@ -297,8 +297,8 @@ namespace FlexiDesktop
                                                     {
 
 
-                                                        item1 = item.content[0] as IDictionary<string, Object>;
-                                                        if (item1.ContainsKey("text"))
+                                                        fields = item.content[0] as IDictionary<string, Object>;
+                                                        if (fields.ContainsKey("text"))
                                                         {
                                                             if (tempMessage.CheckAccess())
                                                             {
@@ -322,10 +322,10 @@ namespace FlexiDesktop
                                                 // Tool results from "knowledge_search" carry HTML.
                                                 // Their image URLs feed the carousel, which is
                                                 // appended to the answer after streaming ends.
-                                                if (item1.ContainsKey("name") == true)
+                                                if (fields.ContainsKey("name") == true)
                                                 {
-                                                    var itemname = item.name.Equals("knowledge_search");
-                                                    if (itemname && item.type.Equals("tool"))
+                                                    var isKnowledgeSearch = item.name.Equals("knowledge_search");
+                                                    if (isKnowledgeSearch && item.type.Equals("tool"))
                                                     {
                                                         // Splitting on "<img" puts each image tag at the
                                                         // start of its own segment. Segment 0 is the text
