@@ -391,22 +391,22 @@ namespace FlexiDesktop
 
                 }
 
-                MessageList data1 = new MessageList();
-                data1.label = "AI";
-                data1.header = DateTime.Now.ToString("dd-MM-yyyy");
-                data1.datetime = DateTime.Now.ToString("hh:mm");
-                data1.linkVisibility = Visibility.Hidden;
-                data1.RightVisibility = Visibility.Hidden;
-                data1.MessageType1Visibility = Visibility.Hidden;
-                data1.MessageType2Visibility = Visibility.Visible;
+                MessageList answer = new MessageList();
+                answer.label = "AI";
+                answer.header = DateTime.Now.ToString("dd-MM-yyyy");
+                answer.datetime = DateTime.Now.ToString("hh:mm");
+                answer.linkVisibility = Visibility.Hidden;
+                answer.RightVisibility = Visibility.Hidden;
+                answer.MessageType1Visibility = Visibility.Hidden;
+                answer.MessageType2Visibility = Visibility.Visible;
                 // An answer that mentions "click" or "link" is stored as raw markdown for the rich
                 // edit view. Any carousel is not attached to it. Every other answer is converted
                 // to HTML with its tables rewritten, and shown rendered.
                 if (tempMessage.Text.ToLower().Contains("click") || tempMessage.Text.ToLower().Contains("link"))
                 {
-                    data1.markdown = tempMessage.Text;
-                    data1.LeftVisibility = Visibility.Hidden;
-                    data1.RtbVisibility = Visibility.Visible;
+                    answer.markdown = tempMessage.Text;
+                    answer.LeftVisibility = Visibility.Hidden;
+                    answer.RtbVisibility = Visibility.Visible;
                 }
                 else
                 {
@@ -419,16 +419,16 @@ namespace FlexiDesktop
                     }
                     // The table conversion runs on the transform's output, where pipe rows are
                     // still present as plain text lines.
-                    data1.message = ConvertMarkdownTable(m.Transform(tempMessage.Text));
-                    data1.LeftVisibility = Visibility.Collapsed;
-                    data1.HtmlVisibility = Visibility.Visible;
-                    data1.RtbVisibility = Visibility.Hidden;
+                    answer.message = ConvertMarkdownTable(m.Transform(tempMessage.Text));
+                    answer.LeftVisibility = Visibility.Collapsed;
+                    answer.HtmlVisibility = Visibility.Visible;
+                    answer.RtbVisibility = Visibility.Hidden;
                 }
 
-                messageList.Add(data1);
+                messageList.Add(answer);
                 refreshMessage();
                 tempMessage.Visibility = Visibility.Collapsed;
-                // The streamed text has already been copied into data1, so the buffer can be reset
+                // The streamed text has already been copied into answer, so the buffer can be reset
                 // for the next answer.
                 tempMessage.Text = "";
                 tempMessage.Height = 0;
