@@ -229,12 +229,12 @@ namespace FlexiDesktop
             this.iconBarMargin.breakpointList.Sort();
             result.breakpoints = this.iconBarMargin.breakpointList.ToArray();
 
-            ArrayList objs = new ArrayList();
+            ArrayList variables = new ArrayList();
             for(int i = 0; i < dtVariable.Rows.Count; i++)
             {
-                objs.Add(dtVariable.Rows[i][0] == null ? "" : dtVariable.Rows[i][0].ToString());
+                variables.Add(dtVariable.Rows[i][0] == null ? "" : dtVariable.Rows[i][0].ToString());
             }
-            result.variables = objs.ToArray();
+            result.variables = variables.ToArray();
 
             ArrayList exps = new ArrayList();
             for (int i = 0; i < dtExp.Rows.Count; i++)
