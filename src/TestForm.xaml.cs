@@ -60,7 +60,7 @@ namespace FlexiDesktop
             gvLOV.Columns.Add(new GridViewColumn { Header = "Code", DisplayMemberBinding = new Binding("Code") });
             gvLOV.Columns.Add(new GridViewColumn { Header = "Name", DisplayMemberBinding = new Binding("Name") });
 
-            _source2 = new ObservableCollection<ExpandoObject>();
+            _expandoSource = new ObservableCollection<ExpandoObject>();
             _source = new ObservableCollection<RowViewModel>();
             
             lvLOV.ItemsSource = _source;
@@ -72,7 +72,7 @@ namespace FlexiDesktop
             // Stores a delegate under the name ToString, which is read as a dynamic member rather
             // than overriding object.ToString.
             lovItem.ToString = new ToStringF(() => lovItem.Code + " " + lovItem.Name);
-            _source2.Add(lovItem);
+            _expandoSource.Add(lovItem);
 
             // Typed as dynamic so Code and Name are set by name at run time on RowViewModel.
             dynamic row = new RowViewModel();
@@ -83,7 +83,7 @@ namespace FlexiDesktop
             lvLOV.Focus();
         }
 
-        private ObservableCollection<ExpandoObject> _source2;
+        private ObservableCollection<ExpandoObject> _expandoSource;
         private ObservableCollection<RowViewModel> _source;
         private void ButtonEditSettings_DefaultButtonClick(object sender, RoutedEventArgs e)
         {
