@@ -21,7 +21,7 @@ namespace FlexiDesktop
         /// </summary>
         private string exportToJson()
         {
-            JObject rss = new JObject();
+            JObject root = new JObject();
             JObject settings = new JObject();
 
             settings.Add("accessibility", tbAccessibility.IsChecked);
@@ -86,7 +86,7 @@ namespace FlexiDesktop
             settings.Add("remember_password", tbRememberPassword.IsChecked);
             settings.Add("hostname_verifier", tbHostVerifier.IsChecked);
             
-            rss.Add("settings", settings);
+            root.Add("settings", settings);
 
             //read site list
             string siteFile = Path.Combine(SystemConfiguration.GetApplicationData(), "Site.txt");
@@ -105,32 +105,32 @@ namespace FlexiDesktop
                         // port, selected and secure. A blank or short line throws
                         // IndexOutOfRangeException. Values that contain commas cannot be
                         // represented.
-                        string[] logLine = reader.ReadLine().Split(delimiter);
-                        site.Add("site", logLine[0]);
-                        site.Add("host", logLine[1]);
+                        string[] fields = reader.ReadLine().Split(delimiter);
+                        site.Add("site", fields[0]);
+                        site.Add("host", fields[1]);
 
                         // An empty port column becomes 0. Otherwise it must parse as Int32.
-                        if (string.IsNullOrEmpty(logLine[2]))
+                        if (string.IsNullOrEmpty(fields[2]))
                         {
                             site.Add("port", 0);
                         }
                         else
                         {
-                            site.Add("port", Convert.ToInt32(logLine[2]));
+                            site.Add("port", Convert.ToInt32(fields[2]));
                         }
-                        site.Add("selected", logLine[3]);
-                        site.Add("secure", logLine[4]);
+                        site.Add("selected", fields[3]);
+                        site.Add("secure", fields[4]);
                         siteArray.Add(site);
                     }
                 }
 
             }
-            rss.Add("siteList", siteArray);
+            root.Add("siteList", siteArray);
 
             //read theme presets and build themePresetList node
             string themePresetFile = Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt");
             // The same variable is reused for theme presets. The site array is already attached to
-            // rss, so it is unaffected.
+            // root, so it is unaffected.
             siteArray = new JArray();
             using (StreamReader reader = new StreamReader(themePresetFile))
             {
@@ -138,88 +138,88 @@ namespace FlexiDesktop
                 {
                     while (!reader.EndOfStream)
                     {
-                        JObject site = new JObject();
+                        JObject preset = new JObject();
                         char delimiter = ',';
-                        string[] logLine = reader.ReadLine().Split(delimiter);
+                        string[] fields = reader.ReadLine().Split(delimiter);
 
                         // Theme columns are read by fixed position, not in file order. For
                         // example, presetName is column 0 and ButtonStyle is column 15. Columns 22
                         // onward are handled separately, and a line with fewer than 22 fields
                         // throws IndexOutOfRangeException.
-                        site.Add("ButtonStyle", logLine[15]);
-                        site.Add("actionBarPos", logLine[18]);
-                        site.Add("bodyBgColor", logLine[5]);
-                        site.Add("bodyBgColorBottom", logLine[21]);
-                        site.Add("bodyTextColor", logLine[7]);
-                        site.Add("buttonColor", logLine[8]);
-                        site.Add("buttonTextColor", logLine[9]);
-                        site.Add("buttonRender", logLine[10]);
+                        preset.Add("ButtonStyle", fields[15]);
+                        preset.Add("actionBarPos", fields[18]);
+                        preset.Add("bodyBgColor", fields[5]);
+                        preset.Add("bodyBgColorBottom", fields[21]);
+                        preset.Add("bodyTextColor", fields[7]);
+                        preset.Add("buttonColor", fields[8]);
+                        preset.Add("buttonTextColor", fields[9]);
+                        preset.Add("buttonRender", fields[10]);
                         // Convert.ToInt16 throws on empty or non-numeric text and on values
                         // outside -32768..32767. Unlike port, this field has no empty-text
                         // fallback.
-                        site.Add("buttonCorner", Convert.ToInt16(logLine[20]));
-                        site.Add("dataTable", "Compact");
+                        preset.Add("buttonCorner", Convert.ToInt16(fields[20]));
+                        preset.Add("dataTable", "Compact");
                         // An empty divider column exports as the JSON boolean false. A non-empty
                         // one exports as the raw string, so consumers can get either type.
-                        if (!string.IsNullOrEmpty(logLine[12]))
+                        if (!string.IsNullOrEmpty(fields[12]))
                         {
-                            site.Add("dividerBetweenFields", logLine[12]);
+                            preset.Add("dividerBetweenFields", fields[12]);
                         }
                         else
                         {
-                            site.Add("dividerBetweenFields", false);
+                            preset.Add("dividerBetweenFields", false);
                         }
                         
-                        site.Add("floatingLabel", logLine[3]);
-                        site.Add("headerBgColor", logLine[4]);
-                        site.Add("headerTextColor", logLine[6]);
-                        site.Add("labelAlignment", logLine[11]);
-                        site.Add("lovIconStyle", logLine[14]);
-                        site.Add("menuStyle", logLine[17]);
-                        site.Add("presetName", logLine[0]);
-                        site.Add("requiredField", logLine[16]);
-                        site.Add("selected", logLine[1]);
-                        site.Add("textFieldStyle", logLine[13]);
-                        site.Add("textFont", logLine[2]);
-                        site.Add("titleAlignment", logLine[19]);
+                        preset.Add("floatingLabel", fields[3]);
+                        preset.Add("headerBgColor", fields[4]);
+                        preset.Add("headerTextColor", fields[6]);
+                        preset.Add("labelAlignment", fields[11]);
+                        preset.Add("lovIconStyle", fields[14]);
+                        preset.Add("menuStyle", fields[17]);
+                        preset.Add("presetName", fields[0]);
+                        preset.Add("requiredField", fields[16]);
+                        preset.Add("selected", fields[1]);
+                        preset.Add("textFieldStyle", fields[13]);
+                        preset.Add("textFont", fields[2]);
+                        preset.Add("titleAlignment", fields[19]);
                         // Columns 22 to 27 are optional, and each key is added only when its
                         // column is present. This lets shorter lines still load.
-                        if (logLine.Length > 22)
+                        if (fields.Length > 22)
                         {
-                            site.Add("statusTextColor", logLine[22]);
+                            preset.Add("statusTextColor", fields[22]);
                         }
-                        if (logLine.Length > 23)
+                        if (fields.Length > 23)
                         {
-                            site.Add("statusActionColor", logLine[23]);
+                            preset.Add("statusActionColor", fields[23]);
                         }
-                        if (logLine.Length > 24)
+                        if (fields.Length > 24)
                         {
-                            site.Add("goodStatusBackgroundColor", logLine[24]);
+                            preset.Add("goodStatusBackgroundColor", fields[24]);
                         }
-                        if (logLine.Length > 25)
+                        if (fields.Length > 25)
                         {
-                            site.Add("badStatusBackgroundColor", logLine[25]);
+                            preset.Add("badStatusBackgroundColor", fields[25]);
                         }
-                        if (logLine.Length > 26)
+                        if (fields.Length > 26)
                         {
-                            site.Add("neutralStatusBackgroundColor", logLine[26]);
+                            preset.Add("neutralStatusBackgroundColor", fields[26]);
                         }
-                        if (logLine.Length > 27)
+                        if (fields.Length > 27)
                         {
                             // This overwrites the "Compact" default set above only when column 27
                             // exists.
-                            site["dataTable"] = logLine[27];
+                            preset["dataTable"] = fields[27];
                         }
-                        siteArray.Add(site);
+                        siteArray.Add(preset);
                     }
                 }
 
             }
 
-            rss.Add("themePresetList", siteArray);
+            root.Add("themePresetList", siteArray);
 
             // Minify the JObject
-            return Regex.Replace(rss.ToString(), "(\"(?:[^\"\\\\]|\\\\.)*\")|\\s+", "$1");
+            return Regex.Replace(root.ToString(), "(\"(?:[^\"\\\\]|\\\\.)*\")|\\s+", "$1");
         }
     }
 }
