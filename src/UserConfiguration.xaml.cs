@@ -352,8 +352,8 @@ namespace FlexiDesktop
             Util.hostVerifier = tbHostVerifier.IsChecked.Value;
             // The file is overwritten in full each time (append is false). Its content is the "KEY
             // = value" lines built above, one per line.
-            var csvFile = System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "UserConfiguration.txt");
-            using (StreamWriter streamWriter = new StreamWriter(csvFile, false))
+            var configFile = System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "UserConfiguration.txt");
+            using (StreamWriter streamWriter = new StreamWriter(configFile, false))
             {
                 streamWriter.Write(stringBuilder.ToString());
                 streamWriter.Flush();
@@ -395,13 +395,13 @@ namespace FlexiDesktop
             {
                 if (!string.IsNullOrWhiteSpace(txtPresetName.Text))
                 {
-                    var lastLine = System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt");
-                    var content = File.ReadAllText(lastLine);
+                    var themeFile = System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt");
+                    var content = File.ReadAllText(themeFile);
                     // ",Y," marks the active preset. All existing entries are switched to ",N,"
                     // before the new line is appended with ",Y,", so the new preset becomes the
                     // active one.
                     content = content.Replace(",Y,", ",N,");
-                    File.WriteAllText(lastLine, content);
+                    File.WriteAllText(themeFile, content);
                     using (StreamWriter stream = new StreamWriter(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt"), true))
                     {
                         // The position of each field is the file format. The delete handler reads
@@ -446,14 +446,14 @@ namespace FlexiDesktop
 
         private void btnImport_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog saveFileDialog = new System.Windows.Forms.OpenFileDialog();
+            System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
 
-            saveFileDialog.Filter = "JSON Files (*.json)|*.json";
-            saveFileDialog.Title = "Import Setting";
+            openFileDialog.Filter = "JSON Files (*.json)|*.json";
+            openFileDialog.Title = "Import Setting";
             // The dialog result is not checked. On cancel FileName stays empty, and the check
             // below skips the import.
-            saveFileDialog.ShowDialog();
-            if (!string.IsNullOrEmpty(saveFileDialog.FileName))
+            openFileDialog.ShowDialog();
+            if (!string.IsNullOrEmpty(openFileDialog.FileName))
             {
                 // Both local files are deleted before importing, so the import writes into empty
                 // files rather than merging with old entries. File.Delete does nothing when a file
@@ -461,7 +461,7 @@ namespace FlexiDesktop
                 System.IO.File.Delete(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "Themes.txt"));
                 System.IO.File.Delete(System.IO.Path.Combine(SystemConfiguration.GetApplicationData(), "UserConfiguration.txt"));
 
-                importFromJson(System.IO.File.ReadAllText(saveFileDialog.FileName));
+                importFromJson(System.IO.File.ReadAllText(openFileDialog.FileName));
 
                 // Settings and themes are reloaded from the newly written files, then the theme
                 // colours are re-applied so the window matches the import.
