@@ -50,7 +50,7 @@ namespace FlexiDesktop
         private bool needRefresh = false;
 
         private const String windowSize = "WINDOW_SIZE";
-        private const String defaultL = "DEFAULT";
+        private const String defaultSiteName = "DEFAULT";
         /// <summary>
         /// When true, the sites and configuration are reloaded the next time this window is activated.
         /// </summary>
@@ -247,11 +247,11 @@ namespace FlexiDesktop
                 // made.
                 if (!String.IsNullOrEmpty(Util.certificateFile) && String.IsNullOrEmpty(Util.certificatePassword))
                 {
-                    InputBoxForm password1 = new InputBoxForm();
-                    password1.Title = "Set Passphrase";
-                    password1.isPassword = true;
-                    password1.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                    password1.ShowDialog();
+                    InputBoxForm passphraseForm = new InputBoxForm();
+                    passphraseForm.Title = "Set Passphrase";
+                    passphraseForm.isPassword = true;
+                    passphraseForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                    passphraseForm.ShowDialog();
                     // The passphrase is kept only in its encrypted form, both in memory and in the
                     // user configuration.
                     Util.certificatePassword = Util.EncryptPlainTextToCipherText(Util.inputValue);
@@ -519,20 +519,20 @@ namespace FlexiDesktop
             {
                 // The DEFAULT site is never queried. The selected item is read because, during
                 // SelectionChanged, the combo text still holds the previous site.
-                if(!(cboSite.SelectedValue ?? cboSite.Text).Equals(defaultL))
+                if(!(cboSite.SelectedValue ?? cboSite.Text).Equals(defaultSiteName))
                 { 
                     RestClient client = new RestClient("https://" + txtHost.Text);
 
-                    string a = (cboSite.SelectedValue ?? cboSite.Text).ToString();
-                    if (a.IndexOf("[") >= 0)
+                    string company = (cboSite.SelectedValue ?? cboSite.Text).ToString();
+                    if (company.IndexOf("[") >= 0)
                     {
                         // Text after the first '[' with ']' removed, e.g. "Main [C1]" gives "C1";
                         // without a bracket the whole text is used.
-                        a = a.Substring(a.IndexOf("[") + 1);
-                        a = a.Replace("]", "");
+                        company = company.Substring(company.IndexOf("[") + 1);
+                        company = company.Replace("]", "");
                     }
 
-                    RestRequest request = new RestRequest("/flexiwebservice/rest/service/getLatestConfiguration?companyName=" + a);
+                    RestRequest request = new RestRequest("/flexiwebservice/rest/service/getLatestConfiguration?companyName=" + company);
                     request.Authenticator = new HttpBasicAuthenticator("SERVICE_USERNAME", "SERVICE_PASSWORD");
                     RestResponse response =await client.ExecuteGetAsync(request);
                     if (response.StatusCode == HttpStatusCode.OK)
@@ -586,7 +586,7 @@ namespace FlexiDesktop
                     if (Util.validateKiosk(true))
                     {
                         // Delete is refused by the DEFAULT name, not by index.
-                        if (!cboSite.Text.Equals(defaultL))
+                        if (!cboSite.Text.Equals(defaultSiteName))
                         {
                             if (Util.ShowDialog("Confirm", "Are you sure delete this site?", "Confirm"))
                             {
@@ -827,17 +827,17 @@ namespace FlexiDesktop
 
             if (sites.Count > 0)
             {
-                string[] temp;
+                string[] fields;
                 for (int a = 0; a < sites.Count; a++)
                 {
-                    temp = sites[a].Split(new char[] { ',' });
+                    fields = sites[a].Split(new char[] { ',' });
 
                     // Row 0 is the DEFAULT site. It is rebuilt from the text boxes only when the
                     // edit panel is hidden and DEFAULT is chosen; otherwise the stored row is
                     // written back unchanged, flag included.
                     if (a == 0)
                     {
-                        if (divEdit.Visibility == Visibility.Hidden && cboSite.Text.Equals(defaultL))
+                        if (divEdit.Visibility == Visibility.Hidden && cboSite.Text.Equals(defaultSiteName))
                         {
                             sw.WriteLine(cboSite.Text + "," + txtHost.Text + "," + txtPort.Text + ",Y," + chkSecure.IsChecked.ToString());
                         }
@@ -851,11 +851,11 @@ namespace FlexiDesktop
                         // Outside row 0, only the chosen non-default row takes the text box values
                         // and the "Y" flag, and only while selected is set; every other row is
                         // written with "N", so at most one row after the first ends up selected.
-                        if (cboSite.SelectedIndex == a && !cboSite.Text.Equals(defaultL) && selected != -1)
+                        if (cboSite.SelectedIndex == a && !cboSite.Text.Equals(defaultSiteName) && selected != -1)
                             sw.WriteLine(cboSite.Text + "," + txtHost.Text + "," + txtPort.Text + ",Y,"+chkSecure.IsChecked.ToString());
                         else
                         {
-                            sw.WriteLine(temp[0] + "," + temp[1] + "," + temp[2] + ",N,"+ temp[4]);
+                            sw.WriteLine(fields[0] + "," + fields[1] + "," + fields[2] + ",N,"+ fields[4]);
                         }
                     }
                 }
