@@ -195,7 +195,7 @@ namespace FlexiDesktop {
             StreamWriter file = new StreamWriter(Path.Combine(SystemConfiguration.GetApplicationData(), "Site.txt"), false);
             if (sites.Count > 0) {
                 for (int i = 0; i < sites.Count; i++) {
-                    string[] values = ((string)sites[i]).Split(',');
+                    string[] values = sites[i].Split(',');
                     file.WriteLine(values[0] + "," + values[1] + "," + values[2] + ",N," + values[4]);
                 }
             }

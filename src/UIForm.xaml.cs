@@ -47,7 +47,7 @@ namespace FlexiDesktop
 		public UIForm()
 		{
 			InitializeComponent();
-			SourceInitialized += new EventHandler(Window1_SourceInitialized);
+			SourceInitialized += new EventHandler(Window_SourceInitialized);
 			ClientService.BusyChanged += ClientService_BusyChanged;
 			// The busy and power events' sources outlive this window, so the handlers are removed
 			// on close; otherwise a closed form would keep receiving them.
@@ -259,7 +259,7 @@ namespace FlexiDesktop
 				{
 					// Connecting runs off the UI thread so the window can finish loading; failures
 					// are marshalled back because dialogs must be shown on the dispatcher thread.
-					Task a = Task.Run(() =>
+					Task.Run(() =>
 					{
 						try
 						{
@@ -423,18 +423,18 @@ namespace FlexiDesktop
 			try
 			{
 				Ping ping = new System.Net.NetworkInformation.Ping();
-				string ipora = string.Empty;
+				string address = string.Empty;
 				// A host starting with a digit is sent as an address literal; any other host is
 				// resolved through DNS and only the first returned address is pinged.
 				if (Regex.IsMatch(host, @"^\d+"))
-					ipora = host;
+					address = host;
 				else
-					ipora = System.Net.Dns.GetHostEntry(host).AddressList[0].ToString();
+					address = System.Net.Dns.GetHostEntry(host).AddressList[0].ToString();
 
 				// PING_TIMEOUT is the reply timeout in milliseconds. A new Ping is created on
 				// every tick and disposed when it completes, and the empty catch keeps resolution
 				// or send errors from escaping the timer tick on the UI thread.
-				ping.SendAsync(ipora, Convert.ToInt32(SystemConfiguration.UserConfig.Get("PING_TIMEOUT")));
+				ping.SendAsync(address, Convert.ToInt32(SystemConfiguration.UserConfig.Get("PING_TIMEOUT")));
 				ping.PingCompleted += new PingCompletedEventHandler(PingCompletedCallback);
 			}
 			catch
@@ -476,12 +476,12 @@ namespace FlexiDesktop
 			}
 		}
 
-		void Window1_SourceInitialized(object sender, EventArgs e)
+		void Window_SourceInitialized(object sender, EventArgs e)
 		{
 			if (SystemConfiguration.UserConfig.Get("WINDOW_SIZE") == "Full Screen") {
 				var windowInteropHelper = new WindowInteropHelper(this);
-				var hWnd = HwndSource.FromHwnd(windowInteropHelper.Handle);
-				hWnd.AddHook(WndProc);
+				var hwndSource = HwndSource.FromHwnd(windowInteropHelper.Handle);
+				hwndSource.AddHook(WndProc);
 			}
 		}
 
