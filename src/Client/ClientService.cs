@@ -755,7 +755,7 @@ namespace FlexiDesktop.Client
                 Util.IsConnectedToNetwork = false;
             }
 
-            if ((int?)e.CloseStatus == null && (e.Type == DisconnectionType.Error || e.Type == DisconnectionType.Lost))
+            if (e.CloseStatus == null && (e.Type == DisconnectionType.Error || e.Type == DisconnectionType.Lost))
             {
                 if (wasConnectedToNetwork == false)
                 {
@@ -785,7 +785,7 @@ namespace FlexiDesktop.Client
                             reconnectForm = new ReconnectForm();
                             reconnectForm.server = Util.uiForm.host;
                             reconnectForm.port = Util.uiForm.port;
-                            reconnectForm.isSecure = Convert.ToBoolean(Util.uiForm.isSecure);
+                            reconnectForm.isSecure = Util.uiForm.isSecure;
                         }
 
                         Util.ShowDialog("Information", "Disconnected from server", message);
@@ -815,7 +815,7 @@ namespace FlexiDesktop.Client
                     }));
             }
 
-            if ((int?)e.CloseStatus == 1002)
+            if (e.CloseStatus == WebSocketCloseStatus.ProtocolError)
             {
                 var errorMessage = "Could not make a connection";
                 if (!isSecondCertificate)
@@ -901,7 +901,7 @@ namespace FlexiDesktop.Client
 
             // If the close was clean (1000) and there's no pending reroute payload,
             // we're done — close the form.
-            if ((int?)e.CloseStatus == 1000 && string.IsNullOrEmpty(Util.reroutePayload))
+            if (e.CloseStatus == WebSocketCloseStatus.NormalClosure && string.IsNullOrEmpty(Util.reroutePayload))
             {
                 Util.uiForm.Dispatcher.BeginInvoke(
                         new Action(delegate ()
