@@ -91,18 +91,18 @@ namespace FlexiDesktop.Event
                 if (sender is FlexiText text) {
                     int index = Util.render.pageFields.FindIndex(x => (x.Name == text.Name));
                     if (index >= 0 && index + 1 < Util.render.pageFields.Count) {
-                        object objectAtPreviousIndex = Util.render.pageFields[index + 1];
-                        if (objectAtPreviousIndex != null) {
-                            sendString("99", text.Text, ((FrameworkElement) objectAtPreviousIndex).Name);
+                        object objectAtNextIndex = Util.render.pageFields[index + 1];
+                        if (objectAtNextIndex != null) {
+                            sendString("99", text.Text, ((FrameworkElement) objectAtNextIndex).Name);
                         }
                     }
                 } else if (sender is FlexiChoice choice) {
                     int index = Util.render.pageFields.FindIndex(x => (x.Name == choice.Name));
                     if (index >= 0 && index + 1 < Util.render.pageFields.Count) {
-                        object objectAtPreviousIndex = Util.render.pageFields[index + 1];
-                        if (objectAtPreviousIndex != null) {
+                        object objectAtNextIndex = Util.render.pageFields[index + 1];
+                        if (objectAtNextIndex != null) {
                             sendString("99", choice.combo.SelectedValue?.ToString() ?? "",
-                                ((FrameworkElement) objectAtPreviousIndex).Name);
+                                ((FrameworkElement) objectAtNextIndex).Name);
                         }
                     }
                 }
@@ -252,9 +252,9 @@ namespace FlexiDesktop.Event
                         } else {
                             int index = Util.render.pageFields.FindIndex(x => (x.Name == ((FrameworkElement) sender).Name));
                             if (index >= 0 && index + 1 < Util.render.pageFields.Count) {
-                                object object_index_plus_1 = Util.render.pageFields[index + 1];
-                                if (object_index_plus_1 != null) {
-                                    if (object_index_plus_1 is FlexiText text) {
+                                object objectAtNextIndex = Util.render.pageFields[index + 1];
+                                if (objectAtNextIndex != null) {
+                                    if (objectAtNextIndex is FlexiText text) {
                                         sendString("99", ((FlexiText) sender).Text, text.Name);
                                     }
                                 }
@@ -330,9 +330,9 @@ namespace FlexiDesktop.Event
                     case Key.Down:
                         int index_next_1 = Util.render.pageFields.FindIndex(x => (x.Name == ((FrameworkElement) sender).Name));
                         if (index_next_1 >= 0 && index_next_1 + 1 < Util.render.pageFields.Count) {
-                            object object_index_plus_1 = Util.render.pageFields[index_next_1 + 1];
-                            if (object_index_plus_1 != null) {
-                                if (object_index_plus_1 is FlexiText nextText) {
+                            object objectAtNextIndex = Util.render.pageFields[index_next_1 + 1];
+                            if (objectAtNextIndex != null) {
+                                if (objectAtNextIndex is FlexiText nextText) {
                                     sendString("99", ((FlexiText) sender).Text, nextText.Name);
                                 }
                             }
@@ -639,8 +639,8 @@ namespace FlexiDesktop.Event
             // WMI returns one operating system and one computer system, so the loops keep the last
             // row. A null Caption or Version would throw, because ToString is called without a
             // null check.
-            ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-            foreach (ManagementObject managementObject in searcher1.Get()) {
+            ManagementObjectSearcher osSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+            foreach (ManagementObject managementObject in osSearcher.Get()) {
                 osName = managementObject["Caption"].ToString();
                 osVersion = managementObject["Version"].ToString();
             }
@@ -763,18 +763,18 @@ namespace FlexiDesktop.Event
             // Only a dirty FlexiText is sent, and one tagged readOnly is never sent. The
             // clear-field key from the FLEXI_CLEAR_FIELD config goes first, so the server replaces
             // the field instead of appending to it.
-            if (obj is FlexiText obj1 && obj1.dirty) {
-                if ("readOnly".Equals(obj1.Tag)) {
+            if (obj is FlexiText text && text.dirty) {
+                if ("readOnly".Equals(text.Tag)) {
                     return;
                 }
 
                 sendKeyInternal(Convert.ToInt16(SystemConfiguration.UserConfig.Get("FLEXI_CLEAR_FIELD")));
-                sendString(obj1.Text);
+                sendString(text.Text);
                 if (password) {
                     password = false;
                 }
 
-                obj1.dirty = false;
+                text.dirty = false;
             }
         }
 
@@ -784,18 +784,18 @@ namespace FlexiDesktop.Event
         }
 
         public static void sendKeyInternal(int i) {
-            byte[] dataLength = null;
+            byte[] data = null;
             // Enter (13) and Tab (9) are both sent as CR LF. Any other code is sent as a single
             // ASCII character, and codes above 127 turn into '?'.
             if (i == 13 || i == 9) {
-                dataLength = Encoding.ASCII.GetBytes("\r\n");
-                ClientService.webSocketClient.Send(dataLength);
+                data = Encoding.ASCII.GetBytes("\r\n");
+                ClientService.webSocketClient.Send(data);
             } else {
-                dataLength = Encoding.ASCII.GetBytes(((char) i).ToString());
-                ClientService.webSocketClient.Send(dataLength);
+                data = Encoding.ASCII.GetBytes(((char) i).ToString());
+                ClientService.webSocketClient.Send(data);
             }
 
-            dataLength = null;
+            data = null;
         }
 
         public static void sendStringDebugger(string content) {
