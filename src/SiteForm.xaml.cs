@@ -455,12 +455,12 @@ namespace FlexiDesktop
                     int count = 0;
                     while (!sr.EndOfStream)
                     {
-                        char thisChar = ',';
+                        char delimiter = ',';
                         string line = sr.ReadLine();
                         // A valid row has exactly five comma-separated fields: name, host, port,
                         // Y/N selected flag and secure flag. A host or name that contains a comma
                         // shifts the count and ends the read.
-                        string[] details = line.Split(new char[] { thisChar });
+                        string[] details = line.Split(new char[] { delimiter });
 
                         if (details.Length != 5)
                         {
@@ -550,7 +550,7 @@ namespace FlexiDesktop
 
         private void ToolbarButton_Click(object sender, RoutedEventArgs e)
         {
-            string[] ss;
+            string[] parts;
             switch (((Button)e.Source).Name)
             {
                 case "tbtnEdit":
@@ -564,12 +564,12 @@ namespace FlexiDesktop
                             if (cboSite.SelectedIndex != 0)
                             {
                                 selected = cboSite.SelectedIndex;
-                                ss = sites[cboSite.SelectedIndex].ToString().Split(new char[] { ',' });
+                                parts = sites[cboSite.SelectedIndex].ToString().Split(new char[] { ',' });
                                 toggleButton(true);
-                                currentSite = ss[0];
-                                txtHost.Text = ss[1];
-                                txtPort.Text = ss[2];
-                                chkSecure.IsChecked = bool.Parse(ss[4]);
+                                currentSite = parts[0];
+                                txtHost.Text = parts[1];
+                                txtPort.Text = parts[2];
+                                chkSecure.IsChecked = bool.Parse(parts[4]);
                                 tbLogin.IsEnabled = false;
 
                                 txtHost.IsEnabled = true;
@@ -626,9 +626,9 @@ namespace FlexiDesktop
                         uc.host = txtHost.Text;
                         if(cboSite.Text.Contains("["))
                         {
-                            ss = cboSite.Text.Split(new char[] { '[' });
+                            parts = cboSite.Text.Split(new char[] { '[' });
 
-                            uc.company = ss[1].Replace("]","");
+                            uc.company = parts[1].Replace("]","");
                         }
                         else
                         {
