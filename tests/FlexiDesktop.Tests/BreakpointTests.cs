@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FlexiDesktop.Tests
 {
-    public class PersonalizationTests
+    public class BreakpointTests
     {
         [Fact]
         public void MarginClickTogglesTheLineInTheBreakpointsTheDebuggerSends()
