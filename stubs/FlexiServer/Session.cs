@@ -457,7 +457,7 @@ public class Session
         };
     }
 
-    private Dictionary<string, long> Run(int lines)
+    private Dictionary<string, long> RunScript(int lines)
     {
         Dictionary<string, long> names = new Dictionary<string, long>();
         foreach (string line in Script().Take(lines))
@@ -503,7 +503,7 @@ public class Session
         if (debugLine > lines)
         {
             page = "DEBUG";
-            Dictionary<string, long> names = Run(stopped > 0 ? stopped - 1 : lines);
+            Dictionary<string, long> names = RunScript(stopped > 0 ? stopped - 1 : lines);
             return Interface((stopped > 0 ? "Script stopped at line " + stopped : "Script ended") + ": " +
                 (names.Count == 0 ? "nothing assigned yet" : string.Join(", ", names.Select(pair => pair.Key + " = " + pair.Value))), "GOOD");
         }
@@ -512,7 +512,7 @@ public class Session
 
     private JObject Debugger()
     {
-        Dictionary<string, long> names = Run(debugLine - 1);
+        Dictionary<string, long> names = RunScript(debugLine - 1);
         JObject locals = new JObject();
         foreach (KeyValuePair<string, long> pair in names)
         {
