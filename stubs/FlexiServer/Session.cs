@@ -1076,7 +1076,7 @@ public class Session
         string filter = V("TABLE_FILTER");
         List<string[]> orders = Enumerable.Range(1, 23).Select(i => new[]
         {
-            (1000 + i).ToString(), Colours[i % 6] + " " + Things[i * 5 % 6], (i * 7 % 13 + 1).ToString(), ((i * 7 % 13 + 1) * (5 + i * 11 % 40)).ToString(),
+            (1000 + i).ToString(), Colours[i % Colours.Length] + " " + Things[i * 5 % Things.Length], (i * 7 % 13 + 1).ToString(), ((i * 7 % 13 + 1) * (5 + i * 11 % 40)).ToString(),
             i % 5 == 0 ? "Closed" : "Open"
         }).Where(row => row.Any(cell => cell.Contains(filter, StringComparison.OrdinalIgnoreCase))).ToList();
         int column = Math.Clamp(sortColumn, 0, Columns.Length - 1);
