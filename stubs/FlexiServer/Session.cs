@@ -361,7 +361,7 @@ public class Session
                 page = "FORM";
                 return Interface();
             case "DLG_MESSAGE":
-                string text = V("DLG_TEXT");
+                string text = ValueOf("DLG_TEXT");
                 return new JObject
                 {
                     ["action_type"] = "MESSAGE",
@@ -373,7 +373,7 @@ public class Session
                     }
                 };
             case "DLG_OPTIONS":
-                return Dialog("dialog", "Change the text", "What shall happen to \"" + V("DLG_TEXT") + "\"?", "UPPER CASE", "lower case", "Reversed");
+                return Dialog("dialog", "Change the text", "What shall happen to \"" + ValueOf("DLG_TEXT") + "\"?", "UPPER CASE", "lower case", "Reversed");
             case "DLG_INPUT":
                 return Dialog("input", "New text", "Enter a new text for \"" + Label("DLG_TEXT") + "\"");
             case "FILE_ONE":
@@ -382,12 +382,12 @@ public class Session
                     ["action_type"] = "DOWNLOAD_FILE",
                     ["content"] = new JObject
                     {
-                        ["proc_time"] = 0, ["filename"] = V("FILE_NAME", "values") + ".txt", ["extension"] = ".txt",
+                        ["proc_time"] = 0, ["filename"] = ValueOf("FILE_NAME", "values") + ".txt", ["extension"] = ".txt",
                         ["base64"] = Base64(Report())
                     }
                 };
             case "FILE_MANY":
-                string name = V("FILE_NAME", "values");
+                string name = ValueOf("FILE_NAME", "values");
                 JArray files = new JArray(
                     new JObject { ["filename"] = name + "-values.csv", ["base64"] = Base64("field,value\n" + string.Concat(Shared().Select(pair => pair.Key + "," + pair.Value + "\n"))) },
                     new JObject { ["filename"] = name + "-attachments.txt", ["base64"] = Base64(string.Join("\n", attachments)) },
@@ -395,7 +395,7 @@ public class Session
                 return new JObject { ["action_type"] = "DOWNLOAD_MULTIPLE", ["content"] = new JObject { ["proc_time"] = 0, ["files"] = files } };
             case "DBG_START":
                 debugLine = 1;
-                breakpoints = int.TryParse(V("DBG_BREAK"), out int line) ? new List<int> { line } : new List<int>();
+                breakpoints = int.TryParse(ValueOf("DBG_BREAK"), out int line) ? new List<int> { line } : new List<int>();
                 variables = Script().Select(l => l.Split(' ')[0]).Distinct().ToList();
                 expressions = new List<string> { "sum * 2" };
                 return Debugger();
@@ -406,17 +406,17 @@ public class Session
 
     private JObject SignIn()
     {
-        if (V("LOGIN.USERNAME") == "")
+        if (ValueOf("LOGIN.USERNAME") == "")
         {
             cursor = "LOGIN.USERNAME";
             return Interface("Enter your user name", "BAD");
         }
-        if (V("LOGIN.PASSWORD") == "")
+        if (ValueOf("LOGIN.PASSWORD") == "")
         {
             cursor = "LOGIN.PASSWORD";
-            return Interface("Enter the password of " + V("LOGIN.USERNAME"));
+            return Interface("Enter the password of " + ValueOf("LOGIN.USERNAME"));
         }
-        user = V("LOGIN.USERNAME");
+        user = ValueOf("LOGIN.USERNAME");
         values.Remove("LOGIN.PASSWORD");
         page = "MENU";
         cursor = null;
@@ -425,7 +425,7 @@ public class Session
 
     private JObject OnOption(string option, string title)
     {
-        string text = V("DLG_TEXT");
+        string text = ValueOf("DLG_TEXT");
         (string label, string result) = option switch
         {
             "1" => ("UPPER CASE", text.ToUpper()),
@@ -452,7 +452,7 @@ public class Session
     {
         return new List<string>
         {
-            "a = " + (long.TryParse(V("DBG_A"), out long a) ? a : 2), "b = " + (long.TryParse(V("DBG_B"), out long b) ? b : 3),
+            "a = " + (long.TryParse(ValueOf("DBG_A"), out long a) ? a : 2), "b = " + (long.TryParse(ValueOf("DBG_B"), out long b) ? b : 3),
             "sum = a + b", "product = a * b", "result = product - sum", "result = result * 2"
         };
     }
@@ -758,7 +758,7 @@ public class Session
         {
             string field = key[..^4];
             string type = properties[key] == "LOV" ? "lov" : properties[key] == "Date" ? "dt" : "txt";
-            ((JArray)content["children"]).Add(F(type, field, properties.GetValueOrDefault(field + "^Prompt", field), V(field)));
+            ((JArray)content["children"]).Add(Field(type, field, properties.GetValueOrDefault(field + "^Prompt", field), ValueOf(field)));
         }
         foreach (string key in properties.Keys.Where(k => k.EndsWith("^Position")))
         {
@@ -980,7 +980,7 @@ public class Session
     {
         JObject reply = Interface();
         reply["content"]["type"] = type;
-        reply["content"]["content"] = Page(title, text, options.Select(option => F("btn", null, option)).ToArray());
+        reply["content"]["content"] = Page(title, text, options.Select(option => Field("btn", null, option)).ToArray());
         return reply;
     }
 
@@ -991,41 +991,41 @@ public class Session
         {
             case "SIGNON":
                 return Page("Sign On", "Company: " + (company == "" ? "(none)" : company),
-                    Text("txt", "LOGIN.USERNAME", "User name"), F("pwtxt", "LOGIN.PASSWORD", "Password", ""), F("btnlgn", "LOGIN.SIGNIN", "Sign In"));
+                    Text("txt", "LOGIN.USERNAME", "User name"), Field("pwtxt", "LOGIN.PASSWORD", "Password", ""), Field("btnlgn", "LOGIN.SIGNIN", "Sign In"));
             case "LOV":
                 return Page("Select " + lovLabel, "");
             case "MENU":
-                return Page("Choose Menu", user + " at " + (company == "" ? "no company" : company), Menu.Select(entry => F("pmt", entry.Id, entry.Label)).ToArray());
+                return Page("Choose Menu", user + " at " + (company == "" ? "no company" : company), Menu.Select(entry => Field("pmt", entry.Id, entry.Label)).ToArray());
             case "FORM":
                 return FormPage();
             case "RESULT":
                 List<JObject> inputs = Nodes(Apply(FormPage(), Saved("FORM"), true)).Where(n => InputTypes.Contains((string)n["type"])).ToList();
-                List<JObject> shownValues = inputs.Select(n => F("readOnly", "RESULT_" + Id(n), (string)n["properties"]["label"],
+                List<JObject> shownValues = inputs.Select(n => Field("readOnly", "RESULT_" + Id(n), (string)n["properties"]["label"],
                     (string)n["type"] is "chk" or "rdo" or "tglb" ? (On(Id(n)) ? "checked" : "not checked") : Str(n["properties"]["value"]) is "" ? "(empty)" : Str(n["properties"]["value"]))).ToList();
-                shownValues.AddRange(attachments.Select(a => F("pmt", null, "Attachment " + a)));
+                shownValues.AddRange(attachments.Select(a => Field("pmt", null, "Attachment " + a)));
                 shownValues.Add(Chart("bar", "RESULT_BAR", inputs));
-                shownValues.Add(F("btn", "RESULT_FORM", "Back to the form"));
-                shownValues.Add(F("btn", "RESULT_MENU", "Menu"));
+                shownValues.Add(Field("btn", "RESULT_FORM", "Back to the form"));
+                shownValues.Add(Field("btn", "RESULT_MENU", "Menu"));
                 return Page("Submitted values", inputs.Count(n => Str(n["properties"]["value"]) != "" || On(Id(n))) + " of " + inputs.Count + " fields filled", shownValues.ToArray());
             case "TABLE":
                 return TablePage();
             case "DIALOGS":
                 return Page("Messages and dialogs", "The dialogs work on this text", Text("txt", "DLG_TEXT", "Text for the dialogs"),
-                    F("btn", "DLG_MESSAGE", "Show a message"), F("btn", "DLG_OPTIONS", "Show an option dialog"), F("btn", "DLG_INPUT", "Ask for a text"),
-                    F("btn", "DLG_MENU", "Back to menu"));
+                    Field("btn", "DLG_MESSAGE", "Show a message"), Field("btn", "DLG_OPTIONS", "Show an option dialog"), Field("btn", "DLG_INPUT", "Ask for a text"),
+                    Field("btn", "DLG_MENU", "Back to menu"));
             case "FILES":
                 return Page("Downloads", Shared().Count() + " values and " + attachments.Count + " attachments to download",
-                    F("txt", "FILE_NAME", "File name", V("FILE_NAME", "values")), F("btn", "FILE_ONE", "Download one file"),
-                    F("btn", "FILE_MANY", "Download several files"), F("btn", "FILE_MENU", "Back to menu"));
+                    Field("txt", "FILE_NAME", "File name", ValueOf("FILE_NAME", "values")), Field("btn", "FILE_ONE", "Download one file"),
+                    Field("btn", "FILE_MANY", "Download several files"), Field("btn", "FILE_MENU", "Back to menu"));
             case "DEBUG":
                 return Page("Debugger", "The script adds and multiplies a and b",
-                    F("txt", "DBG_A", "a", V("DBG_A", "2")), F("txt", "DBG_B", "b", V("DBG_B", "3")), Text("txt", "DBG_BREAK", "Breakpoint line"),
-                    F("btn", "DBG_START", "Start the debugger"), F("btn", "DBG_MENU", "Back to menu"));
+                    Field("txt", "DBG_A", "a", ValueOf("DBG_A", "2")), Field("txt", "DBG_B", "b", ValueOf("DBG_B", "3")), Text("txt", "DBG_BREAK", "Breakpoint line"),
+                    Field("btn", "DBG_START", "Start the debugger"), Field("btn", "DBG_MENU", "Back to menu"));
             default:
                 return Page("About", "FlexiServer stand-in",
-                    F("pmt", null, "Session " + id + " of " + (user == "" ? "nobody" : user) + " at " + (company == "" ? "no company" : company)),
-                    F("pmt", null, "Connected at " + started.ToString("HH:mm:ss") + ", " + received + " messages received"),
-                    F("btn", "ABOUT_MENU", "Back to menu"));
+                    Field("pmt", null, "Session " + id + " of " + (user == "" ? "nobody" : user) + " at " + (company == "" ? "no company" : company)),
+                    Field("pmt", null, "Connected at " + started.ToString("HH:mm:ss") + ", " + received + " messages received"),
+                    Field("btn", "ABOUT_MENU", "Back to menu"));
         }
     }
 
@@ -1034,46 +1034,46 @@ public class Session
         List<string[]> entries = Entries();
         int cardPages = (entries.Count + 2) / 3;
         cardPage = Math.Clamp(cardPage, 1, cardPages);
-        long.TryParse(V("FORM_QTY"), out long quantity);
-        long.TryParse(V("FORM_PRICE"), out long price);
+        long.TryParse(ValueOf("FORM_QTY"), out long quantity);
+        long.TryParse(ValueOf("FORM_PRICE"), out long price);
         List<JObject> texts = new[] { "FORM_TXT", "FORM_TXTREQ", "FORM_MULTITXT", "FORM_TEXTINPUT", "FORM_LOV", "FORM_LOVREQ", "FORM_QTY", "FORM_PRICE" }
-            .Select(field => F("txt", field, field)).ToList();
+            .Select(field => Field("txt", field, field)).ToList();
         return Page("Field types", "Enter or Tab sends a field; Submit shows what the server received",
-            F("pmt", "FORM_INFO", "Fields of " + user),
-            F("fds", "FORM_TEXTS", "Text fields",
-                Text("txt", "FORM_TXT", "Text"), Text("txtReq", "FORM_TXTREQ", "Required text"), F("readOnly", "FORM_READONLY", "Read only", user),
+            Field("pmt", "FORM_INFO", "Fields of " + user),
+            Field("fds", "FORM_TEXTS", "Text fields",
+                Text("txt", "FORM_TXT", "Text"), Text("txtReq", "FORM_TXTREQ", "Required text"), Field("readOnly", "FORM_READONLY", "Read only", user),
                 Text("pwtxt", "FORM_PWTXT", "Password"), Text("multitxt", "FORM_MULTITXT", "Several lines"), Text("TextInput", "FORM_TEXTINPUT", "Text input"),
                 Text("lov", "FORM_LOV", "Item (list of values)"), Text("lovReq", "FORM_LOVREQ", "Required item")),
-            F("block", "FORM_CHOICES", null,
-                F("choice", "FORM_CHOICE", "Choice", V("FORM_CHOICE", "A"), null, Options("A", "Alpha", "B", "Beta", "C", "Gamma")),
-                F("choiceReq", "FORM_CHOICEREQ", "Required choice", V("FORM_CHOICEREQ", "M"), null, Options("S", "Small", "M", "Medium", "L", "Large")),
-                F("chk", "FORM_CHK", "Check box", null, On("FORM_CHK")), F("rdo", "FORM_RDO1", "Radio one", null, On("FORM_RDO1")),
-                F("rdo", "FORM_RDO2", "Radio two", null, On("FORM_RDO2")), F("tglb", "FORM_TGLB", "Toggle", null, On("FORM_TGLB"))),
-            F("div", "FORM_DATES", null,
+            Field("block", "FORM_CHOICES", null,
+                Field("choice", "FORM_CHOICE", "Choice", ValueOf("FORM_CHOICE", "A"), null, Options("A", "Alpha", "B", "Beta", "C", "Gamma")),
+                Field("choiceReq", "FORM_CHOICEREQ", "Required choice", ValueOf("FORM_CHOICEREQ", "M"), null, Options("S", "Small", "M", "Medium", "L", "Large")),
+                Field("chk", "FORM_CHK", "Check box", null, On("FORM_CHK")), Field("rdo", "FORM_RDO1", "Radio one", null, On("FORM_RDO1")),
+                Field("rdo", "FORM_RDO2", "Radio two", null, On("FORM_RDO2")), Field("tglb", "FORM_TGLB", "Toggle", null, On("FORM_TGLB"))),
+            Field("div", "FORM_DATES", null,
                 Text("dt", "FORM_DT", "Date"), Text("dtReq", "FORM_DTREQ", "Required date"), Text("time", "FORM_TIME", "Time"),
                 Text("timeReq", "FORM_TIMEREQ", "Required time"), Text("dtc", "FORM_DTC", "Date (custom)"), Text("dtReqc", "FORM_DTREQC", "Required date (custom)"),
                 Text("timec", "FORM_TIMEC", "Time (custom)"), Text("timeReqc", "FORM_TIMEREQC", "Required time (custom)")),
-            F("gridt", "FORM_GRIDT", null,
-                new JObject { ["children"] = new JArray(F("pmt", null, "Quantity"), Text("txt", "FORM_QTY", "Qty")) },
-                new JObject { ["children"] = new JArray(F("pmt", null, "Price"), Text("txt", "FORM_PRICE", "Price")) }),
-            F("cPmt", "FORM_TOTAL", "Quantity x price = " + quantity * price),
-            F("bLine", null, ""),
-            F("lstc", "FORM_LIST", null, values.Where(pair => pair.Key.StartsWith("FORM_") && pair.Value != "").Select(pair => F("pmt", null, pair.Key + ": " + pair.Value)).ToArray()),
-            F("picImg", "FORM_PIC", null, Picture(user + V("FORM_TXT"))),
-            F("card", "FORM_CARD", "Card " + cardPage + " of " + cardPages, entries.Skip((cardPage - 1) * 3).Take(3)
+            Field("gridt", "FORM_GRIDT", null,
+                new JObject { ["children"] = new JArray(Field("pmt", null, "Quantity"), Text("txt", "FORM_QTY", "Qty")) },
+                new JObject { ["children"] = new JArray(Field("pmt", null, "Price"), Text("txt", "FORM_PRICE", "Price")) }),
+            Field("cPmt", "FORM_TOTAL", "Quantity x price = " + quantity * price),
+            Field("bLine", null, ""),
+            Field("lstc", "FORM_LIST", null, values.Where(pair => pair.Key.StartsWith("FORM_") && pair.Value != "").Select(pair => Field("pmt", null, pair.Key + ": " + pair.Value)).ToArray()),
+            Field("picImg", "FORM_PIC", null, Picture(user + ValueOf("FORM_TXT"))),
+            Field("card", "FORM_CARD", "Card " + cardPage + " of " + cardPages, entries.Skip((cardPage - 1) * 3).Take(3)
                 .Select(e => new JObject
                 {
                     ["type"] = "row", ["properties"] = new JObject { ["id"] = "CARD_" + e[0], ["options"] = Options("Code", e[0], "Description", e[1]) },
-                    ["children"] = new JArray(F("pmt", null, e[0], e[1]), F("txt", "CARDQTY_" + e[0], "Quantity", V("CARDQTY_" + e[0])))
+                    ["children"] = new JArray(Field("pmt", null, e[0], e[1]), Field("txt", "CARDQTY_" + e[0], "Quantity", ValueOf("CARDQTY_" + e[0])))
                 }).ToArray()),
             Chart("bar", "FORM_BAR", texts), Chart("pie", "FORM_PIE", texts), Chart("line", "FORM_LINE", texts),
-            F("btn", "FORM_SUBMIT", "Submit"), F("Signature", "FORM_SIGN", "Sign"), F("Document", "FORM_DOC", "Attach files", null, true),
-            F("btnlgn", "FORM_MENU", "Back to menu"));
+            Field("btn", "FORM_SUBMIT", "Submit"), Field("Signature", "FORM_SIGN", "Sign"), Field("Document", "FORM_DOC", "Attach files", null, true),
+            Field("btnlgn", "FORM_MENU", "Back to menu"));
     }
 
     private JObject TablePage()
     {
-        string filter = V("TABLE_FILTER");
+        string filter = ValueOf("TABLE_FILTER");
         List<string[]> orders = Enumerable.Range(1, 23).Select(i => new[]
         {
             (1000 + i).ToString(), Colours[i % Colours.Length] + " " + Things[i * 5 % Things.Length], (i * 7 % 13 + 1).ToString(), ((i * 7 % 13 + 1) * (5 + i * 11 % 40)).ToString(),
@@ -1084,7 +1084,7 @@ public class Session
         orders = (sortDescending ? orders.OrderByDescending(key) : orders.OrderBy(key)).ToList();
         int pages = Math.Max(1, (orders.Count + 4) / 5);
         tablePage = Math.Clamp(tablePage, 1, pages);
-        JObject grid = F("datagrid", "ORDERS", "Orders", tablePage + "," + pages, null, null, orders.Skip((tablePage - 1) * 5).Take(5).Select(row =>
+        JObject grid = Field("datagrid", "ORDERS", "Orders", tablePage + "," + pages, null, null, orders.Skip((tablePage - 1) * 5).Take(5).Select(row =>
         {
             JObject properties = new JObject { ["id"] = "ORDER_" + row[0], ["_isSelectable"] = row[4] == "Open", ["options"] = new JObject() };
             for (int i = 0; i < Columns.Length; i++)
@@ -1100,20 +1100,20 @@ public class Session
         grid["properties"]["sort_column"] = column.ToString();
         grid["properties"]["sort_order"] = sortDescending ? "DESC" : "ASC";
         return Page("Orders", orders.Count + " orders, by " + Columns[column] + (sortDescending ? " descending" : " ascending") +
-            (values.ContainsKey("ORDERS") ? ", order " + V("ORDERS") + " picked" : ""),
-            Text("txt", "TABLE_FILTER", "Filter"), grid, F("btn", "TABLE_MENU", "Back to menu"));
+            (values.ContainsKey("ORDERS") ? ", order " + ValueOf("ORDERS") + " picked" : ""),
+            Text("txt", "TABLE_FILTER", "Filter"), grid, Field("btn", "TABLE_MENU", "Back to menu"));
     }
 
     private JObject Chart(string type, string id, List<JObject> fields)
     {
         int total = 0;
-        return F(type, id, null, null, null, null, fields.Select(n =>
+        return Field(type, id, null, null, null, null, fields.Select(n =>
         {
-            total += V(Id(n)).Length;
+            total += ValueOf(Id(n)).Length;
             return new JObject
             {
                 ["type"] = "row",
-                ["properties"] = new JObject { ["options"] = Options("Field", Id(n), "Characters", (type == "line" ? total : V(Id(n)).Length).ToString()) }
+                ["properties"] = new JObject { ["options"] = Options("Field", Id(n), "Characters", (type == "line" ? total : ValueOf(Id(n)).Length).ToString()) }
             };
         }).ToArray());
     }
@@ -1166,9 +1166,9 @@ public class Session
 
     private static string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 
-    private string V(string field, string fallback = "") => values.TryGetValue(field, out string value) ? value : fallback;
+    private string ValueOf(string field, string fallback = "") => values.TryGetValue(field, out string value) ? value : fallback;
 
-    private bool On(string field) => V(field) == "true";
+    private bool On(string field) => ValueOf(field) == "true";
 
     private string Label(string field) => (string)Find(shown, field)?["properties"]?["label"] ?? field;
 
@@ -1193,16 +1193,16 @@ public class Session
         return index >= 0 && index + 1 < inputs.Count ? inputs[index + 1] : field;
     }
 
-    private JObject Text(string type, string id, string label) => F(type, id, label, V(id));
+    private JObject Text(string type, string id, string label) => Field(type, id, label, ValueOf(id));
 
     private static JObject Page(string title, string subtitle, params JObject[] children)
     {
         return new JObject { ["title"] = title, ["content"] = subtitle, ["children"] = new JArray(children) };
     }
 
-    private static JObject F(string type, string id, string label, params JObject[] children) => F(type, id, label, null, null, null, children);
+    private static JObject Field(string type, string id, string label, params JObject[] children) => Field(type, id, label, null, null, null, children);
 
-    private static JObject F(string type, string id, string label, string value, bool? isChecked = null, JObject options = null, params JObject[] children)
+    private static JObject Field(string type, string id, string label, string value, bool? isChecked = null, JObject options = null, params JObject[] children)
     {
         JObject properties = new JObject();
         if (id != null) properties["id"] = id;
