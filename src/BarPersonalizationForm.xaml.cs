@@ -1579,7 +1579,7 @@ namespace FlexiDesktop
         }
 
         // "Apply" the edited text on popup close.
-        void MainWindow_PopupClosing(object sender, ClosingPopupEventArgs e)
+        void memoEdit_PopupClosing(object sender, ClosingPopupEventArgs e)
         {
             // The popup's first TextEdit is taken as the edited text and copied into the memo
             // editor. A popup with no TextEdit throws here.
@@ -1597,7 +1597,7 @@ namespace FlexiDesktop
             // so Window_Activated stops reopening the popup.
             if (args.Editor is MemoEdit)
             {
-                memoEdit.PopupClosing -= MainWindow_PopupClosing;
+                memoEdit.PopupClosing -= memoEdit_PopupClosing;
                 memoEdit = null;
             }
         }
@@ -1607,7 +1607,7 @@ namespace FlexiDesktop
             if (args.Editor is MemoEdit)
             {
                 memoEdit = (MemoEdit)args.Editor;
-                memoEdit.PopupClosing += MainWindow_PopupClosing;
+                memoEdit.PopupClosing += memoEdit_PopupClosing;
             }
         }
 

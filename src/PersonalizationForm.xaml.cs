@@ -1784,7 +1784,7 @@ namespace FlexiDesktop
         /// <summary>
         /// Saves the popup's text, caret index and selection start for Window_Activated to restore.
         /// </summary>
-        void MainWindow_PopupClosing(object sender, ClosingPopupEventArgs e)
+        void memoEdit_PopupClosing(object sender, ClosingPopupEventArgs e)
         {
             if (PopupBaseEditHelper.GetPopup(memoEdit) != null)
             {
@@ -1803,7 +1803,7 @@ namespace FlexiDesktop
         {
             if (args.Editor is MemoEdit)
             {
-                memoEdit.PopupClosing -= MainWindow_PopupClosing;
+                memoEdit.PopupClosing -= memoEdit_PopupClosing;
                 memoEdit = null;
                 lastPopupValue = null;
             }
@@ -1817,7 +1817,7 @@ namespace FlexiDesktop
             if (args.Editor is MemoEdit)
             {
                 memoEdit = (MemoEdit)args.Editor;
-                memoEdit.PopupClosing += MainWindow_PopupClosing;
+                memoEdit.PopupClosing += memoEdit_PopupClosing;
             }
         }
 

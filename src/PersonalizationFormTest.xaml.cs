@@ -1561,7 +1561,7 @@ namespace FlexiDesktop
             }
         }
 
-        private void MainWindow_PopupClosing(object sender, ClosingPopupEventArgs e)
+        private void memoEdit_PopupClosing(object sender, ClosingPopupEventArgs e)
         {
             if (PopupBaseEditHelper.GetPopup(memoEdit) != null)
             {
@@ -1581,7 +1581,7 @@ namespace FlexiDesktop
             {
                 // Unsubscribes before dropping the reference so the closed editor no longer calls
                 // back into this window.
-                memoEdit.PopupClosing -= MainWindow_PopupClosing;
+                memoEdit.PopupClosing -= memoEdit_PopupClosing;
                 memoEdit = null;
                 lastPopupValue = null;
             }
@@ -1592,7 +1592,7 @@ namespace FlexiDesktop
             if (args.Editor is MemoEdit)
             {
                 memoEdit = args.Editor as MemoEdit;
-                memoEdit.PopupClosing += MainWindow_PopupClosing;
+                memoEdit.PopupClosing += memoEdit_PopupClosing;
             }
         }
 
