@@ -998,7 +998,7 @@ namespace FlexiDesktop
                                     // custom CellTemplate by the name PART_Editor, so this name
                                     // must not change.
                                     view.Name = "PART_Editor";
-                                    view.SetValue(BaseEdit.DisplayTextConverterProperty, new Conv());
+                                    view.SetValue(BaseEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                     view.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                     view.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
                                     view.SetValue(ButtonEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
@@ -1130,7 +1130,7 @@ namespace FlexiDesktop
                                         var template = new DataTemplate();
                                         var view = new FrameworkElementFactory(typeof(ButtonEdit));
                                         view.Name = "PART_Editor";
-                                        view.SetValue(BaseEdit.DisplayTextConverterProperty, new Conv());
+                                        view.SetValue(BaseEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                         view.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                         view.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
                                         view.SetValue(ButtonEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);

@@ -941,7 +941,7 @@ namespace FlexiDesktop
                                     new FrameworkElementFactory(typeof(ButtonEdit));
                                     button.Name = "PART_Editor";
 
-                                    button.SetValue(BaseEdit.DisplayTextConverterProperty, new Conv());
+                                    button.SetValue(BaseEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                     button.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                     button.AddHandler(
                                         ButtonEdit.DefaultButtonClickEvent,
@@ -1323,7 +1323,7 @@ namespace FlexiDesktop
                                         new FrameworkElementFactory(typeof(ButtonEdit));
                                     button.Name = "PART_Editor";
 
-                                    button.SetValue(BaseEdit.DisplayTextConverterProperty, new Conv());
+                                    button.SetValue(BaseEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                     button.AddHandler(
                                         ButtonEdit.DefaultButtonClickEvent,
                                         new RoutedEventHandler(Editor_DefaultButtonClick));

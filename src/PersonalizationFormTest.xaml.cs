@@ -905,7 +905,7 @@ namespace FlexiDesktop
                                     // and the single-line template show a trimmed preview of long
                                     // text.
                                     textBlockFactory.Name = "PART_Editor";
-                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new Conv());
+                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                     textBlockFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                     textBlockFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
                                     textBlockFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
@@ -1144,7 +1144,7 @@ namespace FlexiDesktop
                                     DataTemplate dataTemplate = new DataTemplate();
                                     FrameworkElementFactory textBlockFactory = new FrameworkElementFactory(typeof(ButtonEdit));
                                     textBlockFactory.Name = "PART_Editor";
-                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new Conv());
+                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                     textBlockFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                     textBlockFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
                                     textBlockFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);

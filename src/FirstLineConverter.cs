@@ -7,7 +7,7 @@ namespace FlexiDesktop
     /// <summary>
     /// Shows only the first line of a string value, usable directly in XAML as a markup extension.
     /// </summary>
-    public class Conv : MarkupExtension, IValueConverter
+    public class FirstLineConverter : MarkupExtension, IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
