@@ -189,14 +189,14 @@ namespace FlexiDesktop
                 {
                     if (!headerModel.Variables[level].Equals("Site"))
                     {
-                        headerModel.Variables[valueL] = (object)lovValueLevel;
+                        headerModel.Variables[valueL] = lovValueLevel;
                     }
                 }
                 else
                 {
                     // Field rows are keyed by their path in detailModel and listProperty.
                     key = fieldPropertyGrid.SelectedPropertyPath.Replace("*", "");
-                    detailModel.Variables[key] = (object)lovValueDFF;
+                    detailModel.Variables[key] = lovValueDFF;
                     // Updates the pending change only if one already exists for this id; a first
                     // pick is not added.
                     if (listFieldChanged != null && listFieldChanged.Get(listProperty[key]) != null)
@@ -1138,9 +1138,9 @@ namespace FlexiDesktop
 
                                 PropertyDefinitionBase itemDefinition = new PropertyDefinition();
                                 itemDefinition.Header = scaleString;
-                                ((FrameworkElement)itemDefinition).Tag = (object)detailModel.Attributes.Count.ToString() ?? "";
+                                itemDefinition.Tag = detailModel.Attributes.Count.ToString() ?? "";
                                 itemDefinition.Description = detailModel.Attributes.Count.ToString() ?? "";
-                                ((FrameworkElement)itemDefinition).Name = propName.Replace("*", "") + "_" + Regex.Replace(scaleString2.Replace("*", "").Replace(" ", ""), @"[^0-9a-zA-Z_]+", "", RegexOptions.None, TimeSpan.FromMilliseconds(500));
+                                itemDefinition.Name = propName.Replace("*", "") + "_" + Regex.Replace(scaleString2.Replace("*", "").Replace(" ", ""), @"[^0-9a-zA-Z_]+", "", RegexOptions.None, TimeSpan.FromMilliseconds(500));
                                 itemDefinition.Path = propName.Replace("*", "") + "^" + scaleString2.Replace("*", "");
 
                                 var key = scaleString.Replace("*", "");

@@ -1366,7 +1366,7 @@ namespace FlexiDesktop
         {
             if (index < propGrid.PropertyDefinitions.Count)
             {
-                var item = ((PropertyGridControlEx)propGrid).PropertyDefinitions.ElementAt(index);
+                var item = propGrid.PropertyDefinitions.ElementAt(index);
                 item.Focus();
             }
 
