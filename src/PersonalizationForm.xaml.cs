@@ -820,7 +820,7 @@ namespace FlexiDesktop
             headerModel = new PersonalizationModel();
             detailModel = new PersonalizationModel();
 
-            string scaleString;
+            string displayName;
             StringBuilder stringBuild = new StringBuilder();
 
             // Returning here leaves the progress bar visible.
@@ -841,18 +841,18 @@ namespace FlexiDesktop
                         // attribute key is the label without '*'.
                         if (root.children[0].children[i].properties.is_changed)
                         {
-                            scaleString = root.children[0].children[i].properties.label.Replace(Util.getDefaultValueAscii(), "") + "*";
+                            displayName = root.children[0].children[i].properties.label.Replace(Util.getDefaultValueAscii(), "") + "*";
                         }
                         else
                         {
-                            scaleString = root.children[0].children[i].properties.label;
+                            displayName = root.children[0].children[i].properties.label;
                         }
 
                         stringBuild.Length = 0;
 
                         Personalization.PropertyAttributes levelAttributes;
                         // The Level row's options fill headerModel.Levels.
-                        if (scaleString.IndexOf(level) >= 0)
+                        if (displayName.IndexOf(level) >= 0)
                         {
                             foreach (KeyValuePair<string, string> kvp in root.children[0].children[i].properties.options)
                             {
@@ -867,15 +867,15 @@ namespace FlexiDesktop
                         // Description carries the creation position as text, which
                         // propertyGrid_Sort parses back to an int.
                         levelAttributes.Description = headerModel.Attributes.Count.ToString() ?? "";
-                        levelAttributes.DisplayName = scaleString;
+                        levelAttributes.DisplayName = displayName;
                         levelAttributes.ID = root.children[0].children[i].properties.id;
                         levelAttributes.Type = root.children[0].children[i].properties.type;
                         // Index is the position within children[0], counting any skipped
                         // ACTION_NEW_FIELD row.
                         levelAttributes.Index = i;
 
-                        headerModel.Attributes.Add(scaleString.Replace("*", ""), levelAttributes);
-                        headerModel.Variables[scaleString.Replace("*", "")] =
+                        headerModel.Attributes.Add(displayName.Replace("*", ""), levelAttributes);
+                        headerModel.Variables[displayName.Replace("*", "")] =
                             root.children[0].children[i].properties.value.Trim().Replace(Util.getQuoteAscii(), "'");
                     }
                 }
@@ -894,17 +894,17 @@ namespace FlexiDesktop
                 {
                     if (root.children[1].children[i].properties.is_changed)
                     {
-                        scaleString = root.children[1].children[i].properties.label.Replace(Util.getDefaultValueAscii(), "") + "*";
+                        displayName = root.children[1].children[i].properties.label.Replace(Util.getDefaultValueAscii(), "") + "*";
                     }
                     else
                     {
-                        scaleString = root.children[1].children[i].properties.label;
+                        displayName = root.children[1].children[i].properties.label;
                     }
 
                     stringBuild.Length = 0;
 
                     // Labels containing "Additional Field" and the page_class entry are not shown.
-                    if (!scaleString.Contains("Additional Field"))
+                    if (!displayName.Contains("Additional Field"))
                     {
                         if (!(root.children[1].children[i].properties.name ?? "").Equals("page_class"))
                         {
@@ -913,25 +913,25 @@ namespace FlexiDesktop
                             globalOtherAttributes.Category = "Page";
                             globalOtherAttributes.IsReadOnly = false;
                             globalOtherAttributes.Description = headerModel.Attributes.Count.ToString() ?? "";
-                            globalOtherAttributes.DisplayName = scaleString;
+                            globalOtherAttributes.DisplayName = displayName;
                             globalOtherAttributes.ID = root.children[1].children[i].properties.id;
                             globalOtherAttributes.Type = root.children[1].children[i].type;
                             // Index is the attribute count before this entry is added, so it
                             // continues the numbering of the level rows.
                             globalOtherAttributes.Index = headerModel.Attributes.Count;
 
-                            headerModel.Attributes.Add(scaleString.Replace("*", ""), globalOtherAttributes);
+                            headerModel.Attributes.Add(displayName.Replace("*", ""), globalOtherAttributes);
 
                             PropertyDefinitionBase itemDefinition = new PropertyDefinition();
-                            itemDefinition.Header = scaleString;
-                            itemDefinition.Path = scaleString.Replace("*", "");
+                            itemDefinition.Header = displayName;
+                            itemDefinition.Path = displayName.Replace("*", "");
 
                             // "Enabled" gets no row of its own; its options go to
                             // headerModel.Enabled. Every definition after it is appended instead
                             // of inserted at i + 2.
-                            if (!scaleString.Contains("Enabled"))
+                            if (!displayName.Contains("Enabled"))
                             {
-                                if (!scaleString.Contains("Title") && !scaleString.Contains("Color"))
+                                if (!displayName.Contains("Title") && !displayName.Contains("Color"))
                                 {
                                     // For page settings other than Title and Color, the cell shows
                                     // one trimmed line. Typing is switched off, so only the
@@ -970,14 +970,14 @@ namespace FlexiDesktop
                                 }
                             }
 
-                            headerModel.Variables[scaleString.Replace("*", "")] =
+                            headerModel.Variables[displayName.Replace("*", "")] =
                                 root.children[1].children[i].properties.value.Trim().Replace(Util.getQuoteAscii(), "'");
 
                             // Key is "Page^label" with markers removed, mapped to the setting's
                             // id. propertyGrid_CellValueChanged and setDefaultValue look edits up
                             // in this form.
                             listProperty.Add("Page" + "^" +
-                                scaleString
+                                displayName
                                 .Replace(Util.getDefaultValueAscii(), "")
                                 .Replace("*", ""), root.children[1].children[i].properties.id);
                         }
@@ -1050,12 +1050,12 @@ namespace FlexiDesktop
                             {
                                 if (root.children[i].children[j].properties.is_changed)
                                 {
-                                    scaleString = root.children[i].children[j].properties.label.Replace(Util.getDefaultValueAscii(), "") + "*";
+                                    displayName = root.children[i].children[j].properties.label.Replace(Util.getDefaultValueAscii(), "") + "*";
                                     isHaveChildChanged = true;
                                 }
                                 else
                                 {
-                                    scaleString = root.children[i].children[j].properties.label;
+                                    displayName = root.children[i].children[j].properties.label;
                                 }
 
                                 // A category carrying the default-value marker loses it and gets a
@@ -1117,33 +1117,33 @@ namespace FlexiDesktop
                                 columnAttributes.Category = category;
                                 columnAttributes.IsReadOnly = isDisabled;
                                 columnAttributes.Description = detailModel.Attributes.Count.ToString() ?? "";
-                                columnAttributes.DisplayName = scaleString;
+                                columnAttributes.DisplayName = displayName;
                                 columnAttributes.ID = root.children[i].children[j].properties.id.Replace(Util.getDefaultValueAscii(), "").Replace("*", "").Replace(")", "");
                                 columnAttributes.Tag = root.children[i].children[j].properties.id.Replace(Util.getDefaultValueAscii(), "").Replace("*", "");
                                 columnAttributes.Type = root.children[i].children[j].type;
                                 columnAttributes.Index = detailModel.Attributes.Count;
 
-                                string scaleString2 = scaleString;
+                                string keyLabel = displayName;
                                 // Every label containing "Custom Ratio" maps to one key, so only
                                 // the first of them gets an attribute entry below.
-                                if (scaleString2.IndexOf("Custom Ratio") >= 0)
+                                if (keyLabel.IndexOf("Custom Ratio") >= 0)
                                 {
-                                    scaleString2 = "Custom Ratio";
+                                    keyLabel = "Custom Ratio";
                                 }
 
-                                if (!detailModel.Attributes.ContainsKey(propName.Replace("*", "") + "^" + scaleString2.Replace("*", "")))
+                                if (!detailModel.Attributes.ContainsKey(propName.Replace("*", "") + "^" + keyLabel.Replace("*", "")))
                                 {
-                                    detailModel.Attributes.Add(propName.Replace("*", "") + "^" + scaleString2.Replace("*", ""), columnAttributes);
+                                    detailModel.Attributes.Add(propName.Replace("*", "") + "^" + keyLabel.Replace("*", ""), columnAttributes);
                                 }
 
                                 PropertyDefinitionBase itemDefinition = new PropertyDefinition();
-                                itemDefinition.Header = scaleString;
+                                itemDefinition.Header = displayName;
                                 itemDefinition.Tag = detailModel.Attributes.Count.ToString() ?? "";
                                 itemDefinition.Description = detailModel.Attributes.Count.ToString() ?? "";
-                                itemDefinition.Name = propName.Replace("*", "") + "_" + Regex.Replace(scaleString2.Replace("*", "").Replace(" ", ""), @"[^0-9a-zA-Z_]+", "", RegexOptions.None, TimeSpan.FromMilliseconds(500));
-                                itemDefinition.Path = propName.Replace("*", "") + "^" + scaleString2.Replace("*", "");
+                                itemDefinition.Name = propName.Replace("*", "") + "_" + Regex.Replace(keyLabel.Replace("*", "").Replace(" ", ""), @"[^0-9a-zA-Z_]+", "", RegexOptions.None, TimeSpan.FromMilliseconds(500));
+                                itemDefinition.Path = propName.Replace("*", "") + "^" + keyLabel.Replace("*", "");
 
-                                var key = scaleString.Replace("*", "");
+                                var key = displayName.Replace("*", "");
                                 // These labels get a drop-down whose items come from the matching
                                 // list on detailModel.
                                 if (key == "Rendered" || key == "Alter Case" || key == "Value Type" || key == "LOV Source Type" ||
@@ -1339,18 +1339,18 @@ namespace FlexiDesktop
                                 {
                                     // These values get their first character upper-cased, so "yes"
                                     // becomes "Yes". An empty or null value is stored below as "".
-                                    detailModel.Variables[propName.Replace("*", "") + "^" + scaleString.Replace("*", "")] = String.Concat(root.children[i].children[j].properties.value.ToUpper()[0].ToString(), root.children[i].children[j].properties.value.Substring(1)).Replace(Util.getQuoteAscii(), "'");
+                                    detailModel.Variables[propName.Replace("*", "") + "^" + displayName.Replace("*", "")] = String.Concat(root.children[i].children[j].properties.value.ToUpper()[0].ToString(), root.children[i].children[j].properties.value.Substring(1)).Replace(Util.getQuoteAscii(), "'");
                                 }
                                 else if ((root.children[i].children[j].type ?? "").ToLower() == "propertycheckbox")
                                 {
                                     // Checkbox rows store the checked flag instead of the text
                                     // value.
-                                    detailModel.Variables[propName.Replace("*", "") + "^" + scaleString.Replace("*", "")] =
+                                    detailModel.Variables[propName.Replace("*", "") + "^" + displayName.Replace("*", "")] =
                                                 root.children[i].children[j].properties.@checked;
                                 }
                                 else
                                 {
-                                    detailModel.Variables[propName.Replace("*", "") + "^" + scaleString.Replace("*", "")] =
+                                    detailModel.Variables[propName.Replace("*", "") + "^" + displayName.Replace("*", "")] =
                                         (root.children[i].children[j].properties.value ?? "").Replace(Util.getQuoteAscii(), "'");
                                 }
 
