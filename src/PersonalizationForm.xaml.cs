@@ -661,9 +661,9 @@ namespace FlexiDesktop
                             // The last page setting has no next row.
                             if (index + 1 < propertyGrid.PropertyDefinitions.Count)
                             {
-                                var value = propertyGrid.PropertyDefinitions[index + 1];
-                                currentCursorField = value.Path;
-                                currentCursorFieldCategory = headerModel.Attributes[value.Path.Replace("*", "")].Category;
+                                var nextDefinition = propertyGrid.PropertyDefinitions[index + 1];
+                                currentCursorField = nextDefinition.Path;
+                                currentCursorFieldCategory = headerModel.Attributes[nextDefinition.Path.Replace("*", "")].Category;
                                 SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, index + 1);
                             }
                         }
@@ -1834,7 +1834,7 @@ namespace FlexiDesktop
                 return;
             }
 
-            var w = new EditorForm
+            var editorForm = new EditorForm
             {
                 baseEdit = editor,
                 Height = 800,
@@ -1842,9 +1842,9 @@ namespace FlexiDesktop
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
             };
 
-            w.getEditor().AppendText(editor.EditValue?.ToString() ?? "");
+            editorForm.getEditor().AppendText(editor.EditValue?.ToString() ?? "");
 
-            if (w.ShowDialog() == true)
+            if (editorForm.ShowDialog() == true)
             {
                 if (isActiveInPropertyDefinitions)
                 {
