@@ -399,7 +399,7 @@ namespace FlexiDesktop
                     }
 
                     currentProperty = key;
-                    label1.Text = "Field Details > " + key;
+                    fieldDetailsLabel.Text = "Field Details > " + key;
                     currentPropertyCategory = detailModel.Attributes[key].Category.Replace("*", "").Replace("\b", "");
                 }
 

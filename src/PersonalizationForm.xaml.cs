@@ -472,7 +472,7 @@ namespace FlexiDesktop
                     }
 
                     currentProperty = key;
-                    label1.Text = "Field Details" + " > " + key;
+                    fieldDetailsLabel.Text = "Field Details" + " > " + key;
                     currentPropertyCategory = detailModel.Attributes[key].Category.Replace("*", "");
                 }
 

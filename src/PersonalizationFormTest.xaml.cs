@@ -448,7 +448,7 @@ namespace FlexiDesktop
                     }
 
                     currentProperty = changedValue;
-                    label1.Text = "Field Details > " + changedValue;
+                    fieldDetailsLabel.Text = "Field Details > " + changedValue;
                     currentPropertyCategory = detailModel.Attributes[changedValue].Category.Replace("*", "");
                 }
 
