@@ -343,23 +343,23 @@ namespace FlexiDesktop
                             // and the next line drops the closing one, leaving a fragment to
                             // splice into the hand-built message. For example, He said "hi"
                             // becomes "value": "He said \"hi\"".
-                            var json = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
+                            var newValue = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
                                 .Substring(1);
-                            json = json.Substring(0, json.Length - 1);
+                            newValue = newValue.Substring(0, newValue.Length - 1);
 
                             detailModel.Variables[key] = ((e.NewValue)?.ToString()) + string.Empty;
 
-                            NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + detailModel.Attributes[key].ID + "'," + json + "}");
+                            NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + detailModel.Attributes[key].ID + "'," + newValue + "}");
 
                             // The next row is found by position in the attribute dictionary's
                             // insertion order, and its key is split on '^' into category and
                             // field. The last row has no next row, so focus stays on it.
                             if (index + 1 < detailModel.Attributes.Count)
                             {
-                                var fields = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
+                                var keySplit = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
 
-                                currentCursorField = fields[1].Replace("*", "");
-                                currentCursorFieldCategory = fields[0].Replace("*", "");
+                                currentCursorField = keySplit[1].Replace("*", "");
+                                currentCursorFieldCategory = keySplit[0].Replace("*", "");
 
                                 SetFocusOnProperty(ref fieldPropertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
                             }
@@ -582,12 +582,12 @@ namespace FlexiDesktop
                     {
                         // This takes the same escaped "value" fragment as the detail grid: the
                         // JSON object text with its outer braces cut off.
-                        var json = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
+                        var newValue = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
                             .Substring(1);
-                        json = json.Substring(0, json.Length - 1);
+                        newValue = newValue.Substring(0, newValue.Length - 1);
                         headerModel.Variables[key] = ((e.NewValue)?.ToString()) + string.Empty;
 
-                        NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + json + "}");
+                        NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + newValue + "}");
 
                         // The next row comes from the grid's definition list at index + 1. The
                         // last row has no next row, so focus stays on it.
@@ -672,7 +672,7 @@ namespace FlexiDesktop
 
                     detailModel = new PersonalizationModel();
 
-                    var key2 = "";
+                    var groupId = "";
 
                     for (var x = 0; x < fields.Length; x++)
                     {
@@ -684,13 +684,13 @@ namespace FlexiDesktop
                             {
                                 if (y == 0)
                                 {
-                                    key2 = fields[x].properties.id;
+                                    groupId = fields[x].properties.id;
                                 }
                                 else
                                 {
-                                    if (!key2.Equals(fields[x].properties.id ?? ""))
+                                    if (!groupId.Equals(fields[x].properties.id ?? ""))
                                     {
-                                        key2 = fields[x].properties.id;
+                                        groupId = fields[x].properties.id;
                                     }
                                 }
 
@@ -706,7 +706,7 @@ namespace FlexiDesktop
                                 }
 
                                 var attributes = new PropertyAttributes();
-                                attributes.Category = key2;
+                                attributes.Category = groupId;
                                 attributes.IsReadOnly = false;
                                 // This is the row's load position as a decimal string. The sort
                                 // handlers order rows by parsing it, so it must stay an integer.
@@ -719,23 +719,23 @@ namespace FlexiDesktop
 
                                 // The first row wins for a repeated "category^label" key, but a
                                 // definition is still added for each one.
-                                if (!detailModel.Attributes.ContainsKey(key2.Replace("*", "") + "^" + displayName.Replace("*", "")))
+                                if (!detailModel.Attributes.ContainsKey(groupId.Replace("*", "") + "^" + displayName.Replace("*", "")))
                                 {
-                                    detailModel.Attributes.Add(key2.Replace("*", "") + "^" + displayName.Replace("*", ""), attributes);
+                                    detailModel.Attributes.Add(groupId.Replace("*", "") + "^" + displayName.Replace("*", ""), attributes);
                                 }
 
                                 PropertyDefinitionBase pg = new PropertyDefinition();
                                 pg.Header = displayName;
-                                pg.Name = key2.Replace("*", "") + "_" + displayName.Replace("*", "").Replace(" ", "");
-                                pg.Path = key2.Replace("*", "") + "^" + displayName.Replace("*", "");
+                                pg.Name = groupId.Replace("*", "") + "_" + displayName.Replace("*", "").Replace(" ", "");
+                                pg.Path = groupId.Replace("*", "") + "^" + displayName.Replace("*", "");
 
-                                string str;
+                                string label;
 
-                                str = displayName.Replace("*", "");
+                                label = displayName.Replace("*", "");
 
                                 // Rows whose names contain "Description", "Processor" or "On " are
                                 // edited in a MemoEdit instead of a single-line box.
-                                if (str.Contains("Description") || str.Contains("Processor") || str.Contains("On "))
+                                if (label.Contains("Description") || label.Contains("Processor") || label.Contains("On "))
                                 {
                                     var settings = new MemoEditSettings();
                                     ((pg as PropertyDefinition).EditSettings) = settings;
@@ -751,11 +751,11 @@ namespace FlexiDesktop
                                 if (displayName.Contains("Is Password") || displayName.Contains("Auto Enter") || displayName.Contains("Required")
                                     || displayName.Contains("Read Only") || displayName.Contains("Enable Generate"))
                                 {
-                                    detailModel.Variables[key2.Replace("*", "") + "^" + displayName.Replace("*", "")] = fields[x].children[y].properties.@checked;
+                                    detailModel.Variables[groupId.Replace("*", "") + "^" + displayName.Replace("*", "")] = fields[x].children[y].properties.@checked;
                                 }
                                 else
                                 {
-                                    detailModel.Variables[key2.Replace("*", "") + "^" + displayName.Replace("*", "")] = (fields[x].children[y].properties.value ?? "").Replace(Util.getQuoteAscii(), "\'");
+                                    detailModel.Variables[groupId.Replace("*", "") + "^" + displayName.Replace("*", "")] = (fields[x].children[y].properties.value ?? "").Replace(Util.getQuoteAscii(), "\'");
                                 }
                             }
                         }
@@ -769,9 +769,9 @@ namespace FlexiDesktop
 
         private void propertyGrid_Sort(object sender, PropertyGridSortingEventArgs args)
         {
-            var propertyGrid = ((sender as PropertyGridControl).Name == "propertyGrid2");
+            var isHeaderGrid = ((sender as PropertyGridControl).Name == "propertyGrid2");
 
-            if (propertyGrid)
+            if (isHeaderGrid)
             {
                 if (args.SourceCollection.All(x => x.IsCategory))
                 {
@@ -887,7 +887,7 @@ namespace FlexiDesktop
             {
                 if (page.children.Length != 0)
                 {
-                    var number = 0;
+                    var tabCount = 0;
 
                     for (var x = 0; x < page.children.Length; x++)
                     {
@@ -919,8 +919,8 @@ namespace FlexiDesktop
                                     // distinct, and every lookup strips the '\b' back out of the
                                     // path. For example, the third category with prefix "Scan"
                                     // gets four '\b' characters before "Scan".
-                                    attribute = (new string('\b', number) + page.children[x].properties.id.Substring(0, page.children[x].children[y].properties.id.IndexOf("^")));
-                                    number = number + 2;
+                                    attribute = (new string('\b', tabCount) + page.children[x].properties.id.Substring(0, page.children[x].children[y].properties.id.IndexOf("^")));
+                                    tabCount = tabCount + 2;
                                 }
                                 else
                                 {
@@ -1119,13 +1119,13 @@ namespace FlexiDesktop
 
                                     pg.Path = category.Replace("*", "") + "^" + name.Replace("*", "");
 
-                                    string str2;
+                                    string label;
 
-                                    str2 = name.Replace("*", "");
+                                    label = name.Replace("*", "");
 
                                     // Detail rows whose names contain "Description", "Processor"
                                     // or "On " get the same button editor that opens EditorForm.
-                                    if (str2.Contains("Description") || str2.Contains("Processor") || str2.Contains("On "))
+                                    if (label.Contains("Description") || label.Contains("Processor") || label.Contains("On "))
                                     {
                                         var template = new DataTemplate();
                                         var view = new FrameworkElementFactory(typeof(ButtonEdit));
