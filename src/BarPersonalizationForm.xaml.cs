@@ -871,8 +871,6 @@ namespace FlexiDesktop
             var name = string.Empty;
             var value = string.Empty;
 
-            var str = new StringBuilder();
-
             if (action == null)
             {
                 return;
@@ -1021,7 +1019,6 @@ namespace FlexiDesktop
                                 }
 
                                 propertyGrid2.PropertyDefinitions.Add(pg);
-                                str.Length = 0;
                             }
                             else
                             {
@@ -1166,8 +1163,6 @@ namespace FlexiDesktop
                 currentParent = "";
                 headerModel.SelectedObj = new DictionaryPropertyGridAdapter<string, object>(headerModel.Variables, headerModel.Attributes);
                 propertyGrid2.DataContext = headerModel;
-                str.Length = 0;
-                str = null;
             }
 
             progressBar.Visibility = Visibility.Hidden;

@@ -21,8 +21,6 @@ namespace FlexiDesktop
 
         private void ToolbarButton_Click(object sender, RoutedEventArgs e)
         {
-            StringBuilder sb = new StringBuilder();
-
             switch (((Button)e.Source).Name)
             {
                 case "tbtnSave":

@@ -821,7 +821,6 @@ namespace FlexiDesktop
             detailModel = new PersonalizationModel();
 
             string displayName;
-            StringBuilder stringBuild = new StringBuilder();
 
             // Returning here leaves the progress bar visible.
             if (action == null)
@@ -847,8 +846,6 @@ namespace FlexiDesktop
                         {
                             displayName = root.children[0].children[i].properties.label;
                         }
-
-                        stringBuild.Length = 0;
 
                         Personalization.PropertyAttributes levelAttributes;
                         // The Level row's options fill headerModel.Levels.
@@ -900,8 +897,6 @@ namespace FlexiDesktop
                     {
                         displayName = root.children[1].children[i].properties.label;
                     }
-
-                    stringBuild.Length = 0;
 
                     // Labels containing "Additional Field" and the page_class entry are not shown.
                     if (!displayName.Contains("Additional Field"))
@@ -1103,8 +1098,6 @@ namespace FlexiDesktop
                                     addFieldOrdering.Rows.Add(addFieldDr);
                                 }
                                 addFieldDr = null;
-
-                                stringBuild.Length = 0;
 
                                 // Drops spaces and every character that is not an ASCII letter,
                                 // digit or underscore, so the name can go into attribute keys and
@@ -1375,9 +1368,6 @@ namespace FlexiDesktop
                 // bindings.
                 detailModel.SelectedObj = new DictionaryPropertyGridAdapter<string, object>(detailModel.Variables, detailModel.Attributes);
                 fieldPropertyGrid.DataContext = detailModel;
-
-                stringBuild.Length = 0;
-                stringBuild = null;
             }
 
             // Hides the progress bar shown by Window_Loaded and the New button.

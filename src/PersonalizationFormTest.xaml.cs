@@ -16,7 +16,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using System.Speech.Synthesis;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -99,8 +98,6 @@ namespace FlexiDesktop
         private string lastPopupValue;
         private int lastCursorPos;
         private int lastCaretIndex;
-
-        private SpeechSynthesizer synthesizer;
 
         public event PropertyChangedEventHandler PropertyChanged;
         public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -795,7 +792,6 @@ namespace FlexiDesktop
             detailModel = new PersonalizationModel();
 
             String displayName = String.Empty;
-            StringBuilder headings = new StringBuilder();
 
             if (action == null)
             {
@@ -822,7 +818,6 @@ namespace FlexiDesktop
                         {
                             displayName = p.children[0].children[iLoop].properties.label;
                         }
-                        headings.Length = 0;
 
                         // The Level row's options fill headerModel.Levels, the choice list for
                         // Level.
@@ -872,7 +867,6 @@ namespace FlexiDesktop
                         pageClass = p.children[1].children[iLoop].properties.value;
                     }
 
-                    headings.Length = 0;
                     if (!displayName.Contains("Additional Field"))
                     {
                         if (!(p.children[1].children[iLoop].properties.name ?? "").Equals("page_class"))
@@ -1053,7 +1047,6 @@ namespace FlexiDesktop
 
                                 dr2 = null;
 
-                                headings.Length = 0;
                                 // From here to the next heading, fieldName holds this cleaned
                                 // form, so the '*' checks above see the original name only until
                                 // it is cleaned. For example, "*My Field-1" becomes "MyField1".
@@ -1202,9 +1195,6 @@ namespace FlexiDesktop
 
                 detailModel.SelectedObj = new DictionaryPropertyGridAdapter<String, Object>(detailModel.Variables, detailModel.Attributes);
                 fieldPropertyGrid.DataContext = detailModel;
-
-                headings.Length = 0;
-                headings = null;
             }
 
             progressBar.Visibility = Visibility.Hidden;
