@@ -432,31 +432,31 @@ namespace FlexiDesktop
         {
             // Here only '<', '>' and '*' are removed, not '\b', so the result matches an attribute
             // key only when the path has no indent.
-            string changedValue = (fieldPropertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
-            if (detailModel.Attributes.ContainsKey(changedValue))
+            string selectedPropertyPath = (fieldPropertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
+            if (detailModel.Attributes.ContainsKey(selectedPropertyPath))
             {
                 if (fieldPropertyGrid.SelectedPropertyPath != null)
                 {
                     // lastValue only describes the row that was just edited. Moving to another
                     // field row in the field grid discards it.
-                    if (!String.IsNullOrEmpty(currentProperty) && !currentProperty.Equals(changedValue) && !isActiveInPropertyDefinitions)
+                    if (!String.IsNullOrEmpty(currentProperty) && !currentProperty.Equals(selectedPropertyPath) && !isActiveInPropertyDefinitions)
                     {
                         lastValue = "";
                     }
 
-                    currentProperty = changedValue;
-                    fieldDetailsLabel.Text = "Field Details > " + changedValue;
-                    currentPropertyCategory = detailModel.Attributes[changedValue].Category.Replace("*", "");
+                    currentProperty = selectedPropertyPath;
+                    fieldDetailsLabel.Text = "Field Details > " + selectedPropertyPath;
+                    currentPropertyCategory = detailModel.Attributes[selectedPropertyPath].Category.Replace("*", "");
                 }
 
                 // A pending Tab/Return move is applied once. The selection then jumps to the row
                 // chosen by CellValueChanged, and the flag is cleared so the move does not repeat.
-                if (!String.IsNullOrEmpty(currentCursorField) && !changedValue.Equals(currentCursorField))
+                if (!String.IsNullOrEmpty(currentCursorField) && !selectedPropertyPath.Equals(currentCursorField))
                 {
                     if (isMoveNext)
                     {
                         isMoveNext = false;
-                        SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, detailModel.Attributes[changedValue].Index);
+                        SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, detailModel.Attributes[selectedPropertyPath].Index);
                     }
                 }
             }
@@ -464,7 +464,7 @@ namespace FlexiDesktop
             {
                 // Rows that do not match an attribute leave an empty category. The Revert/F5
                 // checks use that to skip them.
-                currentProperty = changedValue;
+                currentProperty = selectedPropertyPath;
                 currentPropertyCategory = string.Empty;
             }
         }
@@ -705,27 +705,27 @@ namespace FlexiDesktop
             if (headerModel != null)
             {
                 isActiveInPropertyDefinitions = true;
-                string changedValue = (propertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
-                if (changedValue.Equals("Level"))
+                string selectedPropertyPath = (propertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
+                if (selectedPropertyPath.Equals("Level"))
                 {
                     // Going from Value back to Level sends code 99 with the Level attribute's ID,
                     // and isReload marks that a reload was requested.
                     if ((currentProperty ?? "").Equals("Value"))
                     {
                         isReload = true;
-                        NETKeyListener.sendStringPers("99", "", false, headerModel.Attributes[changedValue].ID);
+                        NETKeyListener.sendStringPers("99", "", false, headerModel.Attributes[selectedPropertyPath].ID);
                     }
                 }
 
-                if (headerModel.Attributes.ContainsKey(changedValue))
+                if (headerModel.Attributes.ContainsKey(selectedPropertyPath))
                 {
-                    if (headerModel.Attributes[changedValue].Category.Equals("Page") && headerModel.Variables[changedValue].Equals("Site"))
+                    if (headerModel.Attributes[selectedPropertyPath].Category.Equals("Page") && headerModel.Variables[selectedPropertyPath].Equals("Site"))
                     {
                         // With no level value chosen, the field grid is disabled and focus goes
                         // back to the Value row until one is picked.
                         if (String.IsNullOrEmpty(lovValueLevel))
                         {
-                            SetFocusOnProperty(ref propertyGrid, headerModel.Attributes[changedValue].DisplayName, headerModel.Attributes[changedValue].Category, 1);
+                            SetFocusOnProperty(ref propertyGrid, headerModel.Attributes[selectedPropertyPath].DisplayName, headerModel.Attributes[selectedPropertyPath].Category, 1);
                             Util.ShowDialog("Message", "Please fill Global - Value", "Message", null);
                             fieldPropertyGrid.IsEnabled = false;
                         }
@@ -735,9 +735,9 @@ namespace FlexiDesktop
                         }
                     }
 
-                    currentProperty = changedValue;
-                    currentPropertyCategory = headerModel.Attributes[changedValue].Category.Replace("*", "");
-                    if (!String.IsNullOrEmpty(currentCursorField) && changedValue.Equals(currentCursorField))
+                    currentProperty = selectedPropertyPath;
+                    currentPropertyCategory = headerModel.Attributes[selectedPropertyPath].Category.Replace("*", "");
+                    if (!String.IsNullOrEmpty(currentCursorField) && selectedPropertyPath.Equals(currentCursorField))
                     {
                         if (isMoveNext)
                         {
@@ -893,18 +893,18 @@ namespace FlexiDesktop
                                     (pd as PropertyDefinition).EditSettings = editSettings;
 
                                     DataTemplate dataTemplate = new DataTemplate();
-                                    FrameworkElementFactory textBlockFactory = new FrameworkElementFactory(typeof(ButtonEdit));
+                                    FrameworkElementFactory buttonEditFactory = new FrameworkElementFactory(typeof(ButtonEdit));
                                     // Named PART_Editor so the grid treats this ButtonEdit as the
                                     // cell editor. Text is not editable in the cell; the button
                                     // and the single-line template show a trimmed preview of long
                                     // text.
-                                    textBlockFactory.Name = "PART_Editor";
-                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
-                                    textBlockFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
-                                    textBlockFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
-                                    textBlockFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    textBlockFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    dataTemplate.VisualTree = textBlockFactory;
+                                    buttonEditFactory.Name = "PART_Editor";
+                                    buttonEditFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
+                                    buttonEditFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
+                                    buttonEditFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
+                                    buttonEditFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    buttonEditFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    dataTemplate.VisualTree = buttonEditFactory;
 
                                     (pd as PropertyDefinition).CellTemplate = dataTemplate;
                                 }
@@ -1135,14 +1135,14 @@ namespace FlexiDesktop
                                     editSettings.DefaultButtonClick += Editor_DefaultButtonClick;
                                     (pd as PropertyDefinition).EditSettings = editSettings;
                                     DataTemplate dataTemplate = new DataTemplate();
-                                    FrameworkElementFactory textBlockFactory = new FrameworkElementFactory(typeof(ButtonEdit));
-                                    textBlockFactory.Name = "PART_Editor";
-                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
-                                    textBlockFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
-                                    textBlockFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
-                                    textBlockFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    textBlockFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    dataTemplate.VisualTree = textBlockFactory;
+                                    FrameworkElementFactory buttonEditFactory = new FrameworkElementFactory(typeof(ButtonEdit));
+                                    buttonEditFactory.Name = "PART_Editor";
+                                    buttonEditFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
+                                    buttonEditFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
+                                    buttonEditFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
+                                    buttonEditFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    buttonEditFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    dataTemplate.VisualTree = buttonEditFactory;
                                     (pd as PropertyDefinition).CellTemplate = dataTemplate;
                                 }
 
