@@ -201,17 +201,17 @@ namespace FlexiDesktop
         /// </summary>
         private void ChangePersMode(Boolean isOffline)
         {
-            StringBuilder sbOnline = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             if (isOffline)
             {
-                sbOnline.Append("@{CHG_OFFLINE,");
+                builder.Append("@{CHG_OFFLINE,");
             }
             else
             {
-                sbOnline.Append("@{CHG_ONLINE,");
+                builder.Append("@{CHG_ONLINE,");
             }
 
-            sbOnline.Append(headerModel.Variables["Level"])
+            builder.Append(headerModel.Variables["Level"])
                              .Append(",")
                              .Append(headerModel.Variables["Value"])
                              .Append(",");
@@ -226,18 +226,18 @@ namespace FlexiDesktop
                 {
                     if (iLoop == listFieldChanged.Count - 1)
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
                     }
                     else
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
                     }
                 }
             }
 
-            sbOnline.Append(Util.getEndAsciiPers());
-            NETKeyListener.sendString(sbOnline.ToString());
-            sbOnline = null;
+            builder.Append(Util.getEndAsciiPers());
+            NETKeyListener.sendString(builder.ToString());
+            builder = null;
         }
 
         /// <summary>
@@ -306,9 +306,9 @@ namespace FlexiDesktop
         /// </summary>
         private void EnableExpressScanning(string value)
         {
-            StringBuilder sbOnline = new StringBuilder();
-            sbOnline.Append("@{REFRESH,");
-            sbOnline.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
+            StringBuilder builder = new StringBuilder();
+            builder.Append("@{REFRESH,");
+            builder.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
 
             for (int iLoop = 0; iLoop < listFieldChanged.Count; iLoop++)
             {
@@ -316,18 +316,18 @@ namespace FlexiDesktop
                 {
                     if (iLoop == listFieldChanged.Count - 1)
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
                     }
                     else
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
                     }
                 }
             }
 
-            sbOnline.Append(Util.getEndAsciiPers());
-            NETKeyListener.sendString(sbOnline.ToString());
-            sbOnline = null;
+            builder.Append(Util.getEndAsciiPers());
+            NETKeyListener.sendString(builder.ToString());
+            builder = null;
         }
 
         void fieldPropertyGrid_GotFocus(object sender, RoutedEventArgs e)
@@ -1026,26 +1026,26 @@ namespace FlexiDesktop
                                 // quote inside it is doubled. Only the first row seen for each
                                 // name gets an ordering entry, with a 1-based Order.
                                 DataRow[] resultRow = addFieldOrdering.Select("Name='" + fieldName.Replace("*", "").Replace(Util.getDefaultValueAscii(), "").Replace("'", "''") + "'");
-                                DataRow dr2 = null;
+                                DataRow addFieldDr = null;
                                 if (resultRow.Length == 0)
                                 {
-                                    dr2 = addFieldOrdering.NewRow();
-                                    dr2["Name"] = fieldName.Replace("*", "").Replace(Util.getDefaultValueAscii(), "");
-                                    dr2["Order"] = addFieldOrdering.Rows.Count + 1;
-                                    dr2["FullName"] = currentCategory;
+                                    addFieldDr = addFieldOrdering.NewRow();
+                                    addFieldDr["Name"] = fieldName.Replace("*", "").Replace(Util.getDefaultValueAscii(), "");
+                                    addFieldDr["Order"] = addFieldOrdering.Rows.Count + 1;
+                                    addFieldDr["FullName"] = currentCategory;
 
                                     if (fieldName[0] == '*')
                                     {
-                                        dr2["IsCustom"] = 1;
+                                        addFieldDr["IsCustom"] = 1;
                                     }
                                     else
                                     {
-                                        dr2["IsCustom"] = 0;
+                                        addFieldDr["IsCustom"] = 0;
                                     }
-                                    addFieldOrdering.Rows.Add(dr2);
+                                    addFieldOrdering.Rows.Add(addFieldDr);
                                 }
 
-                                dr2 = null;
+                                addFieldDr = null;
 
                                 // From here to the next heading, fieldName holds this cleaned
                                 // form, so the '*' checks above see the original name only until
