@@ -860,7 +860,7 @@ namespace FlexiDesktop
                         displayName = p.children[1].children[iLoop].properties.label;
                     }
 
-                    // page_class is remembered but never shown as a row; the check at 765 leaves
+                    // page_class is remembered but never shown as a row; the check below leaves
                     // it out.
                     if ((p.children[1].children[iLoop].properties.name ?? "").ToLower().Equals("page_class"))
                     {
