@@ -160,18 +160,18 @@ namespace FlexiDesktop
 
         private void ChangePersMode(bool isOffline)
         {
-            var str = new StringBuilder();
+            var builder = new StringBuilder();
 
             if (isOffline)
             {
-                str.Append("@{CHG_OFFLINE,");
+                builder.Append("@{CHG_OFFLINE,");
             }
             else
             {
-                str.Append("@{CHG_ONLINE,");
+                builder.Append("@{CHG_ONLINE,");
             }
 
-            str.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
+            builder.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
 
             // OfflineModeFlag is not sent with the mode change. Every other changed key goes out
             // with '*' removed, in the same row format as a save.
@@ -181,20 +181,20 @@ namespace FlexiDesktop
                 {
                     if (x == listFieldChanged.Count - 1)
                     {
-                        str.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]);
+                        builder.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]);
                     }
                     else
                     {
-                        str.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]).Append(Util.getDelimiterRowPers());
+                        builder.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]).Append(Util.getDelimiterRowPers());
                     }
                 }
             }
 
-            str.Append(Util.getEndAsciiPers());
+            builder.Append(Util.getEndAsciiPers());
 
-            NETKeyListener.sendString(str.ToString());
+            NETKeyListener.sendString(builder.ToString());
 
-            str = null;
+            builder = null;
         }
 
         private void CloseObject()
@@ -427,19 +427,19 @@ namespace FlexiDesktop
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var str = string.Empty;
+            var name = string.Empty;
 
             if (!string.IsNullOrEmpty(currentProperty))
             {
-                // A '^' in position 0 or absent leaves the whole property name. Otherwise str is
+                // A '^' in position 0 or absent leaves the whole property name. Otherwise name is
                 // the part before the first '^'.
                 if (currentProperty.IndexOf("^") > 0)
                 {
-                    str = currentProperty.Substring(0, currentProperty.IndexOf("^"));
+                    name = currentProperty.Substring(0, currentProperty.IndexOf("^"));
                 }
                 else
                 {
-                    str = currentProperty;
+                    name = currentProperty;
                 }
             }
             else
@@ -462,7 +462,7 @@ namespace FlexiDesktop
                         NETKeyListener.sendStringPers("'action':18, 'content':{'name':'" + currentPropertyCategory.Replace("*", "") + "'}");
                     }
 
-                    listNewFields.Remove(str);
+                    listNewFields.Remove(name);
                     isNewField = true;
 
                     // After a delete the form is hidden, not closed, and is flagged for closing
@@ -1244,7 +1244,7 @@ namespace FlexiDesktop
 
         private void ToolbarButton_Click(object sender, RoutedEventArgs e)
         {
-            var str = new StringBuilder();
+            var responseBuilder = new StringBuilder();
 
             switch (((Button) e.Source).Name ?? "")
             {
@@ -1258,7 +1258,7 @@ namespace FlexiDesktop
                     // Declining the confirmation returns before anything is sent.
                     if (Util.ShowDialog("Confirm", "Are you sure you want to reset?", "Confirm", null))
                     {
-                        str.Append("'action':4");
+                        responseBuilder.Append("'action':4");
                     }
                     else
                     {
@@ -1342,15 +1342,15 @@ namespace FlexiDesktop
                 // CloseObject runs before the message is sent. The message lives in the local
                 // builder, so it still goes out after the lists are dropped.
                 case "tbtnSave":
-                    str.Append("'action':3");
+                    responseBuilder.Append("'action':3");
                     CloseObject();
                     break;
             }
 
             // Only the Default and Save branches fill the builder. The other buttons send nothing
             // here.
-            if (!string.IsNullOrEmpty(str.ToString())) NETKeyListener.sendStringPers(str.ToString());
-            str = null;
+            if (!string.IsNullOrEmpty(responseBuilder.ToString())) NETKeyListener.sendStringPers(responseBuilder.ToString());
+            responseBuilder = null;
         }
 
         private void SetFocusOnProperty(ref PropertyGridControlEx propGrid, string propertyName, string category, int index)
