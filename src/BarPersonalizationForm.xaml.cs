@@ -593,10 +593,10 @@ namespace FlexiDesktop
                         // last row has no next row, so focus stays on it.
                         if (index + 1 < propertyGrid2.PropertyDefinitions.Count)
                         {
-                            var prop = propertyGrid2.PropertyDefinitions[index + 1];
+                            var nextDefinition = propertyGrid2.PropertyDefinitions[index + 1];
 
-                            currentCursorField = prop.Path;
-                            currentCursorFieldCategory = headerModel.Attributes[prop.Path.Replace("*", "")].Category;
+                            currentCursorField = nextDefinition.Path;
+                            currentCursorFieldCategory = headerModel.Attributes[nextDefinition.Path.Replace("*", "")].Category;
 
                             SetFocusOnProperty(ref propertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
                         }

@@ -486,10 +486,10 @@ namespace FlexiDesktop
                     fieldName = currentProperty.Replace("*", "").Replace("\b", "");
                 }
 
-                String value = ((e.Source as MenuItem).Header) as string;
-                if (value != null)
+                String header = ((e.Source as MenuItem).Header) as string;
+                if (header != null)
                 {
-                    if (value.Equals("Delete"))
+                    if (header.Equals("Delete"))
                     {
                         NETKeyListener.sendStringPers("'action':9, 'content':{'name':'" + fieldName + "'}");
                         // ArrayList.Remove drops the first match and does nothing when the name is
@@ -497,13 +497,13 @@ namespace FlexiDesktop
                         listNewFields.Remove(fieldName);
                         isNewField = true;
                     }
-                    else if (value.Equals("Move Field"))
+                    else if (header.Equals("Move Field"))
                     {
                         MoveForm moveForm = new MoveForm();
                         moveForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         moveForm.ShowDialog();
                     }
-                    else if (value.Equals("Copy Field Name"))
+                    else if (header.Equals("Copy Field Name"))
                     {
                         Clipboard.SetText(fieldName);
                     }
@@ -545,7 +545,7 @@ namespace FlexiDesktop
                 {
                     // The old Value is kept so it can be restored if the user declines the level
                     // change; Value itself is cleared because it belongs to the old level.
-                    String valueTemp = (headerModel.Variables["Value"] + "");
+                    String oldValue = (headerModel.Variables["Value"] + "");
                     currentLevel = e.NewValue + "";
                     headerModel.Variables["Value"] = "";
                     lovValueLevel = string.Empty;
@@ -575,7 +575,7 @@ namespace FlexiDesktop
                             // When the user declines, both Level and Value are put back to their
                             // previous values.
                             headerModel.Variables[selectedPropertyPath] = e.OldValue;
-                            headerModel.Variables["Value"] = valueTemp;
+                            headerModel.Variables["Value"] = oldValue;
                         }
                     }
                     else if ((e.NewValue + "").Equals("Site"))
@@ -643,9 +643,9 @@ namespace FlexiDesktop
                             NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[selectedPropertyPath].ID + "'," + changeValue + "}");
                             if (currentIndex + 1 < propertyGrid.PropertyDefinitions.Count)
                             {
-                                PropertyDefinitionBase itemToFind = propertyGrid.PropertyDefinitions.ElementAt(currentIndex + 1);
-                                currentCursorField = itemToFind.Path;
-                                currentCursorFieldCategory = headerModel.Attributes[itemToFind.Path.Replace("*", "")].Category;
+                                PropertyDefinitionBase nextDefinition = propertyGrid.PropertyDefinitions.ElementAt(currentIndex + 1);
+                                currentCursorField = nextDefinition.Path;
+                                currentCursorFieldCategory = headerModel.Attributes[nextDefinition.Path.Replace("*", "")].Category;
                                 SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, currentIndex + 1);
                             }
                         }
