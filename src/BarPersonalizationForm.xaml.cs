@@ -160,18 +160,18 @@ namespace FlexiDesktop
 
         private void ChangePersMode(bool isOffline)
         {
-            var str = new StringBuilder();
+            var builder = new StringBuilder();
 
             if (isOffline)
             {
-                str.Append("@{CHG_OFFLINE,");
+                builder.Append("@{CHG_OFFLINE,");
             }
             else
             {
-                str.Append("@{CHG_ONLINE,");
+                builder.Append("@{CHG_ONLINE,");
             }
 
-            str.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
+            builder.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
 
             // OfflineModeFlag is not sent with the mode change. Every other changed key goes out
             // with '*' removed, in the same row format as a save.
@@ -181,20 +181,20 @@ namespace FlexiDesktop
                 {
                     if (x == listFieldChanged.Count - 1)
                     {
-                        str.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]);
+                        builder.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]);
                     }
                     else
                     {
-                        str.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]).Append(Util.getDelimiterRowPers());
+                        builder.Append(listFieldChanged.GetKey(x).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[x]).Append(Util.getDelimiterRowPers());
                     }
                 }
             }
 
-            str.Append(Util.getEndAsciiPers());
+            builder.Append(Util.getEndAsciiPers());
 
-            NETKeyListener.sendString(str.ToString());
+            NETKeyListener.sendString(builder.ToString());
 
-            str = null;
+            builder = null;
         }
 
         private void CloseObject()
@@ -343,23 +343,23 @@ namespace FlexiDesktop
                             // and the next line drops the closing one, leaving a fragment to
                             // splice into the hand-built message. For example, He said "hi"
                             // becomes "value": "He said \"hi\"".
-                            var json = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
+                            var newValue = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
                                 .Substring(1);
-                            json = json.Substring(0, json.Length - 1);
+                            newValue = newValue.Substring(0, newValue.Length - 1);
 
                             detailModel.Variables[key] = ((e.NewValue)?.ToString()) + string.Empty;
 
-                            NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + detailModel.Attributes[key].ID + "'," + json + "}");
+                            NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + detailModel.Attributes[key].ID + "'," + newValue + "}");
 
                             // The next row is found by position in the attribute dictionary's
                             // insertion order, and its key is split on '^' into category and
                             // field. The last row has no next row, so focus stays on it.
                             if (index + 1 < detailModel.Attributes.Count)
                             {
-                                var fields = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
+                                var keySplit = detailModel.Attributes.ElementAt(index + 1).Key.Split('^');
 
-                                currentCursorField = fields[1].Replace("*", "");
-                                currentCursorFieldCategory = fields[0].Replace("*", "");
+                                currentCursorField = keySplit[1].Replace("*", "");
+                                currentCursorFieldCategory = keySplit[0].Replace("*", "");
 
                                 SetFocusOnProperty(ref fieldPropertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
                             }
@@ -399,7 +399,7 @@ namespace FlexiDesktop
                     }
 
                     currentProperty = key;
-                    label1.Text = "Field Details > " + key;
+                    fieldDetailsLabel.Text = "Field Details > " + key;
                     currentPropertyCategory = detailModel.Attributes[key].Category.Replace("*", "").Replace("\b", "");
                 }
 
@@ -427,19 +427,19 @@ namespace FlexiDesktop
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var str = string.Empty;
+            var name = string.Empty;
 
             if (!string.IsNullOrEmpty(currentProperty))
             {
-                // A '^' in position 0 or absent leaves the whole property name. Otherwise str is
+                // A '^' in position 0 or absent leaves the whole property name. Otherwise name is
                 // the part before the first '^'.
                 if (currentProperty.IndexOf("^") > 0)
                 {
-                    str = currentProperty.Substring(0, currentProperty.IndexOf("^"));
+                    name = currentProperty.Substring(0, currentProperty.IndexOf("^"));
                 }
                 else
                 {
-                    str = currentProperty;
+                    name = currentProperty;
                 }
             }
             else
@@ -462,7 +462,7 @@ namespace FlexiDesktop
                         NETKeyListener.sendStringPers("'action':18, 'content':{'name':'" + currentPropertyCategory.Replace("*", "") + "'}");
                     }
 
-                    listNewFields.Remove(str);
+                    listNewFields.Remove(name);
                     isNewField = true;
 
                     // After a delete the form is hidden, not closed, and is flagged for closing
@@ -582,21 +582,21 @@ namespace FlexiDesktop
                     {
                         // This takes the same escaped "value" fragment as the detail grid: the
                         // JSON object text with its outer braces cut off.
-                        var json = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
+                        var newValue = new JObject(new JProperty("value", (((e.NewValue)?.ToString()) + string.Empty))).ToString()
                             .Substring(1);
-                        json = json.Substring(0, json.Length - 1);
+                        newValue = newValue.Substring(0, newValue.Length - 1);
                         headerModel.Variables[key] = ((e.NewValue)?.ToString()) + string.Empty;
 
-                        NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + json + "}");
+                        NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[key].ID + "'," + newValue + "}");
 
                         // The next row comes from the grid's definition list at index + 1. The
                         // last row has no next row, so focus stays on it.
                         if (index + 1 < propertyGrid2.PropertyDefinitions.Count)
                         {
-                            var prop = propertyGrid2.PropertyDefinitions[index + 1];
+                            var nextDefinition = propertyGrid2.PropertyDefinitions[index + 1];
 
-                            currentCursorField = prop.Path;
-                            currentCursorFieldCategory = headerModel.Attributes[prop.Path.Replace("*", "")].Category;
+                            currentCursorField = nextDefinition.Path;
+                            currentCursorFieldCategory = headerModel.Attributes[nextDefinition.Path.Replace("*", "")].Category;
 
                             SetFocusOnProperty(ref propertyGrid2, currentCursorField, currentCursorFieldCategory, index + 1);
                         }
@@ -672,7 +672,7 @@ namespace FlexiDesktop
 
                     detailModel = new PersonalizationModel();
 
-                    var key2 = "";
+                    var groupId = "";
 
                     for (var x = 0; x < fields.Length; x++)
                     {
@@ -684,13 +684,13 @@ namespace FlexiDesktop
                             {
                                 if (y == 0)
                                 {
-                                    key2 = fields[x].properties.id;
+                                    groupId = fields[x].properties.id;
                                 }
                                 else
                                 {
-                                    if (!key2.Equals(fields[x].properties.id ?? ""))
+                                    if (!groupId.Equals(fields[x].properties.id ?? ""))
                                     {
-                                        key2 = fields[x].properties.id;
+                                        groupId = fields[x].properties.id;
                                     }
                                 }
 
@@ -706,7 +706,7 @@ namespace FlexiDesktop
                                 }
 
                                 var attributes = new PropertyAttributes();
-                                attributes.Category = key2;
+                                attributes.Category = groupId;
                                 attributes.IsReadOnly = false;
                                 // This is the row's load position as a decimal string. The sort
                                 // handlers order rows by parsing it, so it must stay an integer.
@@ -719,23 +719,23 @@ namespace FlexiDesktop
 
                                 // The first row wins for a repeated "category^label" key, but a
                                 // definition is still added for each one.
-                                if (!detailModel.Attributes.ContainsKey(key2.Replace("*", "") + "^" + displayName.Replace("*", "")))
+                                if (!detailModel.Attributes.ContainsKey(groupId.Replace("*", "") + "^" + displayName.Replace("*", "")))
                                 {
-                                    detailModel.Attributes.Add(key2.Replace("*", "") + "^" + displayName.Replace("*", ""), attributes);
+                                    detailModel.Attributes.Add(groupId.Replace("*", "") + "^" + displayName.Replace("*", ""), attributes);
                                 }
 
                                 PropertyDefinitionBase pg = new PropertyDefinition();
                                 pg.Header = displayName;
-                                pg.Name = key2.Replace("*", "") + "_" + displayName.Replace("*", "").Replace(" ", "");
-                                pg.Path = key2.Replace("*", "") + "^" + displayName.Replace("*", "");
+                                pg.Name = groupId.Replace("*", "") + "_" + displayName.Replace("*", "").Replace(" ", "");
+                                pg.Path = groupId.Replace("*", "") + "^" + displayName.Replace("*", "");
 
-                                string str;
+                                string label;
 
-                                str = displayName.Replace("*", "");
+                                label = displayName.Replace("*", "");
 
                                 // Rows whose names contain "Description", "Processor" or "On " are
                                 // edited in a MemoEdit instead of a single-line box.
-                                if (str.Contains("Description") || str.Contains("Processor") || str.Contains("On "))
+                                if (label.Contains("Description") || label.Contains("Processor") || label.Contains("On "))
                                 {
                                     var settings = new MemoEditSettings();
                                     ((pg as PropertyDefinition).EditSettings) = settings;
@@ -751,11 +751,11 @@ namespace FlexiDesktop
                                 if (displayName.Contains("Is Password") || displayName.Contains("Auto Enter") || displayName.Contains("Required")
                                     || displayName.Contains("Read Only") || displayName.Contains("Enable Generate"))
                                 {
-                                    detailModel.Variables[key2.Replace("*", "") + "^" + displayName.Replace("*", "")] = fields[x].children[y].properties.@checked;
+                                    detailModel.Variables[groupId.Replace("*", "") + "^" + displayName.Replace("*", "")] = fields[x].children[y].properties.@checked;
                                 }
                                 else
                                 {
-                                    detailModel.Variables[key2.Replace("*", "") + "^" + displayName.Replace("*", "")] = (fields[x].children[y].properties.value ?? "").Replace(Util.getQuoteAscii(), "\'");
+                                    detailModel.Variables[groupId.Replace("*", "") + "^" + displayName.Replace("*", "")] = (fields[x].children[y].properties.value ?? "").Replace(Util.getQuoteAscii(), "\'");
                                 }
                             }
                         }
@@ -769,9 +769,9 @@ namespace FlexiDesktop
 
         private void propertyGrid_Sort(object sender, PropertyGridSortingEventArgs args)
         {
-            var propertyGrid = ((sender as PropertyGridControl).Name == "propertyGrid2");
+            var isHeaderGrid = ((sender as PropertyGridControl).Name == "propertyGrid2");
 
-            if (propertyGrid)
+            if (isHeaderGrid)
             {
                 if (args.SourceCollection.All(x => x.IsCategory))
                 {
@@ -871,8 +871,6 @@ namespace FlexiDesktop
             var name = string.Empty;
             var value = string.Empty;
 
-            var str = new StringBuilder();
-
             if (action == null)
             {
                 return;
@@ -887,7 +885,7 @@ namespace FlexiDesktop
             {
                 if (page.children.Length != 0)
                 {
-                    var number = 0;
+                    var tabCount = 0;
 
                     for (var x = 0; x < page.children.Length; x++)
                     {
@@ -919,8 +917,8 @@ namespace FlexiDesktop
                                     // distinct, and every lookup strips the '\b' back out of the
                                     // path. For example, the third category with prefix "Scan"
                                     // gets four '\b' characters before "Scan".
-                                    attribute = (new string('\b', number) + page.children[x].properties.id.Substring(0, page.children[x].children[y].properties.id.IndexOf("^")));
-                                    number = number + 2;
+                                    attribute = (new string('\b', tabCount) + page.children[x].properties.id.Substring(0, page.children[x].children[y].properties.id.IndexOf("^")));
+                                    tabCount = tabCount + 2;
                                 }
                                 else
                                 {
@@ -998,7 +996,7 @@ namespace FlexiDesktop
                                     // custom CellTemplate by the name PART_Editor, so this name
                                     // must not change.
                                     view.Name = "PART_Editor";
-                                    view.SetValue(BaseEdit.DisplayTextConverterProperty, new Conv());
+                                    view.SetValue(BaseEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                     view.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                     view.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
                                     view.SetValue(ButtonEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
@@ -1021,7 +1019,6 @@ namespace FlexiDesktop
                                 }
 
                                 propertyGrid2.PropertyDefinitions.Add(pg);
-                                str.Length = 0;
                             }
                             else
                             {
@@ -1119,18 +1116,18 @@ namespace FlexiDesktop
 
                                     pg.Path = category.Replace("*", "") + "^" + name.Replace("*", "");
 
-                                    string str2;
+                                    string label;
 
-                                    str2 = name.Replace("*", "");
+                                    label = name.Replace("*", "");
 
                                     // Detail rows whose names contain "Description", "Processor"
                                     // or "On " get the same button editor that opens EditorForm.
-                                    if (str2.Contains("Description") || str2.Contains("Processor") || str2.Contains("On "))
+                                    if (label.Contains("Description") || label.Contains("Processor") || label.Contains("On "))
                                     {
                                         var template = new DataTemplate();
                                         var view = new FrameworkElementFactory(typeof(ButtonEdit));
                                         view.Name = "PART_Editor";
-                                        view.SetValue(BaseEdit.DisplayTextConverterProperty, new Conv());
+                                        view.SetValue(BaseEdit.DisplayTextConverterProperty, new FirstLineConverter());
                                         view.SetValue(ButtonEdit.IsTextEditableProperty, false);
                                         view.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
                                         view.SetValue(ButtonEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
@@ -1166,8 +1163,6 @@ namespace FlexiDesktop
                 currentParent = "";
                 headerModel.SelectedObj = new DictionaryPropertyGridAdapter<string, object>(headerModel.Variables, headerModel.Attributes);
                 propertyGrid2.DataContext = headerModel;
-                str.Length = 0;
-                str = null;
             }
 
             progressBar.Visibility = Visibility.Hidden;
@@ -1249,7 +1244,7 @@ namespace FlexiDesktop
 
         private void ToolbarButton_Click(object sender, RoutedEventArgs e)
         {
-            var str = new StringBuilder();
+            var responseBuilder = new StringBuilder();
 
             switch (((Button) e.Source).Name ?? "")
             {
@@ -1263,7 +1258,7 @@ namespace FlexiDesktop
                     // Declining the confirmation returns before anything is sent.
                     if (Util.ShowDialog("Confirm", "Are you sure you want to reset?", "Confirm", null))
                     {
-                        str.Append("'action':4");
+                        responseBuilder.Append("'action':4");
                     }
                     else
                     {
@@ -1347,15 +1342,15 @@ namespace FlexiDesktop
                 // CloseObject runs before the message is sent. The message lives in the local
                 // builder, so it still goes out after the lists are dropped.
                 case "tbtnSave":
-                    str.Append("'action':3");
+                    responseBuilder.Append("'action':3");
                     CloseObject();
                     break;
             }
 
             // Only the Default and Save branches fill the builder. The other buttons send nothing
             // here.
-            if (!string.IsNullOrEmpty(str.ToString())) NETKeyListener.sendStringPers(str.ToString());
-            str = null;
+            if (!string.IsNullOrEmpty(responseBuilder.ToString())) NETKeyListener.sendStringPers(responseBuilder.ToString());
+            responseBuilder = null;
         }
 
         private void SetFocusOnProperty(ref PropertyGridControlEx propGrid, string propertyName, string category, int index)
@@ -1579,7 +1574,7 @@ namespace FlexiDesktop
         }
 
         // "Apply" the edited text on popup close.
-        void MainWindow_PopupClosing(object sender, ClosingPopupEventArgs e)
+        void memoEdit_PopupClosing(object sender, ClosingPopupEventArgs e)
         {
             // The popup's first TextEdit is taken as the edited text and copied into the memo
             // editor. A popup with no TextEdit throws here.
@@ -1597,7 +1592,7 @@ namespace FlexiDesktop
             // so Window_Activated stops reopening the popup.
             if (args.Editor is MemoEdit)
             {
-                memoEdit.PopupClosing -= MainWindow_PopupClosing;
+                memoEdit.PopupClosing -= memoEdit_PopupClosing;
                 memoEdit = null;
             }
         }
@@ -1607,7 +1602,7 @@ namespace FlexiDesktop
             if (args.Editor is MemoEdit)
             {
                 memoEdit = (MemoEdit)args.Editor;
-                memoEdit.PopupClosing += MainWindow_PopupClosing;
+                memoEdit.PopupClosing += memoEdit_PopupClosing;
             }
         }
 

@@ -16,7 +16,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using System.Speech.Synthesis;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -99,8 +98,6 @@ namespace FlexiDesktop
         private string lastPopupValue;
         private int lastCursorPos;
         private int lastCaretIndex;
-
-        private SpeechSynthesizer synthesizer;
 
         public event PropertyChangedEventHandler PropertyChanged;
         public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -204,17 +201,17 @@ namespace FlexiDesktop
         /// </summary>
         private void ChangePersMode(Boolean isOffline)
         {
-            StringBuilder sbOnline = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             if (isOffline)
             {
-                sbOnline.Append("@{CHG_OFFLINE,");
+                builder.Append("@{CHG_OFFLINE,");
             }
             else
             {
-                sbOnline.Append("@{CHG_ONLINE,");
+                builder.Append("@{CHG_ONLINE,");
             }
 
-            sbOnline.Append(headerModel.Variables["Level"])
+            builder.Append(headerModel.Variables["Level"])
                              .Append(",")
                              .Append(headerModel.Variables["Value"])
                              .Append(",");
@@ -229,18 +226,18 @@ namespace FlexiDesktop
                 {
                     if (iLoop == listFieldChanged.Count - 1)
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
                     }
                     else
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
                     }
                 }
             }
 
-            sbOnline.Append(Util.getEndAsciiPers());
-            NETKeyListener.sendString(sbOnline.ToString());
-            sbOnline = null;
+            builder.Append(Util.getEndAsciiPers());
+            NETKeyListener.sendString(builder.ToString());
+            builder = null;
         }
 
         /// <summary>
@@ -309,9 +306,9 @@ namespace FlexiDesktop
         /// </summary>
         private void EnableExpressScanning(string value)
         {
-            StringBuilder sbOnline = new StringBuilder();
-            sbOnline.Append("@{REFRESH,");
-            sbOnline.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
+            StringBuilder builder = new StringBuilder();
+            builder.Append("@{REFRESH,");
+            builder.Append(headerModel.Variables["Level"]).Append(",").Append(headerModel.Variables["Value"]).Append(",");
 
             for (int iLoop = 0; iLoop < listFieldChanged.Count; iLoop++)
             {
@@ -319,18 +316,18 @@ namespace FlexiDesktop
                 {
                     if (iLoop == listFieldChanged.Count - 1)
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]);
                     }
                     else
                     {
-                        sbOnline.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
+                        builder.Append(listFieldChanged.GetKey(iLoop).Replace("*", "")).Append(Util.getDelimiterFieldPers()).Append(listFieldChanged[iLoop]).Append(Util.getDelimiterRowPers());
                     }
                 }
             }
 
-            sbOnline.Append(Util.getEndAsciiPers());
-            NETKeyListener.sendString(sbOnline.ToString());
-            sbOnline = null;
+            builder.Append(Util.getEndAsciiPers());
+            NETKeyListener.sendString(builder.ToString());
+            builder = null;
         }
 
         void fieldPropertyGrid_GotFocus(object sender, RoutedEventArgs e)
@@ -435,31 +432,31 @@ namespace FlexiDesktop
         {
             // Here only '<', '>' and '*' are removed, not '\b', so the result matches an attribute
             // key only when the path has no indent.
-            string changedValue = (fieldPropertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
-            if (detailModel.Attributes.ContainsKey(changedValue))
+            string selectedPropertyPath = (fieldPropertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
+            if (detailModel.Attributes.ContainsKey(selectedPropertyPath))
             {
                 if (fieldPropertyGrid.SelectedPropertyPath != null)
                 {
                     // lastValue only describes the row that was just edited. Moving to another
                     // field row in the field grid discards it.
-                    if (!String.IsNullOrEmpty(currentProperty) && !currentProperty.Equals(changedValue) && !isActiveInPropertyDefinitions)
+                    if (!String.IsNullOrEmpty(currentProperty) && !currentProperty.Equals(selectedPropertyPath) && !isActiveInPropertyDefinitions)
                     {
                         lastValue = "";
                     }
 
-                    currentProperty = changedValue;
-                    label1.Text = "Field Details > " + changedValue;
-                    currentPropertyCategory = detailModel.Attributes[changedValue].Category.Replace("*", "");
+                    currentProperty = selectedPropertyPath;
+                    fieldDetailsLabel.Text = "Field Details > " + selectedPropertyPath;
+                    currentPropertyCategory = detailModel.Attributes[selectedPropertyPath].Category.Replace("*", "");
                 }
 
                 // A pending Tab/Return move is applied once. The selection then jumps to the row
                 // chosen by CellValueChanged, and the flag is cleared so the move does not repeat.
-                if (!String.IsNullOrEmpty(currentCursorField) && !changedValue.Equals(currentCursorField))
+                if (!String.IsNullOrEmpty(currentCursorField) && !selectedPropertyPath.Equals(currentCursorField))
                 {
                     if (isMoveNext)
                     {
                         isMoveNext = false;
-                        SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, detailModel.Attributes[changedValue].Index);
+                        SetFocusOnProperty(ref fieldPropertyGrid, currentCursorField, currentCursorFieldCategory, detailModel.Attributes[selectedPropertyPath].Index);
                     }
                 }
             }
@@ -467,7 +464,7 @@ namespace FlexiDesktop
             {
                 // Rows that do not match an attribute leave an empty category. The Revert/F5
                 // checks use that to skip them.
-                currentProperty = changedValue;
+                currentProperty = selectedPropertyPath;
                 currentPropertyCategory = string.Empty;
             }
         }
@@ -489,10 +486,10 @@ namespace FlexiDesktop
                     fieldName = currentProperty.Replace("*", "").Replace("\b", "");
                 }
 
-                String value = ((e.Source as MenuItem).Header) as string;
-                if (value != null)
+                String header = ((e.Source as MenuItem).Header) as string;
+                if (header != null)
                 {
-                    if (value.Equals("Delete"))
+                    if (header.Equals("Delete"))
                     {
                         NETKeyListener.sendStringPers("'action':9, 'content':{'name':'" + fieldName + "'}");
                         // ArrayList.Remove drops the first match and does nothing when the name is
@@ -500,13 +497,13 @@ namespace FlexiDesktop
                         listNewFields.Remove(fieldName);
                         isNewField = true;
                     }
-                    else if (value.Equals("Move Field"))
+                    else if (header.Equals("Move Field"))
                     {
                         MoveForm moveForm = new MoveForm();
                         moveForm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         moveForm.ShowDialog();
                     }
-                    else if (value.Equals("Copy Field Name"))
+                    else if (header.Equals("Copy Field Name"))
                     {
                         Clipboard.SetText(fieldName);
                     }
@@ -548,7 +545,7 @@ namespace FlexiDesktop
                 {
                     // The old Value is kept so it can be restored if the user declines the level
                     // change; Value itself is cleared because it belongs to the old level.
-                    String valueTemp = (headerModel.Variables["Value"] + "");
+                    String oldValue = (headerModel.Variables["Value"] + "");
                     currentLevel = e.NewValue + "";
                     headerModel.Variables["Value"] = "";
                     lovValueLevel = string.Empty;
@@ -578,7 +575,7 @@ namespace FlexiDesktop
                             // When the user declines, both Level and Value are put back to their
                             // previous values.
                             headerModel.Variables[selectedPropertyPath] = e.OldValue;
-                            headerModel.Variables["Value"] = valueTemp;
+                            headerModel.Variables["Value"] = oldValue;
                         }
                     }
                     else if ((e.NewValue + "").Equals("Site"))
@@ -646,9 +643,9 @@ namespace FlexiDesktop
                             NETKeyListener.sendStringPers("'action':6, 'content':{'property_name':'" + headerModel.Attributes[selectedPropertyPath].ID + "'," + changeValue + "}");
                             if (currentIndex + 1 < propertyGrid.PropertyDefinitions.Count)
                             {
-                                PropertyDefinitionBase itemToFind = propertyGrid.PropertyDefinitions.ElementAt(currentIndex + 1);
-                                currentCursorField = itemToFind.Path;
-                                currentCursorFieldCategory = headerModel.Attributes[itemToFind.Path.Replace("*", "")].Category;
+                                PropertyDefinitionBase nextDefinition = propertyGrid.PropertyDefinitions.ElementAt(currentIndex + 1);
+                                currentCursorField = nextDefinition.Path;
+                                currentCursorFieldCategory = headerModel.Attributes[nextDefinition.Path.Replace("*", "")].Category;
                                 SetFocusOnProperty(ref propertyGrid, currentCursorField, currentCursorFieldCategory, currentIndex + 1);
                             }
                         }
@@ -708,27 +705,27 @@ namespace FlexiDesktop
             if (headerModel != null)
             {
                 isActiveInPropertyDefinitions = true;
-                string changedValue = (propertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
-                if (changedValue.Equals("Level"))
+                string selectedPropertyPath = (propertyGrid.SelectedPropertyPath ?? "").Replace("<", "").Replace(">", "").Replace("*", "");
+                if (selectedPropertyPath.Equals("Level"))
                 {
                     // Going from Value back to Level sends code 99 with the Level attribute's ID,
                     // and isReload marks that a reload was requested.
                     if ((currentProperty ?? "").Equals("Value"))
                     {
                         isReload = true;
-                        NETKeyListener.sendStringPers("99", "", false, headerModel.Attributes[changedValue].ID);
+                        NETKeyListener.sendStringPers("99", "", false, headerModel.Attributes[selectedPropertyPath].ID);
                     }
                 }
 
-                if (headerModel.Attributes.ContainsKey(changedValue))
+                if (headerModel.Attributes.ContainsKey(selectedPropertyPath))
                 {
-                    if (headerModel.Attributes[changedValue].Category.Equals("Page") && headerModel.Variables[changedValue].Equals("Site"))
+                    if (headerModel.Attributes[selectedPropertyPath].Category.Equals("Page") && headerModel.Variables[selectedPropertyPath].Equals("Site"))
                     {
                         // With no level value chosen, the field grid is disabled and focus goes
                         // back to the Value row until one is picked.
                         if (String.IsNullOrEmpty(lovValueLevel))
                         {
-                            SetFocusOnProperty(ref propertyGrid, headerModel.Attributes[changedValue].DisplayName, headerModel.Attributes[changedValue].Category, 1);
+                            SetFocusOnProperty(ref propertyGrid, headerModel.Attributes[selectedPropertyPath].DisplayName, headerModel.Attributes[selectedPropertyPath].Category, 1);
                             Util.ShowDialog("Message", "Please fill Global - Value", "Message", null);
                             fieldPropertyGrid.IsEnabled = false;
                         }
@@ -738,9 +735,9 @@ namespace FlexiDesktop
                         }
                     }
 
-                    currentProperty = changedValue;
-                    currentPropertyCategory = headerModel.Attributes[changedValue].Category.Replace("*", "");
-                    if (!String.IsNullOrEmpty(currentCursorField) && changedValue.Equals(currentCursorField))
+                    currentProperty = selectedPropertyPath;
+                    currentPropertyCategory = headerModel.Attributes[selectedPropertyPath].Category.Replace("*", "");
+                    if (!String.IsNullOrEmpty(currentCursorField) && selectedPropertyPath.Equals(currentCursorField))
                     {
                         if (isMoveNext)
                         {
@@ -795,7 +792,6 @@ namespace FlexiDesktop
             detailModel = new PersonalizationModel();
 
             String displayName = String.Empty;
-            StringBuilder headings = new StringBuilder();
 
             if (action == null)
             {
@@ -822,7 +818,6 @@ namespace FlexiDesktop
                         {
                             displayName = p.children[0].children[iLoop].properties.label;
                         }
-                        headings.Length = 0;
 
                         // The Level row's options fill headerModel.Levels, the choice list for
                         // Level.
@@ -865,14 +860,13 @@ namespace FlexiDesktop
                         displayName = p.children[1].children[iLoop].properties.label;
                     }
 
-                    // page_class is remembered but never shown as a row; the check at 765 leaves
+                    // page_class is remembered but never shown as a row; the check below leaves
                     // it out.
                     if ((p.children[1].children[iLoop].properties.name ?? "").ToLower().Equals("page_class"))
                     {
                         pageClass = p.children[1].children[iLoop].properties.value;
                     }
 
-                    headings.Length = 0;
                     if (!displayName.Contains("Additional Field"))
                     {
                         if (!(p.children[1].children[iLoop].properties.name ?? "").Equals("page_class"))
@@ -899,18 +893,18 @@ namespace FlexiDesktop
                                     (pd as PropertyDefinition).EditSettings = editSettings;
 
                                     DataTemplate dataTemplate = new DataTemplate();
-                                    FrameworkElementFactory textBlockFactory = new FrameworkElementFactory(typeof(ButtonEdit));
+                                    FrameworkElementFactory buttonEditFactory = new FrameworkElementFactory(typeof(ButtonEdit));
                                     // Named PART_Editor so the grid treats this ButtonEdit as the
                                     // cell editor. Text is not editable in the cell; the button
                                     // and the single-line template show a trimmed preview of long
                                     // text.
-                                    textBlockFactory.Name = "PART_Editor";
-                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new Conv());
-                                    textBlockFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
-                                    textBlockFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
-                                    textBlockFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    textBlockFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    dataTemplate.VisualTree = textBlockFactory;
+                                    buttonEditFactory.Name = "PART_Editor";
+                                    buttonEditFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
+                                    buttonEditFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
+                                    buttonEditFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
+                                    buttonEditFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    buttonEditFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    dataTemplate.VisualTree = buttonEditFactory;
 
                                     (pd as PropertyDefinition).CellTemplate = dataTemplate;
                                 }
@@ -1032,28 +1026,27 @@ namespace FlexiDesktop
                                 // quote inside it is doubled. Only the first row seen for each
                                 // name gets an ordering entry, with a 1-based Order.
                                 DataRow[] resultRow = addFieldOrdering.Select("Name='" + fieldName.Replace("*", "").Replace(Util.getDefaultValueAscii(), "").Replace("'", "''") + "'");
-                                DataRow dr2 = null;
+                                DataRow addFieldDr = null;
                                 if (resultRow.Length == 0)
                                 {
-                                    dr2 = addFieldOrdering.NewRow();
-                                    dr2["Name"] = fieldName.Replace("*", "").Replace(Util.getDefaultValueAscii(), "");
-                                    dr2["Order"] = addFieldOrdering.Rows.Count + 1;
-                                    dr2["FullName"] = currentCategory;
+                                    addFieldDr = addFieldOrdering.NewRow();
+                                    addFieldDr["Name"] = fieldName.Replace("*", "").Replace(Util.getDefaultValueAscii(), "");
+                                    addFieldDr["Order"] = addFieldOrdering.Rows.Count + 1;
+                                    addFieldDr["FullName"] = currentCategory;
 
                                     if (fieldName[0] == '*')
                                     {
-                                        dr2["IsCustom"] = 1;
+                                        addFieldDr["IsCustom"] = 1;
                                     }
                                     else
                                     {
-                                        dr2["IsCustom"] = 0;
+                                        addFieldDr["IsCustom"] = 0;
                                     }
-                                    addFieldOrdering.Rows.Add(dr2);
+                                    addFieldOrdering.Rows.Add(addFieldDr);
                                 }
 
-                                dr2 = null;
+                                addFieldDr = null;
 
-                                headings.Length = 0;
                                 // From here to the next heading, fieldName holds this cleaned
                                 // form, so the '*' checks above see the original name only until
                                 // it is cleaned. For example, "*My Field-1" becomes "MyField1".
@@ -1142,14 +1135,14 @@ namespace FlexiDesktop
                                     editSettings.DefaultButtonClick += Editor_DefaultButtonClick;
                                     (pd as PropertyDefinition).EditSettings = editSettings;
                                     DataTemplate dataTemplate = new DataTemplate();
-                                    FrameworkElementFactory textBlockFactory = new FrameworkElementFactory(typeof(ButtonEdit));
-                                    textBlockFactory.Name = "PART_Editor";
-                                    textBlockFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new Conv());
-                                    textBlockFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
-                                    textBlockFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
-                                    textBlockFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    textBlockFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
-                                    dataTemplate.VisualTree = textBlockFactory;
+                                    FrameworkElementFactory buttonEditFactory = new FrameworkElementFactory(typeof(ButtonEdit));
+                                    buttonEditFactory.Name = "PART_Editor";
+                                    buttonEditFactory.SetValue(ButtonEdit.DisplayTextConverterProperty, new FirstLineConverter());
+                                    buttonEditFactory.SetValue(ButtonEdit.IsTextEditableProperty, false);
+                                    buttonEditFactory.AddHandler(ButtonEdit.DefaultButtonClickEvent, new RoutedEventHandler(Editor_DefaultButtonClick));
+                                    buttonEditFactory.SetValue(BaseEdit.DisplayTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    buttonEditFactory.SetValue(TextEditBase.EditNonEditableTemplateProperty, this.Resources["SingleLineTemplate"] as ControlTemplate);
+                                    dataTemplate.VisualTree = buttonEditFactory;
                                     (pd as PropertyDefinition).CellTemplate = dataTemplate;
                                 }
 
@@ -1202,9 +1195,6 @@ namespace FlexiDesktop
 
                 detailModel.SelectedObj = new DictionaryPropertyGridAdapter<String, Object>(detailModel.Variables, detailModel.Attributes);
                 fieldPropertyGrid.DataContext = detailModel;
-
-                headings.Length = 0;
-                headings = null;
             }
 
             progressBar.Visibility = Visibility.Hidden;
@@ -1366,7 +1356,7 @@ namespace FlexiDesktop
         {
             if (index < propGrid.PropertyDefinitions.Count)
             {
-                var item = ((PropertyGridControlEx)propGrid).PropertyDefinitions.ElementAt(index);
+                var item = propGrid.PropertyDefinitions.ElementAt(index);
                 item.Focus();
             }
 
@@ -1561,7 +1551,7 @@ namespace FlexiDesktop
             }
         }
 
-        private void MainWindow_PopupClosing(object sender, ClosingPopupEventArgs e)
+        private void memoEdit_PopupClosing(object sender, ClosingPopupEventArgs e)
         {
             if (PopupBaseEditHelper.GetPopup(memoEdit) != null)
             {
@@ -1581,7 +1571,7 @@ namespace FlexiDesktop
             {
                 // Unsubscribes before dropping the reference so the closed editor no longer calls
                 // back into this window.
-                memoEdit.PopupClosing -= MainWindow_PopupClosing;
+                memoEdit.PopupClosing -= memoEdit_PopupClosing;
                 memoEdit = null;
                 lastPopupValue = null;
             }
@@ -1592,7 +1582,7 @@ namespace FlexiDesktop
             if (args.Editor is MemoEdit)
             {
                 memoEdit = args.Editor as MemoEdit;
-                memoEdit.PopupClosing += MainWindow_PopupClosing;
+                memoEdit.PopupClosing += memoEdit_PopupClosing;
             }
         }
 
